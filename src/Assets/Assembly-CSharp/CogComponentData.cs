@@ -1,0 +1,7 @@
+public class CogComponentData : CogItemData
+{
+	public CogComponentData()
+	{
+		this.CardType = CogConstants.CardType.Component;
+	}
+}

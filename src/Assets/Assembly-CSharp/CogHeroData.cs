@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+public class CogHeroData : CogSoldierData
+{
+	public int ShrineId;
+
+	public CogHeroData()
+	{
+	}
+}

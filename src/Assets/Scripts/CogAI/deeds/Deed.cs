@@ -1,0 +1,7 @@
+namespace CogAI
+{
+    public abstract class Deed
+    {
+        public abstract float execute();
+    }
+}

@@ -1,0 +1,13 @@
+namespace CogAI
+{
+    public class AbilityControlField : ControlField
+    {
+        private CogAbility ability;
+        private Field field;
+
+        public AbilityControlField(CogAbility ability)
+        {
+            field = new Field();
+        }
+    }
+}

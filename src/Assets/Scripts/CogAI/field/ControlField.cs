@@ -1,0 +1,6 @@
+namespace CogAI
+{
+    public abstract class ControlField : CogMonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace CogScenario {
+	[System.Serializable]
+	public class ScenarioContainer : UnityEngine.ScriptableObject {
+		public Scenario scenario;
+	}
+}

@@ -1,0 +1,14 @@
+namespace CogNetwork
+{
+    public class GenericErrorHandler : CogHandler
+    {
+        public GenericErrorHandler() : base() { }
+
+        public override bool Process( CogMessage msg, PrivetorNetwork.Client.HTTP.Response response )
+        {
+            UnityEngine.Debug.Log( "Generic HTTP Error!!! " + response.status );
+            CogWindowController.Instance.DisplayOKDialog( "Unhandled Error", "HTTP Status: " + response.status, null, false, false );
+            return true;
+        }
+    }
+}

@@ -1,0 +1,5 @@
+public class CogChatRoom
+{
+	public long id;
+	public string name;
+}

@@ -1,0 +1,7 @@
+public class CogChatServerMessage
+{
+	// AUTH, CHAT, DRCT, JOIN, PART, PING, RLST
+	public string command;
+
+	public virtual void HandleMessage() { }
+}

@@ -1,0 +1,9 @@
+public class CogOutboundAuthenticate : CogChatServerMessage
+{
+	public string token;
+
+	public CogOutboundAuthenticate() : base()
+	{
+		command = "AUTH";
+	}
+}

@@ -1,0 +1,9 @@
+public class CogOutboundJoin : CogChatServerMessage
+{
+	public string name;
+
+	public CogOutboundJoin() : base()
+	{
+		command = "JOIN";
+	}
+}

@@ -1,0 +1,9 @@
+public class CogOutboundPart : CogChatServerMessage
+{
+	public long roomId;
+
+	public CogOutboundPart() : base()
+	{
+		command = "PART";
+	}
+}

@@ -1,0 +1,7 @@
+public class CogOutboundPing : CogChatServerMessage
+{
+	public CogOutboundPing() : base()
+	{
+		command = "PING";
+	}
+}

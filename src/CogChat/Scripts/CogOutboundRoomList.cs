@@ -1,0 +1,7 @@
+public class CogOutboundRoomList: CogChatServerMessage
+{
+	public CogOutboundRoomList() : base()
+	{
+		command = "RLST";
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using CogServer;
+using CogServerClient;
+using CogNetwork;
+
+public class CogTutorialDialog : CogOkDialog
+{	
+	public CogTutorialDialog()
+	{}
+}

@@ -1,0 +1,10 @@
+public class CogRamp
+{
+    public float start;
+    public float end;
+
+    public CogRamp()
+    {
+
+    }
+}

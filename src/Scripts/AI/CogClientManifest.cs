@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CogClientManifest {
+    public int LauncherRelease;
+    public int ClientRelease;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class CogUnitSelectionInfo
+{
+ 	public CogUnitController Unit;
+	public bool CanSelect = true;	
+}

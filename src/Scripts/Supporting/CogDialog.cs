@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class CogDialog : CogMonoBehaviour {
+
+    public void Close()
+    {
+        CogWindowController.Instance.CloseWindow(gameObject);
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using UnityEngine;
+
+namespace CogScenario
+{
+	[Serializable]
+	public class ArrowToMapEvent : CogScenario.ArrowEvent
+	{
+		public Vector2 location;
+
+		public Vector2 Location
+		{
+			get
+			{
+				return this.location;
+			}
+			set
+			{
+				this.location = value;
+			}
+		}
+
+		public override UnityEngine.GameObject Target
+		{
+			get
+			{
+				CogUnitController cogUnitController = CogCombatUtil.GetUnitOccupyingSpace(this.location, null);
+				if (cogUnitController == null)
+				{
+					cogUnitController = CogCombatUtil.GetMineOccupyingSpace(this.location);
+				}
+				if (cogUnitController == null)
+				{
+					return null;
+				}
+				return cogUnitController.gameObject;
+			}
+		}
+
+		protected override void ShowArrow()
+		{
+			if (this.Target != null)
+			{
+				base.ShowArrow();
+				CogScaleTransformBehavior component = this.instance.GetComponent<CogScaleTransformBehavior>();
+				component.SetLocalPositionX(this.offset.x);
+				component.SetLocalPositionY(this.offset.y);
+			}
+			else
+			{
+				UnityEngine.GameObject arrow = this.GetArrow();
+				this.instance = (UnityEngine.Object.Instantiate(arrow) as UnityEngine.GameObject);
+				CogScaleTransformBehavior component2 = this.instance.GetComponent<CogScaleTransformBehavior>();
+				component2.SetPosition(CogMapController.Instance.GridspaceToMapspace(this.location) + new Vector3(this.offset.x, this.offset.y, 0f));
+				component2.Refresh();
+			}
+			this.instance.layer = 0;
+		}
+	}
+}

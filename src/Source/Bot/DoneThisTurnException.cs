@@ -1,0 +1,8 @@
+using System;
+
+namespace CogAI 
+{
+	public class DoneThisTurnException : Exception {
+		public DoneThisTurnException() : base() {}
+	}
+}

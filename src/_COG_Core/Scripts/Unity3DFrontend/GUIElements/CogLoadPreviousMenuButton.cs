@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class CogLoadPreviousMenuButton: CogButton
+{
+    protected override void OnSelfPressed(CogButton source)
+    {
+        base.OnSelfPressed(source);
+
+        CogWindowController.Instance.OpenPreviousMenu();
+    }
+}
