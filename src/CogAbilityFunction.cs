@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using CogNetwork;
+using CoreDataService = CogNetwork.CoreDataService;
 
 public class CogAbilityFunction : CogSortableMonoBehaviour {
 	[HideInInspector]
@@ -209,9 +210,9 @@ public class CogAbilityFunction : CogSortableMonoBehaviour {
 	            Debug.LogWarning("affectedType is AbilityDefault. No Default has been set for ability " + cardId);
 	        }
 	    }
-	    if (affectedUnitType == CogAbility.AbilityFunctionAffectedUnitType.Default) {
+	    if (affectedUnitType == CogAbility.AbilityFunctionAffectedUnitType.AbilityDefault) {
 	        affectedUnitType = ParentAbility.affectedUnitType;
-	        if (affectedUnitType == CogAbility.AbilityFunctionAffectedUnitType.Default) {
+	        if (affectedUnitType == CogAbility.AbilityFunctionAffectedUnitType.AbilityDefault) {
 	            Debug.LogWarning("affectedUnitType is AbilityDefault. No Default has been set for ability " + cardId);
 	        }
 	    }

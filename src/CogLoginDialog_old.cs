@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
-using CogServer;
-using CogServerClient;
 using CogNetwork;
 using CogNetwork.Shared;
-using CogDataNode;
 using Holoville.HOTween;
 using SmoothMoves;
 

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using CogServer;
-using CogServerClient;
 using CogNetwork;
 using CogNetwork.Shared;
 

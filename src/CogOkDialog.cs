@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using CogServer;
-using CogServerClient;
 using CogNetwork;
 
 public class CogOkDialog : CogDialog

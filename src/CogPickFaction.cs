@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using CogServer;
-using CogServerClient;
 using CogNetwork;
 using Holoville.HOTween;
 using SmoothMoves;

@@ -1,6 +1,4 @@
 using UnityEngine;
-using CogServer;
-using CogServerClient;
 using CogNetwork;
 using CogNetwork.Shared;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using CogServer;
-using CogServerClient;
+using CogNetwork;
 using CogNetwork.Shared;
 
 public class CogSavePasswordDialog : CogDialog {

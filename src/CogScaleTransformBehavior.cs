@@ -409,7 +409,7 @@ public class CogScaleTransformBehavior : CogMonoBehaviour
 		StartCoroutine(CogUtil.TweenFloat((CogUtil.SetFloatMethod)SetLocalScale, start, end, duration, delay));
 	}
 	
-	public void TweenLocalScale (Vector3 start, Vector3 end, float duration, float delay)
+	public void TweenLocalScale (Vector3 start, Vector3 end, float duration, float delay = 0f)
 	{
 		if (start.x != end.x) {
 			StartCoroutine(CogUtil.TweenFloat((CogUtil.SetFloatMethod)SetLocalScaleX, start.x, end.x, duration, delay));
@@ -437,7 +437,7 @@ public class CogScaleTransformBehavior : CogMonoBehaviour
 		TweenLocalPosition(this, start, end, duration, delay);
 	}
 	//use this method to put the coroutine on a specific scene object like SceneManager
-	public void TweenLocalPosition (MonoBehaviour tweenParent, Vector3 start, Vector3 end, float duration, float delay)
+	public void TweenLocalPosition (MonoBehaviour tweenParent, Vector3 start, Vector3 end, float duration, float delay = 0f)
 	{
 		if (gameObject.activeInHierarchy) {
 			if (start.x != end.x) {

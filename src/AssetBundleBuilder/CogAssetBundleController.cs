@@ -7,7 +7,7 @@
     public class CogAssetBundleController : CogMonoBehaviour
     {
         public static string AssetBundleWebLocation = "http://cdn.studio.example/";
-        public static string AssetBundleSecureWebLocation = "https://cdn-secure.studio.example/";
+        public static string AssetBundleSecureWebLocation { get { return Environment.GetEnvironmentVariable("COG_CDN_URL") ?? "https://cdn-secure.studio.example/"; } }
         private static CogAssetBundleController _instance;
 
         private CogAssetManifest _assetManifest;
@@ -111,7 +111,7 @@
                 }
 
                 path += "webplayer/";
-                path += assetType.GetDescription() + "/";
+                path += CogUtil.GetDescription(assetType) + "/";
                 path += "1.0/";
                 path += assetName;
 

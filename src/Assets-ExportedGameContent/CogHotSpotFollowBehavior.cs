@@ -262,7 +262,7 @@ public class CogHotSpotFollowBehavior : CogUnitBehavior
                 this._boneTransform.position.x, this._boneTransform.position.y, this._boneTransform.position.z);
         }
 
-        var layerZPosition = this.layerRelativeToUnit == CogCommonController.RelativeLayer.Rear ? -0.01f : 0.01f;
+        var layerZPosition = this.layerRelativeToUnit == CogCommonController.RelativeLayer.Back ? -0.01f : 0.01f;
         var offsetToUse = this.localOffset;
         if (!this.ApplyLocalPositionToOffset && this.scaleBehavior != null)
         {

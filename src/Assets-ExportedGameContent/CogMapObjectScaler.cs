@@ -8,7 +8,7 @@ public class CogMapObjectScaler
     private CogMapObject _mapObject;
 
     public void Scale(CogMapObject mapObject, float totalDuration, float delay, float startingXScale, float endingXScale,
-        float startingYScale, float endingYScale, bool restoreXScale, bool restoreYScale)
+        float startingYScale, float endingYScale, bool restoreXScale = false, bool restoreYScale = false)
     {
         this._mapObject = mapObject;
         StartCoroutine(CogUtil.TweenFloat(SetXScaleModifier, startingXScale, endingXScale, totalDuration, delay));

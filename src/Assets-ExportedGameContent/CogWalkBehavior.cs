@@ -21,8 +21,8 @@ public class CogWalkBehavior : CogMonoBehaviour
 
     public void aStarIsh(Vector2 start, int totalMoves)
     {
-        moveInfo = CogCombatUtil.GetTileRangeInfo((ICogTargetable)unit, start);
-        dangerousMoveInfo = CogCombatUtil.GetTileRangeInfo((ICogTargetable)unit, start, false, false);
+        moveInfo = CogCombatUtil.GetTileRangeInfo(unit, start);
+        dangerousMoveInfo = CogCombatUtil.GetTileRangeInfo(unit, start, false, false);
         if (CogGamePhaseController.Instance.InPlayback || !CogGamePhaseController.Instance.IsLocalPlayersTurn())
             return;
         foreach (Vector2 tilePos in moveInfo.closedSet)
@@ -31,7 +31,7 @@ public class CogWalkBehavior : CogMonoBehaviour
             if (IsValidMove(moveInfo, tilePos, totalMoves, out distance))
             {
                 CogMoveTileUnit moveTileUnit = FetchMovementTile(tilePos);
-                moveTileUnit.SetupTile(tilePos, (ICogTargetable)null, unit, null, distance);
+                moveTileUnit.SetupTile(tilePos, (CogAbilityTargeter)null, unit, null, distance);
             }
         }
         foreach (Vector2 tilePos in dangerousMoveInfo.closedSet)
@@ -50,7 +50,7 @@ public class CogWalkBehavior : CogMonoBehaviour
                 dangerousDestinations.Add(tilePos);
                 CogMoveTileUnit movementTileToUse = FetchMovementTile(tilePos);
                 movementTileToUse.useUnfriendlyColors = true;
-                movementTileToUse.SetupTile(tilePos, (ICogTargetable)null, unit, null, dangerousDistance);
+                movementTileToUse.SetupTile(tilePos, (CogAbilityTargeter)null, unit, null, dangerousDistance);
             }
         }
     }
@@ -58,7 +58,7 @@ public class CogWalkBehavior : CogMonoBehaviour
     public CogCombatUtil.tileRangeInfo GetBotMovementArea(Vector2 start, int totalMoves)
     {
         List<Vector2> validMoveTiles = new List<Vector2>();
-        moveInfo = CogCombatUtil.GetTileRangeInfo((ICogTargetable)unit, start);
+        moveInfo = CogCombatUtil.GetTileRangeInfo(unit, start);
 
         if (CogGamePhaseController.Instance.InPlayback)
         {
@@ -110,7 +110,7 @@ public class CogWalkBehavior : CogMonoBehaviour
     {
         if (this.unit is CogHeroController)
         {
-            return CogInteractionTile.AddTile<CogInteractionTile>("MoveTileHero", ref this.moveTiles) as CogMoveTileUnit;
+            return CogInteractionTile.AddTile("MoveTileHero", ref this.moveTiles) as CogMoveTileUnit;
         }
 
         var tile = CogInteractionTile.FetchTile<CogMoveTileUnit>(tilePos);

@@ -251,14 +251,14 @@ public class CogAbilityTargeter : CogMonoBehaviour
 
     protected void RemoveTile(CogInteractionTile tile)
     {
-        CogInteractionTile.RemoveTile(tile, ref interactionTiles);
+        CogInteractionTile.RemoveTile<CogInteractionTile>(tile, ref interactionTiles);
     }
 
     public void RemoveAllTiles()
     {
         try
         {
-            CogInteractionTile.RemoveAllTiles(ref interactionTiles);
+            CogInteractionTile.RemoveAllTiles<CogInteractionTile>(ref interactionTiles);
         }
         catch(System.Exception e)
         {

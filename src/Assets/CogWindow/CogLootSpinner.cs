@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using CogNetwork.Shared;
-using CogConstants = CogNetwork.Shared.Constants;
 using CogNetwork;
 using Holoville.HOTween;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
-using CogConstants = CogNetwork.Shared.Constants;
 using CogNetwork.Shared;
 using CogNetwork;
 using Holoville.HOTween;

@@ -473,7 +473,7 @@ public class CogWindowController : CogMonoBehaviour {
 
 		_activeModals.Clear();
 		_activeWindows.Clear();
-		AsyncOperation async = Application.LoadLevelAdditiveAsync(levelName);
+		UnityEngine.AsyncOperation async = Application.LoadLevelAdditiveAsync(levelName);
 
 		while (!async.isDone) {
 			GameObject[] loadingModals = GameObject.FindGameObjectsWithTag("Loading");

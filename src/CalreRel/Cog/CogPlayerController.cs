@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using System.Diagnostics;
-using CogConstants;
+using static CogConstants;
 using CogNetwork;
 using CogNetwork.AccountService;
 using CogNetwork.DeckService;
-using CogNetwork.ProgressionService;
 using CogNetwork.Shared;
 using CogNetwork.StoreService;
 using UnityEngine;

@@ -89,7 +89,7 @@ public class CogHeroController : CogSoldierController
 		resources[resourceType] = amount;
 	}
 	
-	public void AddResources(CogConstants.ResourceType resourceType, int amount)
+	public void AddResources(CogConstants.ResourceType resourceType, int amount = 1)
 	{
         Debug.Log("Adding " + amount + " " + resourceType.ToString() + " to hero");
 		int total = GetTotalResourceCount();

@@ -30,7 +30,7 @@ namespace CogNetwork
 
 		public string GetServer()
 		{
-			return "https://game.example/";
+			return Environment.GetEnvironmentVariable("COG_SERVER_URL") ?? "https://game.example/";
 		}
 
 		public void Send(CogMessage msg)

@@ -16,7 +16,7 @@ public class CogDetectAbilityFunction : CogAbilityFunction
 
         CogUnitController targetController = target as CogUnitController;
 
-        List<ICogTargetable> unitsInRange = CogCombatUtil.GetUnitsInRangeOfUnit(unit, range, scope).allowedUnits;
+        List<ICogTargetable> unitsInRange = CogCombatUtil.GetUnitsInRangeOfUnit(unit, range, scope, false, false).allowedUnits;
         if (unitsInRange.Contains(targetController))
         {
             // Clear all conditions with the matching key

@@ -52,7 +52,7 @@ public class CogTutorialGameListingController : CogDraggableObject {
             _avatarDisplay.SetupWithAvatarName(data.AvatarId, false);
         }
         else if(_avatarDisplay != null) {
-            _avatarDisplay.SetupWithAvatarId();
+            _avatarDisplay.SetupWithAvatarId(null);
         }
     }
 

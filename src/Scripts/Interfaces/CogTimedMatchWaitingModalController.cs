@@ -45,7 +45,7 @@ public class CogTimedMatchWaitingModalController : CogMonoBehaviour {
                 CogGameManager.Instance.CurrentPlayer = false;
                 CogWindowController.Instance.CloseWindow(gameObject);
 
-                GameObject loadingModal = CogWindowController.Instance.OpenWindow("Menus/Dialogs/LoadingDialog");
+                GameObject loadingModal = CogWindowController.Instance.OpenWindow("Menus/Dialogs/LoadingDialog", true, true);
                 CogLoadGameDialog loadGameDialog = loadingModal.AddComponent<CogLoadGameDialog>();
 
                 loadGameDialog.GameId = challenge.gameId;

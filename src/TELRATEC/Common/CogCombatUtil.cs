@@ -57,7 +57,7 @@ public class CogCombatUtil : CogMonoBehaviour {
 			blockedTiles = new List<Vector2>();
 			if (unit.CurrentMovementType == CogConstants.MovementType.Fly) {
 				blockedTiles.AddRange(FlyingUnitLocations());
-			} else if (unit.CurrentMovementType != CogConstants.MovementType.Ground) {
+			} else if (unit.CurrentMovementType != CogConstants.MovementType.Walk) {
 				// Charge and other combinations do not have restricted terrain movement
 				blockedTiles.AddRange(unit.GetOccupiedTiles());
 			} else {
@@ -623,7 +623,7 @@ public class CogCombatUtil : CogMonoBehaviour {
 
 	public static CogConstants.ResourceType GetDefaultResourceType(CogConstants.Faction faction) {
 		// Gives a default resource type for faction types whenever one is needed
-		if (faction == CogConstants.Faction.Arcania) {
+		if (faction == CogConstants.Faction.Briarwood) {
 			return CogConstants.ResourceType.Emerald;
 		} else if (faction == CogConstants.Faction.Embercult) {
 			return CogConstants.ResourceType.Amethyst;
@@ -694,7 +694,7 @@ public class CogCombatUtil : CogMonoBehaviour {
 		return effect;
 	}
 
-	public static GameObject BuildEffectOnTarget(string path, CogMonoBehaviour target, bool applyPrefabOffset) {
+	public static GameObject BuildEffectOnTarget(string path, CogMonoBehaviour target, bool applyPrefabOffset = false) {
 		GameObject effect = CogUtil.InstantiatePrefabAtLocation(path, target.scaleBehavior.GetPosition(), applyPrefabOffset);
 		CogFollowBehavior followBehavior = effect.GetComponentInChildren<CogFollowBehavior>();
 		if (followBehavior != null) {
@@ -707,7 +707,7 @@ public class CogCombatUtil : CogMonoBehaviour {
 		return effect;
 	}
 
-	public static GameObject ApplyEffect(CogUnitController target, string path, CogUnitController attacker, CogConstants.ProjectileInfo projectileInfo = null, bool matchUnitOpacity = true) {
+	public static GameObject ApplyEffect(CogUnitController target, string path, CogUnitController attacker = null, CogConstants.ProjectileInfo projectileInfo = null, bool matchUnitOpacity = true) {
 		GameObject prefab = (GameObject) CogAssetController.LoadResource(path);
 		if (prefab == null) {
 			return null;

@@ -1,6 +1,4 @@
 using UnityEngine;
-using CogConstants;
-using CogUtilities;
 
 public class CogTotemController : CogUnitController {
 

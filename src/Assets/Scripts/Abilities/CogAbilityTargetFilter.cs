@@ -807,7 +807,7 @@ public class CogAbilityTargetFilter : CogMonoBehaviour
                             newTile = source.GetTile() + new Vector2(count, 0f);
                         }
                     }
-                    else if (attackDirection == CogConstants.AttackDirection.Up)
+                    else if (attackDirection == CogConstants.AttackDirection.Above)
                     {
                         newTile = source.GetTile() + new Vector2(0f, count);
                     }

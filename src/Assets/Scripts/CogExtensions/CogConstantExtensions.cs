@@ -1,5 +1,5 @@
 using UnityEngine;
-using CogConstants;
+using static CogConstants;
 
 namespace CogExtensions
 {

@@ -3,7 +3,10 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using CogNetwork;
-using CogConstants;
+using CoreDataService = CogNetwork.CoreDataService;
+using DeckService = CogNetwork.DeckService;
+using InventoryService = CogNetwork.InventoryService;
+using static CogConstants;
 using CogExtensions;
 
 public class CogInventoryManager

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using CogNetwork;
+using CoreDataService = CogNetwork.CoreDataService;
 using CogNetwork.InventoryService;
 
 /// <summary>

@@ -13,7 +13,7 @@ public class CogPlayerCondition: CogCondition
 
 	protected override void OnAssaultPhaseStarted(Dictionary<string,object> notificationData)
 	{
-		if (ageOnPhase == Phase.Resources)
+		if (ageOnPhase == Phase.Assault)
 		{
 			StartEffects();
 			base.OnAssaultPhaseStarted(notificationData);

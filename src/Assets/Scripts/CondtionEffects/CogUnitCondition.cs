@@ -8,7 +8,7 @@ public class CogUnitCondition : CogCondition
 
 	protected override void OnAssaultPhaseStarted(Dictionary<string,object> notificationData)
 	{
-		if (ageOnPhase == Phase.Resources)
+		if (ageOnPhase == Phase.Assault)
 		{
 			StartEffects();
 			base.OnAssaultPhaseStarted(notificationData);
@@ -47,7 +47,7 @@ public class CogUnitCondition : CogCondition
 			List<ICogTargetable> effectedUnits = new List<ICogTargetable>();
 			effectedUnits.Add((ICogTargetable)unit);
 			List<ICogTargetable> targets = abilityFunction.RunFiltersOnTargets(effectedUnits);
-			abilityFunction.doFunctionOnAffectedUnits(targets);
+			abilityFunction.doFunctionOnAffectedUnits(targets, null);
 		}
 	}
 	

@@ -197,7 +197,7 @@ public class CogCombatPlayerController : CogMonoBehaviour
 		return null;
 	}
 
-	public List<Vector2> GetOccupiedTiles(List<ICogTargetable> ignoreUnits)
+	public List<Vector2> GetOccupiedTiles(List<ICogTargetable> ignoreUnits = null)
 	{
 		List<Vector2> tiles = new List<Vector2>();
 

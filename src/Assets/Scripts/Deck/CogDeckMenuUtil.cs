@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System;
-using CogNetwork.EventService;
 
 public class CogDeckMenuUtil : CogMonoBehaviour
 {
@@ -108,7 +107,7 @@ public class CogDeckMenuUtil : CogMonoBehaviour
         if (!forceNew)
         {
             //Try to add to existing stack.
-            List<CogDraggableCard> currents = dragArea.GetObjectsForGroup(CogDragArea.DEFAULT_GROUP);
+            List<CogDraggableObject> currents = dragArea.GetObjectsForGroup(CogDragArea.DEFAULT_GROUP);
             foreach (CogDeckBuilderDetailsCard card in currents)
             {
                 addedToStack = card.AddToStack(instance, separateInDeck);

@@ -717,8 +717,8 @@ public class CogMapController : CogGridController
 
         try
         {
-            CogInteractionTile.RemoveAllTiles(ref showingTiles);
-            CogInteractionTile.RemoveAllTiles(ref showingHeroTiles);
+            CogInteractionTile.RemoveAllTiles<CogInteractionTile>(ref showingTiles);
+            CogInteractionTile.RemoveAllTiles<CogInteractionTile>(ref showingHeroTiles);
             showingTiles.Clear();
             showingHeroTiles.Clear();
 

@@ -22,10 +22,10 @@ public class CogLobbyChatNetworkController : CogMonoBehaviour
 	/// <summary>
 	/// The port number for the remote device.
 	/// </summary>
-	private const int PORT_NUM = 5000; 
+	private static int PORT_NUM { get { return int.Parse(Environment.GetEnvironmentVariable("COG_CHAT_PORT") ?? "5000"); } }
 	
 	private const string HOST_NAME_DEV = "dev.chatserver.example";
-	private const string HOST_NAME_PROD = "prod.chatserver.example";
+	private static string HOST_NAME_PROD { get { return Environment.GetEnvironmentVariable("COG_CHAT_HOST") ?? "prod.chatserver.example"; } }
 	private const string HOST_NAME_TEST = "test.chatserver.example";
 	
 	/// <summary>

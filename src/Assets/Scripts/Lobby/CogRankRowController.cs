@@ -109,7 +109,7 @@ public class CogRankRowController : CogMonoBehaviour
 		{
 			factionSprite = "faction_icon_sm_stone";
 		}
-		else if(faction == CogConstants.Faction.Briarcrest)
+		else if(faction == CogConstants.Faction.Briarwood)
 		{
 			factionSprite = "faction_icon_sm_briar";
 		}

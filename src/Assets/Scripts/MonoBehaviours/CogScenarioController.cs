@@ -182,7 +182,7 @@ public class CogScenarioController : CogMonoBehaviour
             }
         }
         
-        CogGameManager.Instance.CurrentGameType = (_botGame ? CogConstants.GameType.Normal_Bot : CogConstants.GameType.Scenario);
+        CogGameManager.Instance.CurrentGameType = (_botGame ? CogConstants.GameType.Bot : CogConstants.GameType.Tutorial);
 
         CogGameManager.Instance.ScenarioToLoad = _scenario;
         _scenario = null;

@@ -76,7 +76,7 @@ public class CogAbilityData : CogData
     {
         try
         {
-            string editorDescription = Localization.GetLocalizedString(DescriptionLocalizationFilePath, CardID, CogData.Revision);
+            string editorDescription = Localization.GetLocalizedString(DescriptionLocalizationFilePath, CardID, Revision);
             if (editorDescription != null && editorDescription != "unknown")
             {
                 EditorDescription = editorDescription;

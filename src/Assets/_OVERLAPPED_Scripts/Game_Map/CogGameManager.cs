@@ -46,12 +46,12 @@ public class CogGameManager {
     protected long? hero_P1 = null;
     public List<CogCardInstance> LocalPlayerDeck = new List<CogCardInstance>();
 
-    protected CogConstants.Faction faction_P1 = CogConstants.Faction.none;    
+    protected CogConstants.Faction faction_P1 = CogConstants.Faction.None;    
     
     protected long? hero_P2 = null;
     public List<CogCardInstance> BotPlayerDeck = new List<CogCardInstance>();
 
-    protected CogConstants.Faction faction_P2 = CogConstants.Faction.none;
+    protected CogConstants.Faction faction_P2 = CogConstants.Faction.None;
 
     #region Singleton implementation    
     private static object lockObject = new object();

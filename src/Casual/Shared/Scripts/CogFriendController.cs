@@ -129,7 +129,7 @@ public class CogFriendController : CogMonoBehaviour {
 			if (faction == CogConstants.Faction.None || faction == CogConstants.Faction.Stonehold) {
 				factionIcon = "faction_icon_sm_stone";
 			}
-			else if (faction == CogConstants.Faction.Briar) {
+			else if (faction == CogConstants.Faction.Briarwood) {
 				factionIcon = "faction_icon_sm_briar";
 			}
 			else {

@@ -282,7 +282,7 @@ public class CogFriendsListController : CogListController {
 			_challengeTypeModal = null;
 		}
 		
-		GameObject heroSelection = CogWindowController.Instance.OpenWindow("Menus/DeckSelection/DeckSelection");
+		GameObject heroSelection = CogWindowController.Instance.OpenWindow("Menus/DeckSelection/DeckSelection", false, false);
 		CogHeroSelectionController heroSelectionController = heroSelection.GetComponent<CogHeroSelectionController>();
 		heroSelectionController.FromCurrentGamesMenu = FromCurrentGamesMenu;
 		heroSelectionController.SetDeckSelectionType(challengeType, null);

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Cog;
 using CogNetwork;
 using CogNetwork.CoreDataService;
 
@@ -1255,7 +1254,7 @@ public class CogCombatController : CogMonoBehaviour
     /// </summary>
     /// <param name="unit"></param>
     /// <returns></returns>
-    public bool RemoveEnhancement(CogUnitController unit, CogCombatPlayerController requiredPlayer, bool negativesOnly = false)
+    public bool RemoveEnhancement(CogUnitController unit, CogCombatPlayerController requiredPlayer = null, bool negativesOnly = false)
     {
         CogAbility targetAbility = null;
         foreach (GameObject ability in unit.CurrentAbilities)
@@ -1390,7 +1389,7 @@ public class CogCombatController : CogMonoBehaviour
                         NewTarget = attackInfo.Defender.GetTile() + new Vector2(i, 0f);
                     }
                 }
-                else if (direction == CogConstants.AttackDirection.FLank_Up)
+                else if (direction == CogConstants.AttackDirection.Above)
                 {
                     NewTarget = attackInfo.Defender.GetTile() + new Vector2(0f, i);
                 }

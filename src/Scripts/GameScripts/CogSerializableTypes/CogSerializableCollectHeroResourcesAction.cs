@@ -44,10 +44,10 @@ public class CogSerializableCollectHeroResourcesAction : CogSerializableAction
 				hero.AddResources(CogConstants.ResourceType.Amethyst, _amethystAmount);
 			}
 			if(_emeraldAmount > 0) {
-				hero.AddResources(CogConstants.ResourceType.Amethyst, _emeraldAmount);
+				hero.AddResources(CogConstants.ResourceType.Emerald, _emeraldAmount);
 			}
 			if(_goldAmount > 0) {
-				hero.AddResources(CogConstants.ResourceType.Amethyst, _goldAmount);
+				hero.AddResources(CogConstants.ResourceType.Gold, _goldAmount);
 			}
 		}
 	}

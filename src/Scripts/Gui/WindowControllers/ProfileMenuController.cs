@@ -1,4 +1,3 @@
-using CogNetwork.Monetization;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using CogNetwork.Monetization;
 using System.Collections.Generic;
 
 public class CogSettingsMenu : CogMonoBehaviour

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using CogNetwork;
+using CoreDataService = CogNetwork.CoreDataService;
 
 public class CogDataManager
 {

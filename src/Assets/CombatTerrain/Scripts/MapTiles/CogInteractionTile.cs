@@ -97,7 +97,7 @@ public class CogInteractionTile : CogMapTile
         transform.rotation = Quaternion.AngleAxis(CogMapController.Instance.GetTangentAngleForEntry(GetAdjustedPosition()), Vector3.right);
     }
 
-    public virtual void SetupTile(Vector2 position, CogAbilityTargeter newTargeter, CogUnitController newSource, ICogTargetable newTarget, int newDistance)
+    public virtual void SetupTile(Vector2 position, CogAbilityTargeter newTargeter, CogUnitController newSource, ICogTargetable newTarget = null, int newDistance = 0)
     {
         InitializeTile(position);
         SetActive(true);

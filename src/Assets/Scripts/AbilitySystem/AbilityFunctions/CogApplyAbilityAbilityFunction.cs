@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using CogNetwork;
+using CoreDataService = CogNetwork.CoreDataService;
 
 public class CogApplyAbilityAbilityFunction : CogAbilityFunction {
 	public string AbilityID;

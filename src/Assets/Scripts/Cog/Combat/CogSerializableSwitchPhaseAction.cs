@@ -58,9 +58,6 @@ public class CogSerializableSwitchPhaseAction : CogSerializableAction
             case CogGamePhaseController.Phase.HeroResources:
                 CogNotificationController.Instance.SendNotification("cogHeroResourcesPhaseStarted");
                 break;
-            case CogGamePhaseController.Phase.Start:
-            case CogGamePhaseController.Phase.End:
-            case CogGamePhaseController.Phase.Mulligan:
             default:
                 break;
 

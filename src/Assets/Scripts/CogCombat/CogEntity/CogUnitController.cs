@@ -12,6 +12,7 @@ public class CogUnitController : CogSortableMonoBehaviour,
 	ICogUnitConditionAffectable,
 	ICogMapOccupiable,
 	ICogControllable,
+	ICogDefendable,
 	IPoolableController,
 	IComparable<ICogTargetable>
 {

@@ -25,7 +25,7 @@
 
             _parentTransform = _unit.transform;
 
-            Transform t = _unit.GetBoneTransform(anchor.GetDescription());
+            Transform t = _unit.GetBoneTransform(CogUtil.GetDescription(anchor));
             if (t != null) {
                 _boneTransform = t;
             }
@@ -42,7 +42,7 @@
 
             _parentTransform = boneAnimation.transform;
 
-            Transform t = boneAnimation.GetBoneTransform(anchor.GetDescription());
+            Transform t = boneAnimation.GetBoneTransform(CogUtil.GetDescription(anchor));
             if (t != null) {
                 _boneTransform = t;
             }

@@ -870,7 +870,7 @@ public class CogSoldierController : CogUnitController
 			string animation = string.Empty;
 			string specialTypeName = string.Empty;
 			
-			if (UnitData.SpecialAnimationType != CogConstants.UnitSpecialType.None)
+			if (UnitData.SpecialAnimationType != CogConstants.SpecialAnimationType.None)
 			{
 				specialTypeName += UnitData.SpecialAnimationType.ToString().ToLower() + " ";
 			}

@@ -125,7 +125,7 @@ public class CogBuffMultipleAbilityFunction : CogBuffAbilityFunction {
     }
 
     protected void RefreshBuffs(){
-        if(applyCountOf != CogAbility.Targetables.Self){
+        if(applyCountOf != CogAbility.Targetables.None){
             int numberToApply = 0;
             if(applyCountOf == CogAbility.Targetables.Mines){
                 numberToApply = CogUtil.GetCountOfTargetable(applyCountOf, applyCountOfOwner, AbilitySource.ControllingPlayer, true);
@@ -192,7 +192,7 @@ public class CogBuffMultipleAbilityFunction : CogBuffAbilityFunction {
         }
         
         _storedUnit = (CogUnitController)target;
-        if(applyCountOf != CogAbility.Targetables.Self){
+        if(applyCountOf != CogAbility.Targetables.None){
             RefreshBuffs();
         }else{
             ApplyBuffs(numberOfTimesToApplyBuff);

@@ -167,7 +167,7 @@ public class CogFulfillmentPack
         return netAttributes;
     }
 
-    public int CurrencyAmount(ECurrencyType currencyType, bool inPack)
+    public int CurrencyAmount(CogNetwork.ECurrencyType currencyType, bool inPack)
     {
         int amount = 0;
 

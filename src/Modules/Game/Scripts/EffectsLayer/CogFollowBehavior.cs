@@ -113,7 +113,7 @@ public class CogFollowBehavior : CogMonoBehaviour
             }
         }
 
-        float adjustZ = (layerRelativeToUnit == CogCommonController.RelativeLayer.Above) ? -1f : 1f;
+        float adjustZ = (layerRelativeToUnit == CogCommonController.RelativeLayer.Front) ? -1f : 1f;
         if (flatten)
         {
             adjustZ *= 10f;

@@ -100,7 +100,7 @@ namespace CogScenario
 			ability = base.gameObject.AddComponent<CogPassiveAbility>();
 			CogTutorialAbilityFunction function = obj.function as CogTutorialAbilityFunction;
 			function.SetAbilityParent(ability);
-			function.SetupAbilityFunction();
+			function.SetupAbilityFunction(null);
 		}
 		
 		void TutorialComplete()

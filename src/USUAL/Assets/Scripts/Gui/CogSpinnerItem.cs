@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 
 using CogNetwork.Shared;
-using CogNetwork.CardService;
 
 public class CogSpinnerItem : CogMonoBehaviour, IComparable<CogSpinnerItem>
 {

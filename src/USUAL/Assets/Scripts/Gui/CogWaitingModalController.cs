@@ -7,7 +7,6 @@ using UnityEngine;
 using CogNetwork;
 using CogNetwork.Shared;
 using CogNetwork.GameService;
-using CogNetwork.Core;
 using Pathfinding.Serialization.JsonFx;
 
 public class CogWaitingModalController : CogMonoBehaviour
@@ -270,8 +269,8 @@ public class CogWaitingModalController : CogMonoBehaviour
             {
                 if(g.gameId != CogGameManager.Instance.GameId 
                     && g.currentTurn 
-                    && g.status == (int)GameStatus.Playing
-                    && g.gameType.id != (int)GameType.Tutorial)
+                    && g.status == (int)EGameStatus.OPEN
+                    && g.gameType.id != (int)CogConstants.GameType.Tutorial)
                 {
                     this._availableGames.Add(g);
                     if(this._nextGame == null || (this._nextGame != null && g.dateModified < this._nextGame.dateModified))

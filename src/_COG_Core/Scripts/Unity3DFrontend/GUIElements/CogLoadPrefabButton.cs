@@ -19,7 +19,7 @@ public class CogLoadPrefabButton: CogButton
             return;
         }
 
-        if (targetWindow != CogWindowController.Menus.Invalid)
+        if (targetWindow != CogWindowController.Menus.None)
         {
             if (subPageToLoad != 0)
             {

@@ -57,7 +57,7 @@ public class CogPurchaseButton: CogButton
         }
     }
 
-    public void SetProduct(CogProduct newProduct, CogStoreController.SuccessfulPurchaseDelegate newDelegate)
+    public void SetProduct(CogProduct newProduct, CogStoreController.SuccessfulPurchaseDelegate newDelegate = null)
     {
         gameObject.SetActive(newProduct != null);
         myProduct = newProduct;

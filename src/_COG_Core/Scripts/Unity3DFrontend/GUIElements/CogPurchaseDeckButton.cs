@@ -79,7 +79,7 @@ public class CogPurchaseDeckButton: CogPurchaseButton
         if (CogChecklistController.Instance.IsCardOwned(_heroData.id))
         {
             currentBuyEditMode = BuyEditModes.Edit;
-            SetCostDisplay(string.Empty, ECurrencyType.NONE);
+            SetCostDisplay(string.Empty, ECurrencyType.None);
             if(costLabel != null)
             {
                 costLabel.SetText(_editTextKey, LocalizationSettings.LanguageFiles.Menus);

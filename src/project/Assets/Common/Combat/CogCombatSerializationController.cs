@@ -198,7 +198,7 @@ public class CogCombatSerializationController : CogMonoBehaviour {
 				encodedActions.Add(CogUtil.Encode(action));
 			}
 
-			CogNetwork.GameService.SubmitUpdateRequest request = new GameService.SubmitUpdateRequest();
+			CogNetwork.GameService.SubmitUpdateRequest request = new CogNetwork.GameService.SubmitUpdateRequest();
 			request.gameId = CogGameManager.Instance.GameId;
 			request.lastActivity = encodedActions;
 
@@ -836,7 +836,7 @@ public class CogCombatSerializationController : CogMonoBehaviour {
 
 				unitsToFetch[serializedUnit.UnitID] = serializedUnit.Revision;
 
-				CogDataUtil.AddRequiredContentIdsFromConditions(serializedUnit, cardsToFetch);
+				CogDataUtil.AddRequiredContentIdsFromConditions(serializedUnit, cardsToFetch, null, false);
 			}
 		}
 

@@ -619,7 +619,7 @@ public class CogCurrentGamesMenuController : CogMonoBehaviour
 		CogButton actionButton = ( callToActionPref.transform.FindChild( "ActionButton" ) ).GetComponent<CogButton>() as CogButton;
 		if( actionNotification != null )
 		{
-			actionButton.notificationName = actionNotification;
+			actionButton.messageName = actionNotification;
 		}
 		if( header != null )
 			headerLabel.SetPreParsedText(header);

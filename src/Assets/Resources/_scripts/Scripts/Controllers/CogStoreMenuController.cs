@@ -395,7 +395,7 @@ public class CogStoreMenuController : CogDeckManagementController
 		if(_productDetailsDescriptionPrefab != null)
 		{
 			wasChanged = true;
-			CogUtil.FadeAndDestroy(_productDetailsDescriptionPrefab.GetComponent<CogMonoBehaviour>());
+			CogUtil.FadeAndDestroy(_productDetailsDescriptionPrefab.GetComponent<CogMonoBehaviour>(), 0.2f);
 			_productDetailsDescriptionPrefab = null;
 		}
 		
@@ -817,7 +817,7 @@ public class CogStoreMenuController : CogDeckManagementController
 		dragArea.AddEntry(avatar, CogDragArea.DEFAULT_GROUP);
 		var dragEntry = avatar.GetComponent<CogAvatarDragEntry>();
 		dragEntry.Setup(name, data);
-		dragArea.Sort(animated: false);
+		dragArea.Sort();
 	}
 	
 	private void OnGoldFilterPressed(CogButton source)

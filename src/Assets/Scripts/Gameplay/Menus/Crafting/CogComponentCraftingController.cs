@@ -1,6 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using CogNetwork;
+using CardCraftingService = CogNetwork.CardCraftingService;
+using CoreDataService = CogNetwork.CoreDataService;
 using UnityEngine;
 using System;
 

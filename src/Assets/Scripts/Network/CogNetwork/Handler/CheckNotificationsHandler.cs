@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace CogNetwork
 {
-public class CheckNotificationsHandler : CogHandler
+public class CheckNotificationsResponseHandler : CogHandler
 {
 	public override bool Process (CogMessage msg, HTTP.Response response)
 	{

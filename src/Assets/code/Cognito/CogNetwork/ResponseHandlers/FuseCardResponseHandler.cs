@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using PrivetorNetwork.Client;
 using System;
-using JsonFx.Json;
 using CogNetwork.CardCraftingService;
 
 namespace CogNetwork

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using PrivetorNetwork.Client;
-using JsonFx.Json;
 using CogNetwork.StoreService;
 
 namespace CogNetwork

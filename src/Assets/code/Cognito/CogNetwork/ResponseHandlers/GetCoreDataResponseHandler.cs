@@ -1,5 +1,4 @@
 using UnityEngine;
-using PrivetorNetwork.Client;
 using CogNetwork.CoreDataService;
 
 namespace CogNetwork

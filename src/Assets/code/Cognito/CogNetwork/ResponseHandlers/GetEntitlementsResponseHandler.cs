@@ -1,7 +1,5 @@
 using UnityEngine;
-using PrivetorNetwork.Client;
 using System;
-using JsonFx.Json;
 using System.Collections.Generic;
 using CogNetwork.StoreService;
 using CogNetwork.Shared;

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using PrivetorNetwork.Client;
-using JsonFx.Json;
 using CogNetwork.GameService;
 
 namespace CogNetwork

@@ -1,7 +1,4 @@
 using UnityEngine;
-using PrivetorNetwork.Client;
-using JsonFx.Json;
-using CogNetwork.GetHeroDeck;
 
 namespace CogNetwork
 {

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using PrivetorNetwork.Client;
-using JsonFx.Json;
 using CogNetwork.AccountService;
 using System;
 

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using CogNetwork.Shared;
-using PrivetorNetwork.Client;
-using JsonFx.Json;
 using System;
 
 namespace CogNetwork

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using MireNo;
 
 public class CogMineController : CogUnitController
 {
@@ -493,7 +492,7 @@ public class CogMineController : CogUnitController
 	public string AvatarName() {
 		if(_controllingPlayer != null) {
 			string progressString = (_upgraded ? 4 : _progress + 1).ToString();
-			string ownerString = _controllingPlayer.Faction.GetDescription().ToLower();
+			string ownerString = CogUtil.GetDescription(_controllingPlayer.Faction).ToLower();
 			string alt = CogCombatController.Instance.ShouldPlayerUseAltVisuals(_controllingPlayer) ? "_alt" : "";
 			return "mine_phase" + progressString + "_" + ownerString + alt;
 		}

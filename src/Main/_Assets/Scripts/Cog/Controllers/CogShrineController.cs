@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using MireNo;
 
 public class CogShrineController : CogTotemController
 {

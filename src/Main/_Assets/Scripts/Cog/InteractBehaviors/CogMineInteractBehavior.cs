@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using MireNo;
 
 public class CogMineInteractBehavior : CogInteractBehavior
 {

@@ -121,7 +121,7 @@ public class CogSpawnTile : CogMapTile
 	private void EnemyOnSpawnDebuff(CogUnitController unit)
 	{
 		if(!unit.HasCondition("SpawnDebuff")) {
-			CogCombatController.Instance.ApplyConditionToUnit("SpawnDebuff", unit);
+			CogCombatController.Instance.ApplyConditionToUnit("SpawnDebuff", unit, 1, false);
 		}
 	}
 	
@@ -136,7 +136,7 @@ public class CogSpawnTile : CogMapTile
 			return;
 		}
 		//  check if there is a unit on the spawn point
-		List<ICogTargetable> targets = CogCombatUtil.GetUnitsInRange(currentTile, 0);
+		List<ICogTargetable> targets = CogCombatUtil.GetUnitsInRange(currentTile, 0, true, false);
 		if(targets.Count > 0)
 		{
 			return;

@@ -105,17 +105,17 @@ public class CogBuffAbilityFunction : CogAbilityFunction {
             return false;
         }
 
-        CogUnitCondition condition = conditionGO.GetComponent<CogUnitCondition>();
+        CogUnitCondition newCondition = conditionGO.GetComponent<CogUnitCondition>();
         if(_targetUnit != null && removeBuffOnAbilityRemoval) {
             if(_buffs == null) {
                 _buffs = new Dictionary<CogUnitController, List<CogUnitCondition>>();
             }
             if(!_buffs.ContainsKey(_targetUnit)) {
                 List<CogUnitCondition> buffPair = new List<CogUnitCondition>();
-                buffPair.Add(condition);
+                buffPair.Add(newCondition);
                 _buffs.Add(_targetUnit, buffPair);
             } else {
-                _buffs[_targetUnit].Add(condition);
+                _buffs[_targetUnit].Add(newCondition);
             }
         }
 
@@ -123,7 +123,7 @@ public class CogBuffAbilityFunction : CogAbilityFunction {
         Dictionary<string, object> notification = new Dictionary<string, object>();
         notification["unit"] = target;
         notification["parentAbility"] = _parentAbility;
-        notification["condition"] = condition;
+        notification["condition"] = newCondition;
         CogNotificationController.Instance.SendNotification("cogUnitConditionApplied", notification);
         
         if(DispatchNotificationOnComplete != null){

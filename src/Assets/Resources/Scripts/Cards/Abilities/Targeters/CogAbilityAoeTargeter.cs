@@ -57,13 +57,13 @@ public class CogAbilityAoeTargeter : CogAbilityTargeter
         {
             if (rangeTiles.ContainsKey(pos))
             {
-                ((CogTargeterTile)rangeTiles[pos]).myColorName = useFriendlyVisuals ? CogInteractionTile.tileColor.Aqua : CogInteractionTile.tileColor.Red;
+                ((CogTargeterTile)rangeTiles[pos]).myColorName = useFriendlyVisuals ? CogInteractionTile.tileColor.FriendlySelected : CogInteractionTile.tileColor.UnfriendlySelected;
             }
             else if (!aoeTiles.ContainsKey(pos))
             {
                 CogInteractionTile tile = FetchTile<CogInteractionTile>(pos);
                 tile.SetupTile(pos, this, sourceUnit);
-                tile.myColorName = useFriendlyVisuals ? CogInteractionTile.tileColor.Aqua : CogInteractionTile.tileColor.Red;
+                tile.myColorName = useFriendlyVisuals ? CogInteractionTile.tileColor.FriendlySelected : CogInteractionTile.tileColor.UnfriendlySelected;
 
                 aoeTiles.Add(pos, tile);
             }
@@ -109,17 +109,17 @@ public class CogAbilityAoeTargeter : CogAbilityTargeter
         {
             if (rangeTiles.ContainsKey(pos))
             {
-                ((CogTargeterTile)rangeTiles[pos]).myColorName = useFriendlyVisuals? CogInteractionTile.tileColor.PaleAqua : CogInteractionTile.tileColor.PaleRed; 
+                ((CogTargeterTile)rangeTiles[pos]).myColorName = useFriendlyVisuals? CogInteractionTile.tileColor.Friendly : CogInteractionTile.tileColor.Unfriendly; 
             }
             else if (aoeTiles.ContainsKey(pos))
             {
-                aoeTiles[pos].myColorName = useFriendlyVisuals? CogInteractionTile.tileColor.PaleAqua : CogInteractionTile.tileColor.PaleRed;
+                aoeTiles[pos].myColorName = useFriendlyVisuals? CogInteractionTile.tileColor.Friendly : CogInteractionTile.tileColor.Unfriendly;
             }
             else if (!unitTiles.ContainsKey(pos))
             {
                 CogInteractionTile tile = FetchTile<CogInteractionTile>(pos);
                 tile.SetupTile(pos, this, sourceUnit);
-                tile.myColorName = useFriendlyVisuals? CogInteractionTile.tileColor.PaleAqua : CogInteractionTile.tileColor.PaleRed;
+                tile.myColorName = useFriendlyVisuals? CogInteractionTile.tileColor.Friendly : CogInteractionTile.tileColor.Unfriendly;
 
                 unitTiles.Add(pos, tile);
             }

@@ -219,11 +219,11 @@ public class CogMainMenuController : CogMonoBehaviour {
 		
 		if(notificationData["games"] != null && ((List<CogNetwork.GameService.Game>)notificationData["games"]).Count > 0) {
 			foreach(var gameData in (List<CogNetwork.GameService.Game>)notificationData["games"]) {
-				if (gameData.gameType.id == (int)CogGameManager.GameType.Custom){
+				if (gameData.gameType.id == (int)CogConstants.GameType.Test){
 					continue;
 				}
 				
-				if (gameData.currentTurn || gameData.status == (int)CogGameManager.GameStatus.WaitingForPlayers){
+				if (gameData.currentTurn || gameData.status == (int)CogNetwork.EGameStatus.PENDING_CLOSED){
 					_trackedMatches.Add(gameData.gameId);
 					count ++;
 				}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Anything that can be attacked.
+/// </summary>
+public interface ICogDefendable
+{
+	int Defend(CogAttackInfo attackInfo);
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Anything a unit condition can be put on.
+/// </summary>
+public interface ICogUnitConditionAffectable
+{
+	void RemoveUnitCondition(CogUnitCondition unitCondition);
+}
