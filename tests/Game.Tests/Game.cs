@@ -1,8 +1,11 @@
-// Test helper: runs the game in-process as the start does, on a fresh engine and a fresh player.
+// Test helper: runs the game in-process as the start does, on a fresh engine and a fresh player, with the
+// server stand-in started once for all tests on free loopback ports.
 using System;
 using System.IO;
 using System.Reflection;
-using UnityEngine;
+using CogNetwork;
+using CogNetwork.Shared;
+using Server = GameServerStandIn.Server;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -12,11 +15,30 @@ namespace Game.Tests
 {
 	public static class Game
 	{
+		public const string Password = "secret1";
+		static Server _server;
+
+		public static Server Server
+		{
+			get
+			{
+				if (_server == null)
+				{
+					_server = Server.Start();
+					Environment.SetEnvironmentVariable("COG_SERVER_URL", _server.Url);
+					Environment.SetEnvironmentVariable("COG_CHAT_HOST", "127.0.0.1");
+					Environment.SetEnvironmentVariable("COG_CHAT_PORT", _server.ChatPort.ToString());
+					Environment.SetEnvironmentVariable("COG_CDN_URL", _server.Url + "cdn/");
+				}
+				return _server;
+			}
+		}
+
 		/// <summary>A new player: no saved prefs, the game's lazy singletons dropped, the engine reset, then the first level.</summary>
 		public static void Start(string level = "Menu")
 		{
-			string data = Path.Combine(Path.GetTempPath(), "cog-tests-" + Guid.NewGuid().ToString("N"));
-			Environment.SetEnvironmentVariable("COG_DATA_DIR", data);
+			Server.ToString();
+			Environment.SetEnvironmentVariable("COG_DATA_DIR", Path.Combine(Path.GetTempPath(), "cog-tests-" + Guid.NewGuid().ToString("N")));
 			foreach (Type type in typeof(CogMonoBehaviour).Assembly.GetTypes())
 			{
 				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
@@ -29,6 +51,29 @@ namespace Game.Tests
 			}
 			Player.Reset();
 			Player.LoadLevel(level);
+			Player.Frame();
+		}
+
+		/// <summary>A unique account name for a test.</summary>
+		public static string NewName(string prefix = "p")
+		{
+			return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+		}
+
+		/// <summary>Creates an account through the game's CreateUserRequest, then logs in through CogSession, as the dialogs do.</summary>
+		public static string SignUpAndLogIn(string name = null)
+		{
+			name = name ?? NewName();
+			CreateUserRequest create = new CreateUserRequest();
+			create.name = name;
+			create.password = Password;
+			create.email = name + "@example.com";
+			create.version = "1.0.10";
+			CogNetworkController.Instance.Send(create);
+			Until(() => { lock (Server.State) return Server.State.FindUser(name) != null; }, "account " + name);
+			CogSession.Instance.RequestLogin(name, Password, true);
+			Until(CogSession.IsLoggedIn, "login of " + name);
+			return name;
 		}
 
 		public static void Run(float seconds)

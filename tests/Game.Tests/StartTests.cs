@@ -18,5 +18,13 @@ namespace Game.Tests
 			Assert.NotNull(CogStartupController.Instance);
 			Assert.NotNull(CogLobbyChatNetworkController.Instance);
 		}
+
+		[Fact]
+		public void AnAccountCreatedThroughTheGameLogsIn()
+		{
+			Game.Start();
+			string name = Game.SignUpAndLogIn();
+			Assert.Equal(name, CogSession.GetUsername());
+		}
 	}
 }
