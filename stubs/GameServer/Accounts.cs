@@ -105,7 +105,7 @@ namespace GameServerStandIn
 		Reply AddFriend(Call c)
 		{
 			Account friend = c.NL("friendUserId") is long id ? State.User(id) : State.FindUser(c.S("friendKey") ?? "");
-			if (friend == null) return Fail(404, "No player has that name");
+			if (friend == null) return Fail(400, "No player has that name");
 			if (friend == c.User) return Fail(400, "You cannot befriend yourself");
 			if (FriendshipWith(c.User.Id, friend.Id) != null) return Fail(409, "Already friends or invited");
 			State.Friendships.Add(new Friendship { SourceId = c.User.Id, TargetId = friend.Id });
@@ -119,7 +119,7 @@ namespace GameServerStandIn
 		{
 			long other = c.L("friendUserId"), action = c.L("action");
 			Friendship f = FriendshipWith(c.User.Id, other);
-			if (f == null) return Fail(404, "No such friend");
+			if (f == null) return Fail(400, "No such friend");
 			if (action == 1 || action == 2)
 			{
 				if (f.TargetId != c.User.Id || f.Acknowledged != null) return Fail(400, "No invitation to answer");
@@ -189,8 +189,8 @@ namespace GameServerStandIn
 		[Path("ams/get-values")]
 		Reply GetValues(Call c)
 		{
-			IEnumerable<string> keys = c.Ss("keys").Where(c.User.Values.ContainsKey);
-			return Ok(new { keyValues = keys.Distinct().ToDictionary(k => k, k => c.User.Values[k]) });
+			// every key asked for; an unset one answers null
+			return Ok(new { keyValues = c.Ss("keys").Distinct().ToDictionary(k => k, k => c.User.Values.GetValueOrDefault(k)) });
 		}
 
 		[Path("ams/set-values")]

@@ -159,14 +159,21 @@ namespace GameServerStandIn
 				{
 					long? id = Call.Long(key?["contentId"]);
 					string name = key?["name"]?.ToString();
-					found.AddRange(State.Content.Items.Where(i => id != null ? i.Id == id : i.Name == name));
+					found.AddRange(State.Content.Items.Where(i => (id != null ? i.Id == id : i.Name == name) && Revision(i, key)));
 				}
 			}
 			if (c["typesAndRevisions"] is JsonArray types)
 			{
-				foreach (JsonNode type in types) found.AddRange(State.Content.Items.Where(i => i.Is(Call.Long(type?["contentTypeId"]) ?? 0)));
+				foreach (JsonNode type in types) found.AddRange(State.Content.Items.Where(i => i.Is(Call.Long(type?["contentTypeId"]) ?? 0) && Revision(i, type)));
 			}
 			return Ok(new { versionedContent = found.Distinct().Select(Content.Versioned) });
+		}
+
+		// a revision of 0 or less asks for the latest; every item has one revision
+		static bool Revision(Item i, JsonNode key)
+		{
+			long revision = Call.Long(key?["revision"]) ?? 0;
+			return revision <= 0 || revision == i.Revision;
 		}
 
 		[Path("cds/get", true)]

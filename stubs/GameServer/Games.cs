@@ -36,9 +36,10 @@ namespace GameServerStandIn
 			return g != null && g.Of(c.User.Id) != null ? g : null;
 		}
 
+		// an ended game is this player's move until acknowledged (the listing offers Play to see the end)
 		static bool IsCurrent(Game g, long userId)
 		{
-			return !g.Ended && (g.TypeId == Bot || g.Players[g.Current].UserId == userId);
+			return g.Ended ? !g.Of(userId).Acknowledged : g.TypeId == Bot || g.Players[g.Current].UserId == userId;
 		}
 
 		// 1 open, 2 closed, 3 pending closed, 4 pending forfeited (ended, not yet acknowledged by this player)
@@ -180,7 +181,7 @@ namespace GameServerStandIn
 			if (OldClient(c) is Reply old) return old;
 			Game g = MyGame(c);
 			if (g == null) return Fail(404, "No such game");
-			if (!IsCurrent(g, c.User.Id)) return Fail(409, g.Ended ? "The game is over" : "It is not your turn");
+			if (g.Ended || !IsCurrent(g, c.User.Id)) return Fail(409, g.Ended ? "The game is over" : "It is not your turn");
 			g.Turns.Add(new Turn { UserId = bot ? -1 : c.User.Id, State = c.S("gameState"), Delta = c.S("gameDelta"), Date = State.Now });
 			g.Activity.Clear();
 			g.Modified = State.Now;

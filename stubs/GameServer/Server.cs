@@ -140,6 +140,11 @@ namespace GameServerStandIn
 		async Task Handle(HttpListenerContext context)
 		{
 			string path = context.Request.Url.AbsolutePath.Trim('/');
+			if (path.StartsWith("cdn/"))
+			{
+				await Cdn(context, path.Substring(4));
+				return;
+			}
 			Call call = new Call { Poll = context.Request.QueryString["poll"] == "1" };
 			int status;
 			string json;

@@ -15,7 +15,7 @@ namespace GameServerStandIn
 
 		public object Json()
 		{
-			return new { id = Id, contentId = ContentId, name = Name, title = Title, description = Description, prefabMain = (string)null, prefabDescription = (string)null, costs = Costs };
+			return new { id = Id, contentId = ContentId, name = Name, title = Title, description = Description, prefabMain = Group == Store.CrystalBundles || Group == Store.CoinBundles ? "CurrencyProduct" : null, prefabDescription = (string)null, costs = Costs };
 		}
 	}
 
@@ -55,7 +55,7 @@ namespace GameServerStandIn
 			}
 			foreach (Item avatar in state.Content.Items.Where(i => i.Is(13)))
 			{
-				Product p = P(50000 + avatar.Id, Avatars, avatar.Name, avatar.Name.Replace("AVATAR:", "") + " avatar", "An avatar.", 0, 0, 0, new Currency(State.Coins, 100 * (int)(avatar.Rarity ?? 4)));
+				Product p = P(50000 + avatar.Id, Avatars, avatar.Name, avatar.Name.Replace("AVATAR:", "") + " avatar", avatar.Name.Replace("AVATAR:", ""), 0, 0, 0, new Currency(State.Coins, 100 * (int)(avatar.Rarity ?? 4)));
 				p.ContentId = avatar.Id;
 				products.Add(p);
 			}

@@ -27,8 +27,9 @@ namespace UnityEngine
 		public static void LoadLevelAdditive(string name) { Levels.Request(name, true); }
 		public static AsyncOperation LoadLevelAdditiveAsync(string name) { return Levels.Request(name, true); }
 
-		public static void OpenURL(string url) { Debug.Log("[OpenURL] " + url); }
-		public static void ExternalEval(string script) { Debug.Log("[ExternalEval] " + script); }
+		// A web page opened takes the focus from the game until the player's next command.
+		public static void OpenURL(string url) { Debug.Log("[OpenURL] " + url); StandIn.Player.LoseFocus(); }
+		public static void ExternalEval(string script) { Debug.Log("[ExternalEval] " + script); StandIn.Player.LoseFocus(); }
 		public static void Quit() { _quit = true; }
 
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }

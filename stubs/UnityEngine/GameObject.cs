@@ -43,6 +43,7 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			Component c = Add(type);
+			AddRequired();
 			if (c is MonoBehaviour) Scene.Refresh((MonoBehaviour)c);
 			return c;
 		}
@@ -51,7 +52,17 @@ namespace UnityEngine
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c._go = this;
 			_comps.Add(c);
+			Serializer.Defaults(c);
 			return c;
+		}
+
+		// The components that the ones on this object name with [RequireComponent] and lack.
+		internal void AddRequired()
+		{
+			foreach (Component c in _comps.ToArray())
+				foreach (RequireComponent r in c.GetType().GetCustomAttributes(typeof(RequireComponent), true))
+					foreach (Type t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+						if (t != null && GetComponent(t) == null) Add(t);
 		}
 
 		public Component GetComponent(Type type) { foreach (Component c in _comps) if (type.IsInstanceOfType(c)) return c; return null; }

@@ -51,7 +51,7 @@ namespace UnityEngine
 
 	public class ScriptableObject : Object
 	{
-		public static ScriptableObject CreateInstance(Type type) { ScriptableObject s = (ScriptableObject)Activator.CreateInstance(type, true); s._name = ""; return s; }
+		public static ScriptableObject CreateInstance(Type type) { ScriptableObject s = (ScriptableObject)Activator.CreateInstance(type, true); s._name = ""; StandIn.Serializer.Defaults(s); return s; }
 		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
 	}
 
@@ -60,6 +60,13 @@ namespace UnityEngine
 	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public sealed class RequireComponent : Attribute
+	{
+		public Type m_Type0, m_Type1, m_Type2;
+		public RequireComponent(Type type) { m_Type0 = type; }
+		public RequireComponent(Type type, Type type2) { m_Type0 = type; m_Type1 = type2; }
+	}
 	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menu) { } }

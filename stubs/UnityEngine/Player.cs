@@ -16,7 +16,13 @@ namespace UnityEngine.StandIn
 		static double _clockBase, _realBase, _lastFrame;
 		static float _speed = 1;
 		static GameObject _hover, _pressed;
-		static bool _quitDone;
+		static bool _quitDone, _away;
+
+		internal static void LoseFocus()
+		{
+			_away = true;
+			Scene.SendAll("OnApplicationFocus", false);
+		}
 		static int _thread = Thread.CurrentThread.ManagedThreadId;
 
 		internal static bool OnFrameThread { get { return Thread.CurrentThread.ManagedThreadId == _thread; } }
@@ -49,6 +55,7 @@ namespace UnityEngine.StandIn
 			Application.loadedLevel = -1;
 			Time.Reset();
 			_hover = _pressed = null;
+			_away = false;
 			_clockBase = _lastFrame = 0;
 			_realBase = _watch.Elapsed.TotalSeconds;
 			PlayerPrefs.Load();
@@ -145,16 +152,16 @@ namespace UnityEngine.StandIn
 		}
 
 		/// <summary>A click on the object: OnMouseExit (to the one hovered before), OnMouseEnter, OnMouseOver, OnMouseDown in one frame, OnMouseUp and OnMouseUpAsButton in the next.</summary>
-		public static void Click(string path)
+		public static void Click(string path) { Click(Get(path)); }
+
+		public static void Click(GameObject g)
 		{
-			GameObject g = Get(path);
-			if (g.GetComponent<Collider>() == null) throw new ArgumentException("no collider on " + path);
+			if (g.GetComponent<Collider>() == null) throw new ArgumentException("no collider on " + g.name);
 			Frame(() =>
 			{
 				Input._hit = g;
 				Input._mDown[0] = Input._mHeld[0] = true;
-				Camera cam = Camera.main;
-				Input.mousePosition = cam != null ? cam.WorldToScreenPoint(g.transform.position) : new Vector3(Screen.width / 2, Screen.height / 2, 0);
+				Input.mousePosition = ScreenAt(g);
 				if (!g.GetComponent<Collider>().enabled) return;
 				if (_hover != (object)g)
 				{
@@ -178,6 +185,30 @@ namespace UnityEngine.StandIn
 		}
 
 		static void Mouse(GameObject g, string message) { Scene.Send(new[] { g }, message, null, SendMessageOptions.DontRequireReceiver); }
+
+		static Vector3 ScreenAt(GameObject g)
+		{
+			Camera cam = Camera.main;
+			return cam != null ? cam.WorldToScreenPoint(g.transform.position) : new Vector3(Screen.width / 2, Screen.height / 2, 0);
+		}
+
+		/// <summary>A drag: pressed over one object as in a click, moved over the other in the next frame, released there in the third (OnMouseUp to the pressed object; OnMouseUpAsButton only when released over it).</summary>
+		public static void Drag(string from, string to) { Drag(Get(from), Get(to)); }
+
+		public static void Drag(GameObject g, GameObject t)
+		{
+			Frame(() => { Input._hit = g; Input._mDown[0] = Input._mHeld[0] = true; Input.mousePosition = ScreenAt(g); _hover = _pressed = g; Mouse(g, "OnMouseDown"); }, null);
+			Frame(() => { Input._hit = t; Input.mousePosition = ScreenAt(t); }, null);
+			Frame(() =>
+			{
+				Input._hit = t;
+				Input._mHeld[0] = false;
+				Input._mUp[0] = true;
+				_pressed = null;
+				Mouse(g, "OnMouseUp");
+				if (t == g) Mouse(g, "OnMouseUpAsButton");
+			}, null);
+		}
 
 		/// <summary>Text into an input box: its components' next OnGUI gets it from GUI.TextField/PasswordField; a component with a public string `text` and no OnGUI gets it assigned. Runs a frame.</summary>
 		public static void Type(string path, string text)
@@ -227,7 +258,7 @@ namespace UnityEngine.StandIn
 
 		static void Show(GameObject g, int depth, StringBuilder sb)
 		{
-			if (!g._active) return;
+			if (!g._active || (g.hideFlags & HideFlags.HideInHierarchy) != 0) return;
 			sb.Append(' ', depth * 2).Append(g._name);
 			List<string> names = new List<string>(), texts = new List<string>();
 			foreach (Component c in g._comps)
@@ -248,6 +279,11 @@ namespace UnityEngine.StandIn
 		/// <summary>One typed command: click &lt;path&gt;, type &lt;path&gt; &lt;text&gt;, key &lt;KeyCode&gt;, wait &lt;seconds&gt;, show, quit. False on quit or after Application.Quit.</summary>
 		public static bool Execute(string line, TextWriter output)
 		{
+			if (_away)
+			{
+				_away = false;
+				Scene.SendAll("OnApplicationFocus", true);
+			}
 			line = line.Trim();
 			if (line.Length == 0) return !_quitDone;
 			int sp = line.IndexOf(' ');
@@ -263,6 +299,7 @@ namespace UnityEngine.StandIn
 						else if ((sp = rest.IndexOf(' ')) >= 0) { path = rest.Substring(0, sp); text = rest.Substring(sp + 1); }
 						Type(path, text.StartsWith(" ") ? text.Substring(1) : text);
 						break;
+					case "drag": sp = rest.LastIndexOf(' '); Drag(Unquote(rest.Substring(0, sp).Trim()), Unquote(rest.Substring(sp + 1))); break;
 					case "key": Key((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); break;
 					case "wait": RunFor(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture)); break;
 					case "show": output.Write(Show()); break;

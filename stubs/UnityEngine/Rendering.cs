@@ -36,7 +36,7 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		public Color color = Color.white;
-		public Shader shader;
+		public Shader shader = Shader.Find("Diffuse");
 		public Texture mainTexture;
 		public int renderQueue = -1;
 		Dictionary<string, float> _floats = new Dictionary<string, float>();
@@ -75,6 +75,7 @@ namespace UnityEngine
 		Material _material;
 		public Material material { get { return _material ?? (_material = new Material()); } set { _material = value; } }
 	}
+	[RequireComponent(typeof(MeshRenderer))]
 	public class TextMesh : Component
 	{
 		public string text;

@@ -20,8 +20,8 @@ namespace UnityEngine.StandIn
 
 		internal static void Refresh(GameObject g)
 		{
-			foreach (Component c in g._comps.ToArray()) if (c is MonoBehaviour) Refresh((MonoBehaviour)c);
 			foreach (Transform t in g._t._children.ToArray()) Refresh(t._go);
+			foreach (Component c in g._comps.ToArray()) if (c is MonoBehaviour) Refresh((MonoBehaviour)c);
 		}
 
 		internal static void Refresh(MonoBehaviour mb)
@@ -232,6 +232,8 @@ namespace UnityEngine.StandIn
 		// An active object by path: anchored at a root when the path starts with '/', else any object whose path ends so.
 		internal static GameObject Find(string path, bool anchored)
 		{
+			int skip = 0, hash = path.LastIndexOf('#');
+			if (hash > 0 && int.TryParse(path.Substring(hash + 1), out skip)) { path = path.Substring(0, hash); skip--; }
 			if (path.StartsWith("/")) { anchored = true; path = path.Substring(1); }
 			string[] parts = path.Split('/');
 			foreach (GameObject g in AllObjects())
@@ -240,7 +242,7 @@ namespace UnityEngine.StandIn
 				Transform t = g._t;
 				int i = parts.Length - 1;
 				while (i > 0 && t._parent != null && t._parent._go._name == parts[i - 1]) { t = t._parent; i--; }
-				if (i == 0 && (!anchored || t._parent == null)) return g;
+				if (i == 0 && (!anchored || t._parent == null) && skip-- <= 0) return g;
 			}
 			return null;
 		}

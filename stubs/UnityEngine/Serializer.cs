@@ -38,6 +38,20 @@ namespace UnityEngine.StandIn
 			return !t.IsAbstract && t.IsDefined(typeof(SerializableAttribute), false) && (t.Namespace == null || !t.Namespace.StartsWith("System"));
 		}
 
+		// Unity's serializer leaves no serialized string, list, array or [Serializable] object of the game's null.
+		internal static void Defaults(object o, int depth = 0)
+		{
+			if (Engine(o.GetType()) || depth > 7) return;
+			foreach (FieldInfo f in Fields(o.GetType()))
+			{
+				Type t = f.FieldType;
+				object v = f.GetValue(o);
+				if (v == null && !typeof(Object).IsAssignableFrom(t))
+					f.SetValue(o, v = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : New(t));
+				if (v != null && !(v is string) && !(v is IList) && !(v is Object) && !t.IsValueType) Defaults(v, depth + 1);
+			}
+		}
+
 		internal static Object CloneObject(Object o)
 		{
 			Object c = (Object)New(o.GetType());

@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using CogNetwork;
+using CogNetwork.DeckService;
 using CogNetwork.Shared;
 using Server = GameServerStandIn.Server;
 using UnityEngine.StandIn;
@@ -60,20 +61,43 @@ namespace Game.Tests
 			return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
 		}
 
-		/// <summary>Creates an account through the game's CreateUserRequest, then logs in through CogSession, as the dialogs do.</summary>
+		/// <summary>Creates an account through the game's CreateUserRequest, then logs in through CogSession, as the dialogs do;
+		/// returns after "cogUserLoggedIn", which follows the login's server properties and goals.</summary>
 		public static string SignUpAndLogIn(string name = null)
 		{
 			name = name ?? NewName();
+			bool created = false;
+			CogNotificationController.Instance.AddListenerForNotificationWithResponder(new object(), "cogAccountCreated", d => created = true);
 			CreateUserRequest create = new CreateUserRequest();
 			create.name = name;
 			create.password = Password;
 			create.email = name + "@example.com";
 			create.version = "1.0.10";
 			CogNetworkController.Instance.Send(create);
-			Until(() => { lock (Server.State) return Server.State.FindUser(name) != null; }, "account " + name);
-			CogSession.Instance.RequestLogin(name, Password, true);
-			Until(CogSession.IsLoggedIn, "login of " + name);
+			Until(() => created, "account " + name);
+			LogIn(name);
 			return name;
+		}
+
+		/// <summary>A new account that picked its starting faction through the game's ChooseDeckRequest, logged in again
+		/// so that the menus load the deck it was given, as they do when the player comes back from the first tutorial.</summary>
+		public static string NewPlayer(long factionId = 1)
+		{
+			string name = SignUpAndLogIn();
+			ChooseDeckRequest choose = new ChooseDeckRequest();
+			choose.factionId = factionId;
+			CogNetworkController.Instance.Send(choose);
+			Until(() => { lock (Server.State) return Server.State.FindUser(name).Decks.Count > 0; }, "the starting deck");
+			LogIn(name);
+			return name;
+		}
+
+		public static void LogIn(string name)
+		{
+			bool done = false;
+			CogNotificationController.Instance.AddListenerForNotificationWithResponder(new object(), "cogUserLoggedIn", d => done = true);
+			CogSession.Instance.RequestLogin(name, Password, true);
+			Until(() => done, "the login of " + name);
 		}
 
 		public static void Run(float seconds)

@@ -20,6 +20,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheMainMenuOpensLoggedOutAndItsMenusAskForALogin()
+		{
+			Game.Start();
+			Game.Run(0.2f);
+			Assert.Equal("Not logged in", Shell.Text("MainMenuContents(Clone)/ProfileInfo/PlayerName/Name"));
+			Assert.Equal("Not logged in", Shell.Text("SideBar/PositionNode/TopPortion/LoggedInContent/UserName"));
+			Assert.Null(Player.Find("MainMenuContents(Clone)/ProfileInfo/Balances"));
+			Player.Click("MainMenuContents(Clone)/Buttons/Store");
+			Assert.NotNull(Player.Find("LoginDialog(Clone)"));
+			Assert.NotNull(Player.Find("MainMenuContents(Clone)"));
+		}
+
+		[Fact]
 		public void AnAccountCreatedThroughTheGameLogsIn()
 		{
 			Game.Start();

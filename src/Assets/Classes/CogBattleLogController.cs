@@ -27,7 +27,7 @@ public class CogBattleLogController : CogMonoBehaviour
 	public void AddActionToCurrentTurn(string message)
 	{
 		CogGamePhaseController phase = CogGamePhaseController.Instance;
-		if (phase.Turn != _turn)
+		if (phase.Turn != _turn && phase.activePlayer != null)
 		{
 			_turn = phase.Turn;
 			AddLine(GetString("combatTurnHeader", _turn.ToString(), phase.activePlayer.Username));

@@ -7,6 +7,6 @@ namespace SmoothMoves
 	public class TextureAtlas : ScriptableObject
 	{
 		public List<string> textureNames = new List<string>();
-		public Material material;
+		public Material material = new Material();
 	}
 }

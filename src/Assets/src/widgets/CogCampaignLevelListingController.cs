@@ -84,7 +84,7 @@ public class CogCampaignLevelListingController : CogTutorialGameListingControlle
 			}
 			_restartButton.SetEnabled(false);
 		} else {
-			CogWindowController.Instance.DisplayOKDialog("Error", (string)notificationData["message"], "Okay");
+			CogWindowController.Instance.DisplayOKDialog("Error", (string)notificationData["error"], "Okay");
 		}
 
 		CogNotificationController.Instance.RemoveListenerForNotificationWithResponder(this, "cogGameForfeited", OnGameForfeited);

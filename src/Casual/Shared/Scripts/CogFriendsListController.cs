@@ -124,7 +124,7 @@ public class CogFriendsListController : CogListController {
 					continue;
 				}
 				
-				if(currentEntry <= (((page + 1) * RowsPerPage))){
+				if(currentEntry <= (((page + 1) * RowsPerPage)) && currentEntry <= TotalCount){
 					GameObject entryPrefab = (GameObject)Instantiate(RowPrefab);
 					CogFriendController rowController = entryPrefab.GetComponent<CogFriendController>();
 					rowController.FriendsListController = this;

@@ -114,7 +114,8 @@ public class CogGameOverModalController : CogMonoBehaviour
 			return;
 		}
 		_gameForfeited = opponentForfeited;
-		_localWon = winner == CogCombatController.Instance.LocalPlayer;
+		CogCombatPlayerController localPlayer = CogCombatController.Instance.LocalPlayer ?? CogCombatController.Instance.playerOne;
+		_localWon = winner == localPlayer;
 		_completedTurns = CogGamePhaseController.Instance.GetCompletedGameTurns;
 		if (CogGameManager.Instance.GameStatus != EGameStatus.OPEN || (CogGameManager.Instance.RealtimePlayback && CogGamePhaseController.Instance != null && CogGamePhaseController.Instance.InPlayback))
 		{
@@ -125,7 +126,7 @@ public class CogGameOverModalController : CogMonoBehaviour
 			SetupEndGameRequest(winner.UserId);
 		}
 		SetLoserRewards(CogCombatController.Instance.GetEnemyPlayer(winner));
-		CogCombatPlayerController enemyPlayer = CogCombatController.Instance.GetEnemyPlayer(CogCombatController.Instance.LocalPlayer);
+		CogCombatPlayerController enemyPlayer = CogCombatController.Instance.GetEnemyPlayer(localPlayer);
 		SetupGameOverDisplay(enemyPlayer.UserId, enemyPlayer.Username, 1.5f);
 	}
 

@@ -78,6 +78,6 @@ public enum EFriendRelationshipAction
 
 public enum ChatMessageType
 {
-    CHAT = 0,
-    DIRECT = 1
+    CHAT = 1,
+    DIRECT = 3
 }

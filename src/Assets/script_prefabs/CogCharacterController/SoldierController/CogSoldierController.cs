@@ -579,12 +579,12 @@ public class CogSoldierController : CogUnitController
 		// Return length.
 		
 		var animationStateSM = this.boneAnimation[animationName];
-		animationStateSM.speed = speed;
 		
-		if (animationStateSM != null)
+		if (animationStateSM == null)
 		{	
 			return 0.5f;
 		}
+		animationStateSM.speed = speed;
 		
 		return animationStateSM.length / animationStateSM.speed;
 	}

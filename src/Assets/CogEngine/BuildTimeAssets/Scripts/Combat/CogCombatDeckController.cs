@@ -765,7 +765,7 @@ public class CogCombatDeckController : CogMonoBehaviour {
 		// destroy all cards in hand
 		ClearHand();
 		// Restack deck
-		AssignDeck(CogGameManager.Instance.LocalPlayerDeck, true);
+		AssignDeck(new List<CogCardInstance>(DeckState), true);
 
 		// deal new hand
 		int handSize = (CogGamePhaseController.Instance.activePlayer == CogCombatController.Instance.playerOne) ? 6 : 7;

@@ -46,6 +46,7 @@ public class CogComponentCraftingController : CogCollectionScreenController
 		_howToSelectRecipeIndicator = CogTransform.FindChild("CraftingComponents").FindChild("NoSelectedLabel").GetComponent<CogTextMesh>();
 		_craftButton = CogTransform.FindChild("CraftButton").GetComponent<CogButton>();
 		_craftButton.ButtonPressedEvent += OnCraftButton;
+		_craftButton.SetEnabled(false);
 		_enoughLabel = CogTransform.FindChild("CraftingComponents").FindChild("EnoughLabel").gameObject;
 		_enoughLabel.SetActive(false);
 		

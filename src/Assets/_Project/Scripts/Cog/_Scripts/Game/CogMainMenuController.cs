@@ -223,7 +223,7 @@ public class CogMainMenuController : CogMonoBehaviour {
 					continue;
 				}
 				
-				if (gameData.currentTurn || gameData.status == (int)CogNetwork.EGameStatus.PENDING_CLOSED){
+				if ((gameData.currentTurn || gameData.status == (int)CogNetwork.EGameStatus.PENDING_CLOSED) && !_trackedMatches.Contains(gameData.gameId)){
 					_trackedMatches.Add(gameData.gameId);
 					count ++;
 				}
@@ -234,7 +234,7 @@ public class CogMainMenuController : CogMonoBehaviour {
 		if(notificationData["challenges"] != null) {
 			foreach(var challenge in (List<CogNetwork.GameService.Challenge>)notificationData["challenges"]) {
 				
-				if (challenge.creator == false){
+				if (challenge.creator == false && !_trackedChallenges.Contains(challenge.id)){
 					_trackedChallenges.Add(challenge.id);
 					count ++;
 				}

@@ -1,0 +1,43 @@
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class SoundTests
+	{
+		// the menu level's music
+		internal static AudioSource Music()
+		{
+			return UnityEngine.StandIn.Player.Find("Music").GetComponent<AudioSource>();
+		}
+
+		[Fact]
+		public void MenuMusicIsFetchedAsAnAssetAndFadesIn()
+		{
+			Game.Start();
+			AudioSource source = Music();
+			Game.Until(() => source.isPlaying && source.volume == 1, "the music at full volume");
+			Assert.Equal("CONQUEST_Main Menu_2", source.clip.name);
+		}
+
+		[Fact]
+		public void ANewTrackFadesTheOldOutAndMutingSilencesAndIsSaved()
+		{
+			Game.Start();
+			AudioSource menu = Music();
+			Game.Until(() => menu.isPlaying && menu.volume == 1, "the first track");
+			AudioSource battle = new GameObject("Battle Music").AddComponent<AudioSource>();
+			CogSoundController.Instance.PlayMusic(battle, new AudioClip(), true);
+			Game.Run(0.5f);
+			Assert.False(battle.isPlaying);
+			Game.Until(() => battle.isPlaying && battle.volume == 1, "the second track");
+			Assert.Equal(0, menu.volume);
+			CogSoundController.Instance.MusicMuted = true;
+			Assert.Equal(0, battle.volume);
+			CogNotificationController.Instance.SendNotification(CogConstants.SOUND_BUTTON_PRESSED);
+			CogSoundController.PlaySound(menu);
+			Assert.Equal((0f, true), (menu.volume, menu.isPlaying));
+			Assert.Equal((0, 0), (PlayerPrefs.GetInt("cogMusicEnabled"), PlayerPrefs.GetInt("cogSoundEffectsEnabled")));
+		}
+	}
+}
