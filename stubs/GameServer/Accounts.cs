@@ -46,7 +46,7 @@ namespace GameServerStandIn
 		Reply GetProfile(Call c)
 		{
 			Account u = c.L("userId") != 0 ? State.User(c.L("userId")) : c.User;
-			if (u == null) return Fail(404, "No such player");
+			if (u == null) return Fail(400, "No such player");
 			(int rankedPlayed, int rankedWon, int rankedForfeited) = State.Stats(u, 1, 101);
 			(int friendlyPlayed, int friendlyWon, int friendlyForfeited) = State.Stats(u, 2, 102);
 			(int botPlayed, int botWon, int botForfeited) = State.Stats(u, 3);
@@ -66,7 +66,7 @@ namespace GameServerStandIn
 		Reply SelectAvatar(Call c)
 		{
 			Item avatar = State.Content.Get(c.L("contentId"));
-			if (avatar == null || !avatar.Is(13)) return Fail(404, "No such avatar");
+			if (avatar == null || !avatar.Is(13)) return Fail(400, "No such avatar");
 			string card = avatar.Name.Replace("AVATAR:", "");
 			if (!c.User.Avatars.Contains(avatar.Id) && !c.User.Cards.Any(x => State.Content.Get(x.ItemId)?.Name == card)) return Fail(403, "That avatar is not in the collection");
 			c.User.AvatarId = avatar.Id;
@@ -95,7 +95,7 @@ namespace GameServerStandIn
 		Reply GetFriends(Call c)
 		{
 			Account u = c.L("userId") != 0 ? State.User(c.L("userId")) : c.User;
-			if (u == null) return Fail(404, "No such player");
+			if (u == null) return Fail(400, "No such player");
 			List<Friendship> all = State.Friendships.Where(f => f.SourceId == u.Id || f.TargetId == u.Id).ToList();
 			int perPage = (int)(c.NL("resultsPerPage") ?? Math.Max(all.Count, 1));
 			return Ok(new { count = (long)all.Count, friends = all.Skip((int)c.L("page") * perPage).Take(perPage).Select(f => FriendJson(f, u)) });
@@ -144,7 +144,7 @@ namespace GameServerStandIn
 		Reply CompleteGoals(Call c)
 		{
 			List<GoalDef> goals = c.Ls("goalIds").Select(id => State.Content.Goals.FirstOrDefault(g => g.Id == id)).ToList();
-			if (goals.Contains(null)) return Fail(404, "No such goal");
+			if (goals.Contains(null)) return Fail(400, "No such goal");
 			return Ok(new { fulfillments = goals.Select(g => State.CompleteGoal(c.User, g)).Where(f => f != null).ToList() });
 		}
 
@@ -175,7 +175,7 @@ namespace GameServerStandIn
 		Reply UpdateGoal(Call c)
 		{
 			GoalDef goal = State.Content.Goals.FirstOrDefault(g => g.Id == c.L("goalId"));
-			if (goal == null) return Fail(404, "No such goal");
+			if (goal == null) return Fail(400, "No such goal");
 			float progress = (float)(c["progress"]?.GetValue<double>() ?? 0);
 			UserGoal done = c.User.Goals.FirstOrDefault(g => g.GoalId == goal.Id);
 			if (progress >= 1 && (done == null || done.Count == 0)) return Ok(new { fulfillment = State.CompleteGoal(c.User, goal) });

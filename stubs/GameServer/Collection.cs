@@ -23,7 +23,7 @@ namespace GameServerStandIn
 		Reply ChooseDeck(Call c)
 		{
 			Item hero = State.Hero(c.L("factionId"));
-			if (hero == null) return Fail(404, "No such faction");
+			if (hero == null) return Fail(400, "No such faction");
 			if (c.User.Decks.Count > 0) return Fail(400, "A starting faction was already chosen");
 			Deck deck = State.GrantDeck(c.User, hero);
 			c.User.FactionId = c.L("factionId");
@@ -42,28 +42,28 @@ namespace GameServerStandIn
 		Reply GetDeck(Call c)
 		{
 			Deck deck = c.User.Decks.FirstOrDefault(d => d.Id == c.L("deckId"));
-			return deck == null ? Fail(404, "No such deck") : Ok(DeckJson(c.User, deck));
+			return deck == null ? Fail(400, "No such deck") : Ok(DeckJson(c.User, deck));
 		}
 
 		[Path("ds/get-hero-deck")]
 		Reply GetHeroDeck(Call c)
 		{
 			Deck deck = c.User.Decks.FirstOrDefault(d => d.HeroId == c.L("heroId"));
-			return deck == null ? Fail(404, "No deck for that hero") : Ok(DeckJson(c.User, deck));
+			return deck == null ? Fail(400, "No deck for that hero") : Ok(DeckJson(c.User, deck));
 		}
 
 		[Path("ds/save")]
 		Reply SaveDeck(Call c)
 		{
 			Deck deck = c.User.Decks.FirstOrDefault(d => d.Id == c.L("deckId"));
-			return deck == null ? Fail(404, "No such deck") : Save(c, deck);
+			return deck == null ? Fail(400, "No such deck") : Save(c, deck);
 		}
 
 		[Path("ds/save-hero-deck")]
 		Reply SaveHeroDeck(Call c)
 		{
 			long heroId = c.L("heroId");
-			if (!c.User.Cards.Any(x => x.ItemId == heroId)) return Fail(404, "That hero is not in the collection");
+			if (!c.User.Cards.Any(x => x.ItemId == heroId)) return Fail(400, "That hero is not in the collection");
 			Deck deck = c.User.Decks.FirstOrDefault(d => d.HeroId == heroId);
 			if (deck == null) c.User.Decks.Add(deck = new Deck { Id = State.NewId(), HeroId = heroId, Name = "Deck" });
 			return Save(c, deck);
@@ -145,7 +145,7 @@ namespace GameServerStandIn
 		Reply CraftRecipe(Call c)
 		{
 			JsonObject recipe = State.Content.Recipes.FirstOrDefault(r => Call.Long(r["id"]) == c.L("recipeId"));
-			if (recipe == null) return Fail(404, "No such recipe");
+			if (recipe == null) return Fail(400, "No such recipe");
 			List<Card> used = new List<Card>();
 			foreach (JsonNode ingredient in recipe["ingredients"] as JsonArray ?? new JsonArray())
 			{
@@ -170,14 +170,14 @@ namespace GameServerStandIn
 		{
 			Card target = c.NL("targetInventoryId") is long targetId ? c.User.Cards.FirstOrDefault(x => x.InventoryId == targetId)
 				: c.User.Cards.FirstOrDefault(x => x.ItemId == c.L("targetContentId") && x.Experience == 0);
-			if (target == null) return Fail(404, "The target card is not in the collection");
+			if (target == null) return Fail(400, "The target card is not in the collection");
 			List<Card> sources = new List<Card>();
 			foreach (long id in c.Ls("sourceInventoryIds")) sources.Add(c.User.Cards.FirstOrDefault(x => x.InventoryId == id));
 			foreach (long itemId in c.Ls("sourceContentIds"))
 			{
 				sources.Add(c.User.Cards.Where(x => x.ItemId == itemId && x != target && !sources.Contains(x)).OrderBy(x => InDeck(c.User, x)).FirstOrDefault());
 			}
-			if (sources.Count == 0 || sources.Contains(null)) return Fail(404, "A source card is not in the collection");
+			if (sources.Count == 0 || sources.Contains(null)) return Fail(400, "A source card is not in the collection");
 			if (sources.Contains(target)) return Fail(400, "A card cannot be fused into itself");
 			if (sources.Any(x => InDeck(c.User, x))) return Fail(400, "A source card is in a deck", "-7");
 			int gained = sources.Sum(x => (x.ItemId == target.ItemId ? 2 : 1) * 25 * (1 << (int)((State.Content.Get(x.ItemId)?.Rarity ?? 4) - 1)));

@@ -136,7 +136,7 @@ namespace GameServerStandIn
 		{
 			if (OldClient(c) is Reply old) return old;
 			Game g = MyGame(c);
-			if (g == null) return Fail(404, "No such game");
+			if (g == null) return Fail(400, "No such game");
 			Player me = g.Of(c.User.Id), opponent = g.Other(c.User.Id);
 			Turn last = g.Turns.LastOrDefault();
 			return Ok(new
@@ -155,7 +155,7 @@ namespace GameServerStandIn
 		Reply CheckGame(Call c)
 		{
 			Game g = MyGame(c);
-			if (g == null) return Fail(404, "No such game");
+			if (g == null) return Fail(400, "No such game");
 			long me = c.User.Id, current = g.Players[g.Current].UserId;
 			long lastTurn = g.Turns.Count > 0 ? g.Turns[g.Turns.Count - 1].Date : g.Created;
 			int? left = IsTimed(g) ? (int)Math.Max(0, (lastTurn + State.TimedTurnSeconds * 1000L - State.Now) / 1000) : (int?)null;
@@ -180,7 +180,7 @@ namespace GameServerStandIn
 		{
 			if (OldClient(c) is Reply old) return old;
 			Game g = MyGame(c);
-			if (g == null) return Fail(404, "No such game");
+			if (g == null) return Fail(400, "No such game");
 			if (g.Ended || !IsCurrent(g, c.User.Id)) return Fail(409, g.Ended ? "The game is over" : "It is not your turn");
 			g.Turns.Add(new Turn { UserId = bot ? -1 : c.User.Id, State = c.S("gameState"), Delta = c.S("gameDelta"), Date = State.Now });
 			g.Activity.Clear();
@@ -206,7 +206,7 @@ namespace GameServerStandIn
 		Reply SubmitUpdate(Call c)
 		{
 			Game g = MyGame(c);
-			if (g == null) return Fail(404, "No such game");
+			if (g == null) return Fail(400, "No such game");
 			List<string> actions = c.Ss("lastActivity");
 			g.Activity.AddRange(actions);
 			State.Notify(g.Other(c.User.Id).UserId, "GameUpdateNotification", new { gameId = g.Id, lastActivity = actions });
@@ -217,7 +217,7 @@ namespace GameServerStandIn
 		Reply SubmitChat(Call c)
 		{
 			Game g = MyGame(c);
-			if (g == null) return Fail(404, "No such game");
+			if (g == null) return Fail(400, "No such game");
 			long date = State.Now;
 			g.Chat.Add(new ChatLine { message = c.S("message"), userId = c.User.Id, date = date, gameTurn = g.Turns.Count });
 			State.Notify(g.Other(c.User.Id).UserId, "ChatNotification", new { date, fromName = c.User.Name, fromUserId = c.User.Id, gameId = (long?)g.Id, message = c.S("message") });
@@ -229,7 +229,7 @@ namespace GameServerStandIn
 		Reply EndGame(Call c)
 		{
 			Game g = MyGame(c);
-			if (g == null) return Fail(404, "No such game");
+			if (g == null) return Fail(400, "No such game");
 			long me = c.User.Id;
 			if (!g.Ended)
 			{
@@ -246,7 +246,7 @@ namespace GameServerStandIn
 		{
 			if (OldClient(c) is Reply old) return old;
 			Game g = MyGame(c);
-			if (g == null) return Fail(404, "No such game");
+			if (g == null) return Fail(400, "No such game");
 			if (!g.Ended) return Fail(409, "The game is not over");
 			return Ok(new { fulfillments = Rewards(g, c.User, c.Ls("productIds")) });
 		}
@@ -255,7 +255,7 @@ namespace GameServerStandIn
 		Reply ForfeitGame(Call c)
 		{
 			Game g = MyGame(c);
-			if (g == null) return Fail(404, "No such game");
+			if (g == null) return Fail(400, "No such game");
 			if (g.Ended) return Fail(409, "The game is over");
 			long me = c.User.Id, other = g.Other(me).UserId;
 			Finish(g, other, me);
@@ -289,8 +289,8 @@ namespace GameServerStandIn
 			Account a = c.User;
 			int type = (int)c.L("gameTypeId");
 			Player me = PlayerFor(a, c.L("deckId"));
-			if (me == null) return Fail(404, "No deck for that hero");
-			if (type != Ranked && type != RankedTimed) return Fail(404, "No matchmaking for game type " + type);
+			if (me == null) return Fail(400, "No deck for that hero");
+			if (type != Ranked && type != RankedTimed) return Fail(400, "No matchmaking for game type " + type);
 			if (type == RankedTimed && State.Queue.Any(q => q.UserId == a.Id && q.TypeId == type)) return Fail(400, "Already in the queue");
 			if (State.Games.Count(g => !g.Ended && g.TypeId == type && g.Of(a.Id) != null) + State.Queue.Count(q => q.UserId == a.Id && q.TypeId == type) >= State.MaxActiveGames)
 			{
@@ -329,8 +329,8 @@ namespace GameServerStandIn
 			long me = c.User.Id, friend = c.L("userIdFriend");
 			bool timed = c.B("isTimed");
 			Player player = PlayerFor(c.User, c.L("deckId"));
-			if (State.User(friend) == null || friend == me) return Fail(404, "No such player");
-			if (player == null) return Fail(404, "No deck for that hero");
+			if (State.User(friend) == null || friend == me) return Fail(400, "No such player");
+			if (player == null) return Fail(400, "No deck for that hero");
 			if (timed && State.Challenges.Any(ch => ch.FromUserId == me && ch.TypeId == FriendlyTimed)) return Fail(400, "You are already in the queue.");
 			if (State.Challenges.Any(ch => ch.FromUserId == me && ch.ToUserId == friend)) return Fail(409, "Too many open challenges against this player", "-15");
 			Challenge challenge = new Challenge { Id = State.NewId(), FromUserId = me, ToUserId = friend, TypeId = timed ? FriendlyTimed : Friendly, Player = player, Created = State.Now };
@@ -346,11 +346,11 @@ namespace GameServerStandIn
 			if (OldClient(c) is Reply old) return old;
 			long me = c.User.Id;
 			Challenge challenge = State.Challenges.FirstOrDefault(ch => ch.Id == c.L("gameQueueId") && ch.ToUserId == me);
-			if (challenge == null) return Fail(404, "No such challenge");
+			if (challenge == null) return Fail(400, "No such challenge");
 			if (c.NL("deckId") is long hero)
 			{
 				Player player = PlayerFor(c.User, hero);
-				if (player == null) return Fail(404, "No deck for that hero");
+				if (player == null) return Fail(400, "No deck for that hero");
 				State.Challenges.Remove(challenge);
 				Game g = NewGame(challenge.TypeId, player, challenge.Player);
 				State.Notify(challenge.FromUserId, "ChallengeAcceptedNotification", new { gameId = g.Id, gameQueueId = challenge.Id, opponentId = me });
@@ -364,7 +364,7 @@ namespace GameServerStandIn
 		[Path("mms/rescind-challenge")]
 		Reply RescindChallenge(Call c)
 		{
-			return State.Challenges.RemoveAll(ch => ch.Id == c.L("gameQueueId") && ch.FromUserId == c.User.Id) == 0 ? Fail(404, "No such challenge") : Ok(Empty);
+			return State.Challenges.RemoveAll(ch => ch.Id == c.L("gameQueueId") && ch.FromUserId == c.User.Id) == 0 ? Fail(400, "No such challenge") : Ok(Empty);
 		}
 
 		// the scenario (a campaign level's, else the one named in gameState, else the skirmish) gives the bot's hero and the map
@@ -372,7 +372,7 @@ namespace GameServerStandIn
 		Reply CreateBotGame(Call c)
 		{
 			Player me = PlayerFor(c.User, c.L("deckId"));
-			if (me == null) return Fail(404, "No deck for that hero");
+			if (me == null) return Fail(400, "No deck for that hero");
 			Item level = c.NL("campaignLevelContentId") is long levelId ? State.Content.Get(levelId) : null;
 			string scenario = level != null ? level.Str("ScenarioFolder") + "/" + level.Str("ScenarioName") : (c.S("gameState") ?? "").Split(':')[0].Trim();
 			var data = State.Content.Resource(scenario.Length > 0 ? scenario : "Scenarios/AI/default") ?? State.Content.Resource("Scenarios/AI/default");

@@ -102,7 +102,7 @@ namespace GameServerStandIn
 		{
 			Product p = State.Product(c.L("productId"));
 			long currency = c.L("currencyId");
-			if (p == null || p.Group == 0) return Fail(404, "No such product");
+			if (p == null || p.Group == 0) return Fail(400, "No such product");
 			if (currency == State.RealMoney || p.Costs.All(x => x.currencyId == State.RealMoney))
 			{
 				Log?.Invoke("store: " + c.User.Name + " asked to buy real-money product " + p.Id + "; it is sold on the store's web page only");
@@ -123,7 +123,7 @@ namespace GameServerStandIn
 		Reply FulfillEntitlement(Call c)
 		{
 			List<Entitlement> claimed = c.Ls("entitlementIds").Distinct().Select(id => c.User.Entitlements.FirstOrDefault(e => e.Id == id)).ToList();
-			if (claimed.Count == 0 || claimed.Contains(null)) return Fail(404, "No such entitlement");
+			if (claimed.Count == 0 || claimed.Contains(null)) return Fail(400, "No such entitlement");
 			c.User.Entitlements.RemoveAll(claimed.Contains);
 			return Ok(new { fulfillments = claimed.Select(e => State.Fulfill(c.User, State.Product(e.ProductId), e.Id)).ToList() });
 		}

@@ -4,6 +4,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -151,18 +152,21 @@ namespace UnityEngine.StandIn
 			return g;
 		}
 
-		/// <summary>A click on the object: OnMouseExit (to the one hovered before), OnMouseEnter, OnMouseOver, OnMouseDown in one frame, OnMouseUp and OnMouseUpAsButton in the next.</summary>
+		/// <summary>A click on the object: OnMouseExit (to the one hovered before), OnMouseEnter, OnMouseOver, OnMouseDown in one frame, OnMouseUp and OnMouseUpAsButton in the next.
+		/// On an object without a collider the mouse goes down and up over it and, as in Unity, nothing is hit; one that wants mouse messages needs its collider.</summary>
 		public static void Click(string path) { Click(Get(path)); }
 
 		public static void Click(GameObject g)
 		{
-			if (g.GetComponent<Collider>() == null) throw new ArgumentException("no collider on " + g.name);
+			Collider collider = g.GetComponent<Collider>();
+			if (collider == null && g.GetComponents<MonoBehaviour>().Any(c => new[] { "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton" }.Any(m => c.GetType().GetMethod(m, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null)))
+				throw new ArgumentException("no collider on " + g.name);
 			Frame(() =>
 			{
-				Input._hit = g;
+				Input._hit = collider != null ? g : null;
 				Input._mDown[0] = Input._mHeld[0] = true;
 				Input.mousePosition = ScreenAt(g);
-				if (!g.GetComponent<Collider>().enabled) return;
+				if (collider == null || !collider.enabled) return;
 				if (_hover != (object)g)
 				{
 					if (_hover) Mouse(_hover, "OnMouseExit");
@@ -174,7 +178,7 @@ namespace UnityEngine.StandIn
 			}, null);
 			Frame(() =>
 			{
-				Input._hit = g;
+				Input._hit = collider != null ? g : null;
 				Input._mHeld[0] = false;
 				Input._mUp[0] = true;
 				if (_pressed != (object)g || !_pressed) return;

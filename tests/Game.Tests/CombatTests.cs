@@ -16,11 +16,11 @@ namespace Game.Tests
 		static CogGamePhaseController Phase { get { return CogGamePhaseController.Instance; } }
 		static CogCombatController Combat { get { return CogCombatController.Instance; } }
 
-		// The game's editor setting: units, animations and icons come from Resources, not from asset bundles. Game time x5.
-		public CombatTests() { CogAssetController.UseAssetBundles = false; Player.Speed = 5; }
-		public void Dispose() { CogAssetController.UseAssetBundles = true; Player.Speed = 1; }
+		// Game time x5: the phases wait 1.5 s and more of their own (all passes at x1 too, in 3.5 min instead of 45 s).
+		public CombatTests() { Player.Speed = 5; }
+		public void Dispose() { Player.Speed = 1; }
 
-		static List<CogCardInstance> Deck(params string[] cards)
+		internal static List<CogCardInstance> Deck(params string[] cards)
 		{
 			List<CogCardInstance> deck = new List<CogCardInstance>();
 			foreach (string card in cards)
@@ -33,7 +33,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>The local test game as hero selection starts it: Daggan (Stonehold; or Sylva of Briarwood) against Vex (Embercult), then P1's assault.</summary>
-		static void Open(string level = "Briarwood", long hero = 1)
+		internal static void Open(string level = "Briarwood", long hero = 1)
 		{
 			Game.Start();
 			OpenWithoutKeeping(level, hero);
@@ -58,7 +58,7 @@ namespace Game.Tests
 		}
 
 		// Next phase until the other player's assault (keeping the hand when asked).
-		static void EndTurn()
+		internal static void EndTurn()
 		{
 			CogCombatPlayerController next = Combat.GetEnemyPlayer(Phase.activePlayer);
 			Player.Click("NextPhaseButton");
@@ -70,22 +70,22 @@ namespace Game.Tests
 			}
 		}
 
-		static void Click(Component c)
+		internal static void Click(Component c)
 		{
 			Player.Click(c.gameObject);
 		}
 
-		static GameObject Tile(int x, int y)
+		internal static GameObject Tile(int x, int y)
 		{
 			return CogMapController.Instance.GetTile((short)y, (short)x);
 		}
 
-		static void ClickTile(int x, int y)
+		internal static void ClickTile(int x, int y)
 		{
 			Player.Click(Tile(x, y));
 		}
 
-		static CogCombatCardBehavior Card(CogCombatPlayerController player, string cardId)
+		internal static CogCombatCardBehavior Card(CogCombatPlayerController player, string cardId)
 		{
 			return player.deckController.GetHand().Find(c => c.CardData.CardID == cardId);
 		}
@@ -95,7 +95,7 @@ namespace Game.Tests
 			return Combat.GetAllUnits().Find(u => u.GetOccupiedTiles().Contains(new Vector2(x, y)));
 		}
 
-		static string Text(string path)
+		internal static string Text(string path)
 		{
 			return Player.Find(path).GetComponent<CogTextMesh>().text;
 		}

@@ -1,6 +1,4 @@
-using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 using CogNetwork.CoreDataService;
 using Xunit;
 
@@ -10,12 +8,9 @@ namespace Game.Tests
 	{
 		List<Dictionary<string, object>> _received = new List<Dictionary<string, object>>();
 
-		// a fresh client: the data manager's caches are static and outlive Game.Start
 		void Start()
 		{
 			Game.Start();
-			foreach (FieldInfo f in typeof(CogDataManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
-				if (f.GetValue(null) is IDictionary d) d.Clear();
 			CogNotificationController.Instance.AddListenerForNotificationWithResponder(this, "cogNetworkNotifyContentReceived", _received.Add);
 		}
 

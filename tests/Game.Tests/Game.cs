@@ -1,6 +1,7 @@
 // Test helper: runs the game in-process as the start does, on a fresh engine and a fresh player, with the
 // server stand-in started once for all tests on free loopback ports.
 using System;
+using System.Collections;
 using System.IO;
 using System.Reflection;
 using CogNetwork;
@@ -48,6 +49,14 @@ namespace Game.Tests
 					{
 						field.SetValue(null, null);
 					}
+				}
+			}
+			// the content caches of a fresh client
+			foreach (FieldInfo f in typeof(CogDataManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+			{
+				if (f.GetValue(null) is IDictionary d)
+				{
+					d.Clear();
 				}
 			}
 			Player.Reset();

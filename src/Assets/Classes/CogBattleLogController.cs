@@ -121,17 +121,17 @@ public class CogBattleLogController : CogMonoBehaviour
 
 	public static void AddMineDamagedMessage(CogUnitController unit, CogMineController mine)
 	{
-		Add(GetString("combatDamagedMine", UnitTag(unit), UnitTag(mine)));
+		Add(GetString("combatDamagedMine", UnitTag(unit), mine.UnitData.DisplayName));
 	}
 
 	public static void AddMineCompletedMessage(CogMineController mine)
 	{
-		Add(GetString("combatCompletedMine", UnitTag(mine)));
+		Add(GetString("combatCompletedMine", mine.UnitData.DisplayName));
 	}
 
 	public static void AddMineDestroyedMessage(CogMineController mine)
 	{
-		Add(GetString("combatDestroyedMine", UnitTag(mine)));
+		Add(GetString("combatDestroyedMine", mine.UnitData.DisplayName));
 	}
 
 	public static void AddDeploymentMessage(CogUnitController unit)

@@ -120,7 +120,7 @@ namespace CogAI
         {
             if (subject != null)
             {
-                if (CanMakeMove(subject))
+                if (CanMakeMove(subject) && CogGamePhaseController.Instance.HasAp)
                 {
                     return this.subject;
                 }

@@ -15,9 +15,6 @@ namespace CogAI
         {
             base.execute();
 
-            Cost cost = CogCombatUtil.GetActualCost(spell.CardData, CogBot.Instance.GetBotPlayer());
-            CogGamePhaseController.Instance.SpendResources(cost.Amethyst, cost.Emerald, cost.Gold);
-
             CogShowCardUsePopupAction showCardPopup = new CogShowCardUsePopupAction(CogShowCardUsePopupAction.CardUseType.Use, spell.CardData.id);
             showCardPopup.Play();
             return 2;

@@ -22,7 +22,6 @@ namespace CogAI
             if (soldierController != null)
             {
                 cardInstance.State = CogCardInstance.CardState.InPlay;
-                CogGamePhaseController.Instance.SpendResources(cardInstance.CardData.DeployCostAmethyst, cardInstance.CardData.DeployCostEmerald, cardInstance.CardData.DeployCostGold);
                 CogShowCardUsePopupAction showCardPopup = new CogShowCardUsePopupAction(CogShowCardUsePopupAction.CardUseType.Deploy, card.CardData.id);
                 showCardPopup.Play();
             }

@@ -2914,7 +2914,7 @@ public class CogUnitController : CogSortableMonoBehaviour,
 			notificationData["attacker"] = _attackInfo.Attacker;
 			notificationData["attackInfo"] = _attackInfo;
 		}
-		CogNotificationController.Instance.SendNotification("cogUnitWillDie", notificationData);
+		CogNotificationController.Instance.SendNotification("cogUnitDestroyed", notificationData);
 
 		if(unitKilled)
 		{

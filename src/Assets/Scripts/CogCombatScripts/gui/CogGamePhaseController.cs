@@ -472,7 +472,7 @@ public class CogGamePhaseController : CogMonoBehaviour
             return false;
         }
 
-        if (activePlayer != null && !_inPlayback)
+        if (activePlayer != null && !_inPlayback && !IsBotTurn())
         {
             if (!CogCombatSerializationController.Instance.HasActions())
             {
