@@ -51,7 +51,7 @@ namespace Game.Tests
 					}
 				}
 			}
-			// the content caches of a fresh client
+			// the content caches as a fresh client has them: empty, and the tutorial list not read yet
 			foreach (FieldInfo f in typeof(CogDataManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
 			{
 				if (f.GetValue(null) is IDictionary d)
@@ -59,6 +59,7 @@ namespace Game.Tests
 					d.Clear();
 				}
 			}
+			typeof(CogDataManager).GetField("_tutorialData", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 			Player.Reset();
 			Player.LoadLevel(level);
 			Player.Frame();
