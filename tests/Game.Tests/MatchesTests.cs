@@ -193,18 +193,25 @@ namespace Game.Tests
 			Assert.Equal(3, CogGameManager.Instance.GetHero_P2());
 		}
 
-		[Fact]
-		public void ACampaignLevelInPlayOffersResumeAndRestart()
+		/// <summary>A player with a bot game on the first campaign level, its level listing open.</summary>
+		static Rival CampaignLevelInPlay(out long gameId)
 		{
 			Game.Start();
 			string name = Game.NewPlayer(1);
 			Rival me = Rival.Of(name);
-			long gameId = (long)me.Send("mms/create-bot-game", new { deckId = 1, campaignLevelContentId = 811 })["gameId"];
+			gameId = (long)me.Send("mms/create-bot-game", new { deckId = 1, campaignLevelContentId = 811 })["gameId"];
 			OpenCurrentGames(name);
 			Player.Click(Menu + "Tabs/CampaignsTab");
 			Game.Until(() => Active("GameListing_Campaign(Clone)/PlayButton"), "the campaign listing");
 			Player.Click("GameListing_Campaign(Clone)/PlayButton");
-			Game.Until(() => Active("GameListing_CampaignLevel(Clone)/PlayButton"), "the level listing");
+			Game.Until(() => Active("GameListing_CampaignLevel(Clone)/RestartButton"), "the level listing");
+			return me;
+		}
+
+		[Fact]
+		public void ACampaignLevelInPlayOffersResumeAndRestart()
+		{
+			Rival me = CampaignLevelInPlay(out long gameId);
 			Shows("Resume");
 			Player.Click("GameListing_CampaignLevel(Clone)/RestartButton");
 			Game.Until(() => Server(s => s.Games.Single(g => g.Id == gameId).Ended), "the forfeit");
@@ -217,15 +224,7 @@ namespace Game.Tests
 		[Fact]
 		public void RestartingAGameThatEndedMeanwhileShowsTheError()
 		{
-			Game.Start();
-			string name = Game.NewPlayer(1);
-			Rival me = Rival.Of(name);
-			long gameId = (long)me.Send("mms/create-bot-game", new { deckId = 1, campaignLevelContentId = 811 })["gameId"];
-			OpenCurrentGames(name);
-			Player.Click(Menu + "Tabs/CampaignsTab");
-			Game.Until(() => Active("GameListing_Campaign(Clone)/PlayButton"), "the campaign listing");
-			Player.Click("GameListing_Campaign(Clone)/PlayButton");
-			Game.Until(() => Active("GameListing_CampaignLevel(Clone)/RestartButton"), "the level listing");
+			Rival me = CampaignLevelInPlay(out long gameId);
 			me.Send("gs/forfeit-game", new { gameId });
 			Player.Click("GameListing_CampaignLevel(Clone)/RestartButton");
 			Game.Until(() => Active("OkDialog(Clone)"), "the error");
