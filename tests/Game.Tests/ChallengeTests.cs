@@ -168,7 +168,8 @@ namespace Game.Tests
 			long accepted = (long)Rival.Of(name).Send("mms/submit-challenge", new { deckId = 2, isTimed = true, userIdFriend = friend.Id })["gameQueueId"];
 			CogWindowController.Instance.OpenWindow("Menus/CurrentGames/ChallengeWaitingModal", true, true).GetComponent<CogTimedMatchWaitingModalController>().GameQueueId = accepted;
 			friend.Send("mms/acknowledge-challenge", new { gameQueueId = accepted, deckId = 1 });
-			Game.Until(() => Application.loadedLevelName == "Briarwood", "the game's map", 20);
+			// the hero data that the menu's hero choice would have fetched is not here, so the map is the code's default
+			Game.Until(() => Application.loadedLevelName == "Embercult", "the game's map", 20);
 			Assert.Equal(Server(s => s.Games.Single(g => g.Of(friend.Id) != null).Id), CogGameManager.Instance.GameId);
 		}
 	}

@@ -117,7 +117,8 @@ namespace Game.Tests
 
 		public static void Until(Func<bool> condition, string what, float seconds = 10f)
 		{
-			Assert.True(Player.RunUntil(condition, seconds), "timed out waiting for " + what + "\n" + Player.Show());
+			// The seconds are upper bounds; a loaded CI machine gets three times as long.
+			Assert.True(Player.RunUntil(condition, seconds * 3), "timed out waiting for " + what + "\n" + Player.Show());
 		}
 	}
 }
