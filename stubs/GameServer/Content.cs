@@ -19,6 +19,8 @@ namespace GameServerStandIn
 		public JsonObject Data;
 
 		public bool Is(long type) { return Types.Contains(type); }
+		// a card that decks and packs hold: soldier, spell, enhancement or totem
+		public bool IsCard { get { return Is(2) || Is(4) || Is(5) || Is(6); } }
 		public string Str(string key) { return Data[key] is JsonValue v && v.TryGetValue(out string s) ? s : null; }
 	}
 

@@ -105,7 +105,7 @@ namespace GameServerStandIn
 			{
 				Account a = State.FindUser(userName);
 				if (a == null) throw new ArgumentException("No such user: " + userName);
-				a.Balances[currencyId] = a.Balance(currencyId) + amount;
+				State.Credit(a, currencyId, amount);
 			}
 		}
 		#endregion
@@ -184,7 +184,7 @@ namespace GameServerStandIn
 			}
 			catch (Exception e)
 			{
-				(status, json) = (500, ToJson(new Dictionary<string, string> { { "message", e.Message } }));
+				(status, json) = Answer(Fail(500, e.Message));
 			}
 			Log?.Invoke("POST /" + path + " " + (call.User != null ? call.User.Name + " " : "") + status);
 			try

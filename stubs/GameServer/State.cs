@@ -259,7 +259,7 @@ namespace GameServerStandIn
 		// a faction's starting deck: two of each of its cards, filled up with the mine card
 		public List<long> StarterCards(long factionId)
 		{
-			List<long> cards = Content.Items.Where(i => (i.Is(2) || i.Is(4) || i.Is(5) || i.Is(6)) && i.Factions.Count == 1 && i.Factions[0] == factionId)
+			List<long> cards = Content.Items.Where(i => i.IsCard && i.Factions.Count == 1 && i.Factions[0] == factionId)
 				.SelectMany(i => new[] { i.Id, i.Id }).ToList();
 			Item mine = Content.Items.FirstOrDefault(i => i.Is(16));
 			while (mine != null && cards.Count < DeckSize) cards.Add(mine.Id);
@@ -349,7 +349,7 @@ namespace GameServerStandIn
 				f.items.Add(new Grant { id = p.ContentId.Value, quantity = 1 });
 			}
 			Pack pack = new Pack();
-			List<Item> pool = Content.Items.Where(i => i.Is(2) || i.Is(4) || i.Is(5) || i.Is(6)).ToList();
+			List<Item> pool = Content.Items.Where(i => i.IsCard).ToList();
 			for (int i = 0; i < p.Cards && pool.Count > 0; i++)
 			{
 				Item card = pool[_random.Next(pool.Count)];

@@ -159,7 +159,7 @@ namespace UnityEngine.StandIn
 		public static void Click(GameObject g)
 		{
 			Collider collider = g.GetComponent<Collider>();
-			if (collider == null && g.GetComponents<MonoBehaviour>().Any(c => new[] { "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton" }.Any(m => c.GetType().GetMethod(m, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null)))
+			if (collider == null && g.GetComponents<MonoBehaviour>().Any(c => Scene.Has(c, "OnMouseDown") || Scene.Has(c, "OnMouseUp") || Scene.Has(c, "OnMouseUpAsButton")))
 				throw new ArgumentException("no collider on " + g.name);
 			Frame(() =>
 			{
