@@ -236,7 +236,7 @@ public class CogSpinnerItem : CogMonoBehaviour, IComparable<CogSpinnerItem>
     {
         print("[dev] creating new card");
         string cardTypeName = string.Empty;
-        if (data.CardType == CogConstants.CardType.Soldier)
+        if (data.CardType == CogConstants.CardType.Soldier || data.CardType == CogConstants.CardType.Totem)
         {
             cardTypeName = "Gui/HeroCardSmall";
         }
