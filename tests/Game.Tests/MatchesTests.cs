@@ -74,7 +74,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>Opens the menu once the player's pending notifications (matches found at set-up) are handled.</summary>
-		public static void OpenCurrentGames(string name, int listings = 0)
+		internal static void OpenCurrentGames(string name, int listings = 0)
 		{
 			Game.Until(() => Server(s => s.FindUser(name).Notifications.All(n => n.Delivered)), "the notifications");
 			Game.Run(0.5f);
@@ -92,7 +92,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>Waits until the screen shows the text.</summary>
-		public static void Shows(string text, float seconds = 10f)
+		internal static void Shows(string text, float seconds = 10f)
 		{
 			Game.Until(() => Player.Show().Contains(text), "the screen to show \"" + text + "\"", seconds);
 		}
