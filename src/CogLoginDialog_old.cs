@@ -1,7 +1,10 @@
 using System.Collections.Generic;
 using UnityEngine;
+using CogServer;
+using CogServerClient;
 using CogNetwork;
 using CogNetwork.Shared;
+using CogDataNode;
 using Holoville.HOTween;
 using SmoothMoves;
 

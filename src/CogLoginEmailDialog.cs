@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
+using CogServer;
+using CogServerClient;
 using CogNetwork;
 using CogNetwork.Shared;
 

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using CogServer;
+using CogServerClient;
 using CogNetwork;
 using Holoville.HOTween;
 using SmoothMoves;

@@ -1,4 +1,6 @@
 using UnityEngine;
+using CogServer;
+using CogServerClient;
 using CogNetwork;
 
 public class CogTutorialDialog : CogOkDialog

@@ -1,5 +1,7 @@
 using System;
 using UnityEngine;
+using CogServer;
+using CogServerClient;
 using CogNetwork;
 using CogNetwork.Shared;
 

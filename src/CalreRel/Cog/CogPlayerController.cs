@@ -4,6 +4,7 @@ using static CogConstants;
 using CogNetwork;
 using CogNetwork.AccountService;
 using CogNetwork.DeckService;
+using CogNetwork.ProgressionService;
 using CogNetwork.Shared;
 using CogNetwork.StoreService;
 using UnityEngine;

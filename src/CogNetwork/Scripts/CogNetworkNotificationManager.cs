@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using CogNetwork.Shared;
 using CogNetwork.GameService;
+using CogNetwork.ProfileService;
 using CogNetwork.MatchmakingService;
 
 namespace CogNetwork

@@ -1,4 +1,6 @@
 using UnityEngine;
+using static CogConstants;
+using CogUtilities;
 
 public class CogTotemController : CogUnitController {
 

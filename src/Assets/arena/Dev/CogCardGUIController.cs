@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using CogAssetBundle;
 
 // Base class for shared card functionality
 public class CogCardGUIController : CogMonoBehaviour

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using CogAvatar;
 using CogNetwork;
 using CogNetwork.GameService;
+using CogNetwork.RewardService;
 using CogNetwork.Shared;
+using CogStore;
 using Holoville.HOTween;
 using UnityEngine;
 

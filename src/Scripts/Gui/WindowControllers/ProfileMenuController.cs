@@ -1,3 +1,4 @@
+using CogNetwork.Monetization;
 using System.Collections.Generic;
 using UnityEngine;
 

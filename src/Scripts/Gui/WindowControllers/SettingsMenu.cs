@@ -1,4 +1,5 @@
 using UnityEngine;
+using CogNetwork.Monetization;
 using System.Collections.Generic;
 
 public class CogSettingsMenu : CogMonoBehaviour

@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 
 using CogNetwork.Shared;
+using CogNetwork.CardService;
 
 public class CogSpinnerItem : CogMonoBehaviour, IComparable<CogSpinnerItem>
 {

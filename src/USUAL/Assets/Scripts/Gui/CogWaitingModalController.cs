@@ -7,6 +7,7 @@ using UnityEngine;
 using CogNetwork;
 using CogNetwork.Shared;
 using CogNetwork.GameService;
+using CogNetwork.Core;
 using Pathfinding.Serialization.JsonFx;
 
 public class CogWaitingModalController : CogMonoBehaviour

@@ -1,6 +1,8 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using PrivetorNetwork.Client;
+using JsonFx.Json;
 using CogNetwork.StoreService;
 
 namespace CogNetwork

@@ -1,4 +1,5 @@
 using UnityEngine;
+using PrivetorNetwork.Client;
 using CogNetwork.CoreDataService;
 
 namespace CogNetwork

@@ -1,5 +1,7 @@
 using UnityEngine;
+using PrivetorNetwork.Client;
 using System;
+using JsonFx.Json;
 using System.Collections.Generic;
 using CogNetwork.StoreService;
 using CogNetwork.Shared;

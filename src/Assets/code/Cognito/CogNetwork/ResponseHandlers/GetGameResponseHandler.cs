@@ -1,6 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
+using PrivetorNetwork.Client;
+using JsonFx.Json;
 using CogNetwork.GameService;
 
 namespace CogNetwork

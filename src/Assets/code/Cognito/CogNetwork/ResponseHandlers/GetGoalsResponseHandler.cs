@@ -1,6 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
+using PrivetorNetwork.Client;
 using System;
+using JsonFx.Json;
 using CogNetwork.CoreDataService;
 
 namespace CogNetwork

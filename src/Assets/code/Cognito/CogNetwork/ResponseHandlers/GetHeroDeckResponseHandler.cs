@@ -1,4 +1,7 @@
 using UnityEngine;
+using PrivetorNetwork.Client;
+using JsonFx.Json;
+using CogNetwork.GetHeroDeck;
 
 namespace CogNetwork
 {

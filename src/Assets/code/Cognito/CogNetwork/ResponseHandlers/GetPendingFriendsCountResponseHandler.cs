@@ -1,5 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
+using PrivetorNetwork.Client;
+using JsonFx.Json;
 using CogNetwork.AccountService;
 using System;
 

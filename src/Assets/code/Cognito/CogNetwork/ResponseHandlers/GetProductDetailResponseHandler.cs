@@ -1,6 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 using CogNetwork.Shared;
+using PrivetorNetwork.Client;
+using JsonFx.Json;
 using System;
 
 namespace CogNetwork

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
+using MireNo;
 
 public class CogMineController : CogUnitController
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
+using MireNo;
 
 public class CogShrineController : CogTotemController
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
+using MireNo;
 
 public class CogMineInteractBehavior : CogInteractBehavior
 {
