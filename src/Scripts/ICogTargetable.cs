@@ -6,7 +6,7 @@ using System.Collections.Generic;
 /// </summary>
 public interface ICogTargetable : System.IComparable<ICogTargetable>
 {
-	Vector2 GetTile();
-	List<Vector2> GetOccupiedTiles();
-	int GetCompareValue();
+    Vector2 GetTile();
+    List<Vector2> GetOccupiedTiles();
+    int GetCompareValue();
 }

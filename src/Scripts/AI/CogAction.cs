@@ -3,6 +3,6 @@
 /// </summary>
 public interface CogAction
 {
-	void Play();
-	bool Finished { get; }
+  void Play();
+  bool Finished { get; }
 }

@@ -5,22 +5,22 @@ using UnityEngine;
 /// </summary>
 public class CogFulfillmentButton : CogButton
 {
-	protected CogEntitlement myEntitlement;
-	protected CogStoreController.SuccessfulPurchaseDelegate myDelegate;
+    protected CogEntitlement myEntitlement;
+    protected CogStoreController.SuccessfulPurchaseDelegate myDelegate;
 
-	protected override void OnSelfPressed(CogButton source)
-	{
-		base.OnSelfPressed(source);
-		if (myEntitlement == null)
-			return;
+    protected override void OnSelfPressed(CogButton source)
+    {
+        base.OnSelfPressed(source);
+        if (myEntitlement == null)
+            return;
 
-		CogStoreController.Instance.RequestFulfillment(myEntitlement, myDelegate);
-	}
+        CogStoreController.Instance.RequestFulfillment(myEntitlement, myDelegate);
+    }
 
-	public void SetEntitlement(CogEntitlement newEntitlement, CogStoreController.SuccessfulPurchaseDelegate newDelegate = null)
-	{
-		gameObject.SetActive(newEntitlement != null);
-		myEntitlement = newEntitlement;
-		myDelegate = newDelegate;
-	}
+    public void SetEntitlement(CogEntitlement newEntitlement, CogStoreController.SuccessfulPurchaseDelegate newDelegate = null)
+    {
+        gameObject.SetActive(newEntitlement != null);
+        myEntitlement = newEntitlement;
+        myDelegate = newDelegate;
+    }
 }
