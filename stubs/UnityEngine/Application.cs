@@ -8,36 +8,29 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-	public enum LogType { Error, Assert, Warning, Log, Exception }
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsWebPlayer = 5, WindowsEditor = 7, LinuxPlayer = 13 }
+	public enum LogType { Error, Warning = 2, Log, Exception }
+	public enum RuntimePlatform { LinuxPlayer = 13 }
 
 	public static class Application
 	{
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
-		internal static LogCallback _log, _logThreaded;
+		internal static LogCallback _log;
 		internal static bool _quit;
 
 		public static void RegisterLogCallback(LogCallback handler) { _log = handler; }
-		public static void RegisterLogCallbackThreaded(LogCallback handler) { _logThreaded = handler; }
 
 		public static string loadedLevelName { get; internal set; }
-		public static int loadedLevel { get; internal set; }
 		public static void LoadLevel(string name) { Levels.Request(name, false); }
-		public static void LoadLevel(int index) { Levels.Request(Levels.Name(index), false); }
-		public static void LoadLevelAdditive(string name) { Levels.Request(name, true); }
 		public static AsyncOperation LoadLevelAdditiveAsync(string name) { return Levels.Request(name, true); }
 
 		// A web page opened takes the focus from the game until the player's next command.
-		public static void OpenURL(string url) { Debug.Log("[OpenURL] " + url); StandIn.Player.LoseFocus(); }
 		public static void ExternalEval(string script) { Debug.Log("[ExternalEval] " + script); StandIn.Player.LoseFocus(); }
 		public static void Quit() { _quit = true; }
 
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
-		public static bool isWebPlayer { get { return false; } }
 		public static string absoluteURL { get { return ""; } }
-		public static string dataPath { get { return Path.Combine(AppContext.BaseDirectory, "Assets"); } }
 		public static string persistentDataPath
 		{
 			get
@@ -51,17 +44,13 @@ namespace UnityEngine
 
 	public static class Time
 	{
-		internal static float _levelStart;
 		public static float time { get; internal set; }
 		public static float deltaTime { get; internal set; }
 		public static float fixedTime { get { return time; } }
-		public static float fixedDeltaTime { get; set; }
-		public static float timeScale { get; set; }
 		public static int frameCount { get; internal set; }
 		public static float realtimeSinceStartup { get { return (float)Player.Clock; } }
-		public static float timeSinceLevelLoad { get { return time - _levelStart; } }
 
-		internal static void Reset() { time = deltaTime = _levelStart = 0; frameCount = 0; timeScale = 1; fixedDeltaTime = 0.02f; }
+		internal static void Reset() { time = deltaTime = 0; frameCount = 0; }
 		static Time() { Reset(); }
 	}
 
@@ -79,8 +68,6 @@ namespace UnityEngine
 			string printed = System.Text.RegularExpressions.Regex.Replace(exception.ToString(), @"\n\s*at System\.Reflection\.[^\n]*", "");
 			Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, printed, exception.StackTrace);
 		}
-		public static void Break() { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0, bool depthTest = true) { }
 
 		static void Write(LogType type, object message) { string m = message == null ? "Null" : message.ToString(); Write(type, m, m, null); }
 
@@ -93,7 +80,6 @@ namespace UnityEngine
 			_inCallback = true;
 			try
 			{
-				if (Application._logThreaded != null) Application._logThreaded(message, stack = stack ?? Environment.StackTrace, type);
 				if (Application._log != null && Player.OnFrameThread) Application._log(message, stack ?? Environment.StackTrace, type);
 			}
 			catch (Exception e) { lock (typeof(Debug)) w.WriteLine("Exception: log callback: " + e); }
@@ -145,13 +131,10 @@ namespace UnityEngine
 
 		static T Get<T>(string key, T defaultValue) { object v; return Prefs.TryGetValue(key, out v) && v is T ? (T)v : defaultValue; }
 		public static int GetInt(string key, int defaultValue = 0) { return Get(key, defaultValue); }
-		public static float GetFloat(string key, float defaultValue = 0) { return Get(key, defaultValue); }
 		public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
 		public static void SetInt(string key, int value) { Prefs[key] = value; }
-		public static void SetFloat(string key, float value) { Prefs[key] = value; }
 		public static void SetString(string key, string value) { Prefs[key] = value; }
 		public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
 		public static void DeleteKey(string key) { Prefs.Remove(key); }
-		public static void DeleteAll() { Prefs.Clear(); }
 	}
 }

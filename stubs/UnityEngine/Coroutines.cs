@@ -1,4 +1,4 @@
-// Stands in for Unity's coroutines (Coroutine, WaitForSeconds, WaitForEndOfFrame ...) and MonoBehaviour.Invoke.
+// Stands in for Unity's coroutines (Coroutine, WaitForSeconds ...) and MonoBehaviour.Invoke.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,13 +8,10 @@ namespace UnityEngine
 {
 	public class YieldInstruction { }
 	public sealed class WaitForSeconds : YieldInstruction { internal float _s; public WaitForSeconds(float seconds) { _s = seconds; } }
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour _owner;
 		internal IEnumerator _e;
-		internal string _method;
 		internal bool _done;
 		internal object _wait;
 		internal int _frame;
@@ -23,7 +20,6 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1 : 0; } }
 	}
 }
 
@@ -31,13 +27,13 @@ namespace UnityEngine.StandIn
 {
 	internal static class Coroutines
 	{
-		class Invocation { internal MonoBehaviour mb; internal string name; internal float time, rate; internal bool dead; }
+		class Invocation { internal MonoBehaviour mb; internal string name; internal float time; internal bool dead; }
 		static List<Coroutine> _all = new List<Coroutine>();
 		static List<Invocation> _invokes = new List<Invocation>();
 
 		internal static void Clear() { _all.Clear(); _invokes.Clear(); }
 
-		internal static Coroutine Start(MonoBehaviour mb, IEnumerator e, string method)
+		internal static Coroutine Start(MonoBehaviour mb, IEnumerator e)
 		{
 			if (e == null) return null;
 			if (mb._destroyed || mb._go._template || !mb._go.activeInHierarchy)
@@ -45,7 +41,7 @@ namespace UnityEngine.StandIn
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
 				return null;
 			}
-			Coroutine co = new Coroutine { _owner = mb, _e = e, _method = method };
+			Coroutine co = new Coroutine { _owner = mb, _e = e };
 			_all.Add(co);
 			Step(co);
 			return co;
@@ -61,45 +57,42 @@ namespace UnityEngine.StandIn
 			}
 			catch (Exception ex) { Debug.LogException(ex); co._done = true; return; }
 			if (co._done) return;
-			if (y is IEnumerator) y = Start(co._owner, (IEnumerator)y, null);
+			if (y is IEnumerator) y = Start(co._owner, (IEnumerator)y);
 			co._wait = y;
 			co._frame = Time.frameCount;
 			if (y is WaitForSeconds) co._until = Time.time + ((WaitForSeconds)y)._s;
 		}
 
-		static bool Ready(Coroutine co, bool endOfFrame)
+		static bool Ready(Coroutine co)
 		{
 			object w = co._wait;
-			if (w is WaitForEndOfFrame) return endOfFrame;
-			if (endOfFrame) return false;
 			if (w is Coroutine) return ((Coroutine)w)._done;
 			if (w is WWW) return ((WWW)w).isDone;
 			if (w is AsyncOperation) return ((AsyncOperation)w).isDone;
 			return Time.frameCount > co._frame && (!(w is WaitForSeconds) || Time.time >= co._until);
 		}
 
-		internal static void Run(bool endOfFrame)
+		internal static void Run()
 		{
 			foreach (Coroutine co in _all.ToArray())
 			{
 				if (co._done) continue;
 				if (co._owner._destroyed) co._done = true;
-				else if (Ready(co, endOfFrame)) Step(co);
+				else if (Ready(co)) Step(co);
 			}
 			_all.RemoveAll(c => c._done);
 		}
 
-		internal static void Stop(MonoBehaviour mb, string method, IEnumerator routine)
+		internal static void Stop(MonoBehaviour mb)
 		{
-			foreach (Coroutine co in _all)
-				if (co._owner == (object)mb && (method == null && routine == null || co._method == method && method != null || co._e == routine && routine != null)) co._done = true;
+			foreach (Coroutine co in _all) if (co._owner == (object)mb) co._done = true;
 		}
 
-		internal static void Forget(MonoBehaviour mb) { Stop(mb, null, null); CancelInvoke(mb, null); }
+		internal static void Forget(MonoBehaviour mb) { Stop(mb); CancelInvoke(mb, null); }
 
-		internal static void Invoke(MonoBehaviour mb, string name, float delay, float rate)
+		internal static void Invoke(MonoBehaviour mb, string name, float delay)
 		{
-			_invokes.Add(new Invocation { mb = mb, name = name, time = Time.time + delay, rate = rate });
+			_invokes.Add(new Invocation { mb = mb, name = name, time = Time.time + delay });
 		}
 
 		internal static void RunInvokes()
@@ -108,7 +101,7 @@ namespace UnityEngine.StandIn
 			{
 				if (i.dead || i.time > Time.time) continue;
 				if (i.mb._destroyed) { i.dead = true; continue; }
-				if (i.rate > 0) i.time = Math.Max(i.time + i.rate, Time.time); else i.dead = true;
+				i.dead = true;
 				if (Scene.Call(i.mb, i.name) == Scene.Missing) Debug.LogError("Trying to Invoke method: " + i.mb.GetType().Name + "." + i.name + " couldn't be called.");
 			}
 			_invokes.RemoveAll(i => i.dead);
@@ -117,12 +110,6 @@ namespace UnityEngine.StandIn
 		internal static void CancelInvoke(MonoBehaviour mb, string name)
 		{
 			foreach (Invocation i in _invokes) if (i.mb == (object)mb && (name == null || i.name == name)) i.dead = true;
-		}
-
-		internal static bool IsInvoking(MonoBehaviour mb, string name)
-		{
-			foreach (Invocation i in _invokes) if (!i.dead && i.mb == (object)mb && (name == null || i.name == name)) return true;
-			return false;
 		}
 	}
 }

@@ -3,10 +3,10 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-	public enum EventType { MouseDown, MouseUp, MouseMove, MouseDrag, KeyDown, KeyUp, ScrollWheel, Repaint, Layout, Used = 12 }
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-	public enum TextClipping { Overflow, Clip }
-	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+	public enum EventType { KeyDown = 4, KeyUp = 5, Repaint = 7 }
+	public enum TextAnchor { UpperCenter = 1, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+	public enum TextClipping { Clip = 1 }
+	public enum FontStyle { }
 
 	public class Event
 	{
@@ -14,13 +14,11 @@ namespace UnityEngine
 		public EventType type { get; set; }
 		public KeyCode keyCode { get; set; }
 		public bool isKey { get { return type == EventType.KeyDown || type == EventType.KeyUp; } }
-		public void Use() { type = EventType.Used; }
 	}
 
 	public class GUIContent
 	{
 		public static GUIContent none { get { return new GUIContent(); } }
-		public string text { get; set; }
 	}
 
 	public class GUIStyleState
@@ -92,13 +90,11 @@ namespace UnityEngine
 
 		public static void Label(Rect position, string text) { _nextName = null; }
 		public static void Label(Rect position, GUIContent content, GUIStyle style) { _nextName = null; }
-		public static string TextField(Rect position, string text) { return Field(text); }
 		public static string TextField(Rect position, string text, int maxLength) { return Field(text); }
 		public static string TextField(Rect position, string text, GUIStyle style) { return Field(text); }
 		public static string TextField(Rect position, string text, int maxLength, GUIStyle style) { string s = Field(text); return maxLength > 0 && s != null && s.Length > maxLength ? s.Substring(0, maxLength) : s; }
 		public static string PasswordField(Rect position, string password, char maskChar, GUIStyle style) { return Field(password); }
 		public static void SetNextControlName(string name) { _nextName = name; }
 		public static string GetNameOfFocusedControl() { return _focused ?? ""; }
-		public static void FocusControl(string name) { _focused = name; }
 	}
 }

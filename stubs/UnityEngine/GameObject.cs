@@ -15,7 +15,6 @@ namespace UnityEngine
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, false) { }
-		public GameObject(string name, params Type[] components) : this(name, false) { foreach (Type t in components) AddComponent(t); }
 		internal GameObject(string name, bool template)
 		{
 			_name = name; _template = template;
@@ -29,7 +28,6 @@ namespace UnityEngine
 		public string tag { get { return _tag; } set { _tag = value; } }
 		public bool activeSelf { get { return _active; } }
 		public bool activeInHierarchy { get { return _active && (_t._parent == null || _t._parent._go.activeInHierarchy); } }
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 		public bool CompareTag(string tag) { return _tag == tag; }
 		public void SetActive(bool value)
 		{
@@ -61,8 +59,7 @@ namespace UnityEngine
 		{
 			foreach (Component c in _comps.ToArray())
 				foreach (RequireComponent r in c.GetType().GetCustomAttributes(typeof(RequireComponent), true))
-					foreach (Type t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-						if (t != null && GetComponent(t) == null) Add(t);
+					if (GetComponent(r.m_Type0) == null) Add(r.m_Type0);
 		}
 
 		public Component GetComponent(Type type) { foreach (Component c in _comps) if (type.IsInstanceOfType(c)) return c; return null; }
@@ -72,50 +69,32 @@ namespace UnityEngine
 		public T[] GetComponents<T>() { return Collect<T>(typeof(T), 0, true); }
 		public Component GetComponentInChildren(Type type) { Component[] a = Collect<Component>(type, 1, false); return a.Length > 0 ? a[0] : null; }
 		public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T)); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return Collect<Component>(type, 1, includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return Collect<T>(typeof(T), 1, includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return Collect<T>(typeof(T), 1, false); }
-		public Component GetComponentInParent(Type type) { Component[] a = Collect<Component>(type, 2, false); return a.Length > 0 ? a[0] : null; }
-		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
 
-		// where: 0 this object, 1 this and its children (depth first), 2 this and its parents.
+		// where: 0 this object, 1 this and its children (depth first).
 		T[] Collect<T>(Type type, int where, bool includeInactive)
 		{
 			List<T> l = new List<T>();
-			for (Transform t = _t; t != null && where == 2; t = t._parent) Take(t._go, type, l, includeInactive);
-			if (where < 2) Walk(this, type, l, includeInactive, where == 1);
+			Walk(this, type, l, includeInactive, where == 1);
 			return l.ToArray();
 		}
 		static void Walk<T>(GameObject g, Type type, List<T> l, bool includeInactive, bool deep)
 		{
 			if (!includeInactive && !g.activeInHierarchy) return;
-			Take(g, type, l, true);
+			foreach (Component c in g._comps) if (type.IsInstanceOfType(c)) l.Add((T)(object)c);
 			if (deep) foreach (Transform c in g._t._children.ToArray()) Walk(c._go, type, l, includeInactive, true);
-		}
-		static void Take<T>(GameObject g, Type type, List<T> l, bool includeInactive)
-		{
-			if (includeInactive || g.activeInHierarchy)
-				foreach (Component c in g._comps) if (type.IsInstanceOfType(c)) l.Add((T)(object)c);
 		}
 
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { Scene.Send(new[] { this }, methodName, value, options); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			List<GameObject> l = new List<GameObject>();
-			for (Transform t = _t; t != null; t = t._parent) l.Add(t._go);
-			Scene.Send(l, methodName, value, options);
-		}
 		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
 			List<GameObject> l = new List<GameObject>();
 			foreach (Transform t in _t.GetComponentsInChildren<Transform>()) l.Add(t._go);
 			Scene.Send(l, methodName, value, options);
 		}
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
 
 		public static GameObject Find(string name) { return Scene.Find(name, false); }
-		public static GameObject FindWithTag(string tag) { GameObject[] a = FindGameObjectsWithTag(tag); return a.Length > 0 ? a[0] : null; }
 		public static GameObject[] FindGameObjectsWithTag(string tag)
 		{
 			List<GameObject> l = new List<GameObject>();
@@ -132,8 +111,6 @@ namespace UnityEngine
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
 		public Camera camera { get { return GetComponent<Camera>(); } }
-		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-		public Animation animation { get { return GetComponent<Animation>(); } }
 		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 		public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
 	}
@@ -144,35 +121,20 @@ namespace UnityEngine
 
 		public GameObject gameObject { get { return _go; } }
 		public Transform transform { get { return _go._t; } }
-		public string tag { get { return _go.tag; } set { _go.tag = value; } }
 		public bool CompareTag(string tag) { return _go.CompareTag(tag); }
 
-		public Component GetComponent(Type type) { return _go.GetComponent(type); }
 		public Component GetComponent(string type) { return _go.GetComponent(type); }
 		public T GetComponent<T>() { return _go.GetComponent<T>(); }
-		public Component[] GetComponents(Type type) { return _go.GetComponents(type); }
-		public T[] GetComponents<T>() { return _go.GetComponents<T>(); }
 		public Component GetComponentInChildren(Type type) { return _go.GetComponentInChildren(type); }
 		public T GetComponentInChildren<T>() { return _go.GetComponentInChildren<T>(); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return _go.GetComponentsInChildren(type, includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return _go.GetComponentsInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return _go.GetComponentsInChildren<T>(); }
-		public Component GetComponentInParent(Type type) { return _go.GetComponentInParent(type); }
-		public T GetComponentInParent<T>() { return _go.GetComponentInParent<T>(); }
 
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { _go.SendMessage(methodName, value, options); }
-		public void SendMessage(string methodName, SendMessageOptions options) { _go.SendMessage(methodName, null, options); }
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { _go.SendMessageUpwards(methodName, value, options); }
 		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { _go.BroadcastMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { _go.BroadcastMessage(methodName, null, options); }
 
 		public Renderer renderer { get { return _go.renderer; } }
 		public Collider collider { get { return _go.collider; } }
 		public Camera camera { get { return _go.camera; } }
-		public AudioSource audio { get { return _go.audio; } }
-		public Animation animation { get { return _go.animation; } }
-		public ParticleSystem particleSystem { get { return _go.particleSystem; } }
-		public ParticleEmitter particleEmitter { get { return _go.particleEmitter; } }
 	}
 
 	public class Behaviour : Component
@@ -191,22 +153,11 @@ namespace UnityEngine
 
 		public static void print(object message) { Debug.Log(message); }
 
-		public Coroutine StartCoroutine(IEnumerator routine) { return Coroutines.Start(this, routine, null); }
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-		public Coroutine StartCoroutine(string methodName, object value)
-		{
-			object r = Scene.Call(this, methodName, value, value != null, true);
-			return r is IEnumerator ? Coroutines.Start(this, (IEnumerator)r, methodName) : null;
-		}
-		public void StopCoroutine(string methodName) { Coroutines.Stop(this, methodName, null); }
-		public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, null, routine); }
-		public void StopAllCoroutines() { Coroutines.Stop(this, null, null); }
+		public Coroutine StartCoroutine(IEnumerator routine) { return Coroutines.Start(this, routine); }
+		public void StopAllCoroutines() { Coroutines.Stop(this); }
 
-		public void Invoke(string methodName, float time) { Coroutines.Invoke(this, methodName, time, -1); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { Coroutines.Invoke(this, methodName, time, repeatRate); }
+		public void Invoke(string methodName, float time) { Coroutines.Invoke(this, methodName, time); }
 		public void CancelInvoke() { Coroutines.CancelInvoke(this, null); }
 		public void CancelInvoke(string methodName) { Coroutines.CancelInvoke(this, methodName); }
-		public bool IsInvoking() { return Coroutines.IsInvoking(this, null); }
-		public bool IsInvoking(string methodName) { return Coroutines.IsInvoking(this, methodName); }
 	}
 }

@@ -4,58 +4,42 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum KeyCode
-	{
-		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, Delete = 127,
-		UpArrow = 273, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
-		F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-		RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt, Mouse0 = 323, Mouse1, Mouse2
-	}
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	// The keys the game reads.
+	public enum KeyCode { None = 0, Return = 13, Escape = 27, A = 97, D = 100, M = 109, R = 114, F3 = 284 }
 	public struct Touch
 	{
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
-		public TouchPhase phase { get; set; }
 	}
 
 	public static class Input
 	{
-		internal static HashSet<KeyCode> _down = new HashSet<KeyCode>(), _held = new HashSet<KeyCode>(), _up = new HashSet<KeyCode>();
+		internal static HashSet<KeyCode> _down = new HashSet<KeyCode>(), _up = new HashSet<KeyCode>();
 		internal static bool[] _mDown = new bool[3], _mHeld = new bool[3], _mUp = new bool[3];
 		internal static GameObject _hit;
 
 		public static Vector3 mousePosition { get; internal set; }
-		public static bool GetKey(KeyCode key) { return _held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return _down.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return _up.Contains(key); }
-		public static bool GetKey(string name) { return GetKey(Key(name)); }
-		public static bool GetKeyDown(string name) { return GetKeyDown(Key(name)); }
 		public static bool GetKeyUp(string name) { return GetKeyUp(Key(name)); }
 		public static bool GetMouseButton(int button) { return _mHeld[button]; }
 		public static bool GetMouseButtonDown(int button) { return _mDown[button]; }
 		public static bool GetMouseButtonUp(int button) { return _mUp[button]; }
-		public static bool anyKey { get { return _held.Count > 0 || _mHeld[0]; } }
-		public static bool anyKeyDown { get { return _down.Count > 0 || _mDown[0]; } }
 		public static float GetAxis(string axisName) { return 0; }
 		public static int touchCount { get { return 0; } }
 		public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
 
-		// Unity's key names: "a", "1", "return", "left shift" ...
+		// Unity's key names: "a", "return" ...
 		internal static KeyCode Key(string name)
 		{
 			string n = name.Replace(" ", "");
 			KeyCode k;
-			if (n.Length == 1 && char.IsDigit(n[0])) n = "Alpha" + n;
 			if (Enum.TryParse(n, true, out k)) return k;
 			throw new ArgumentException("Input Key named: " + name + " is unknown");
 		}
 
 		internal static void Clear()
 		{
-			_down.Clear(); _held.Clear(); _up.Clear(); _hit = null;
+			_down.Clear(); _up.Clear(); _hit = null;
 			for (int i = 0; i < 3; i++) _mDown[i] = _mHeld[i] = _mUp[i] = false;
 		}
 	}
@@ -75,10 +59,7 @@ namespace UnityEngine
 
 	public struct RaycastHit
 	{
-		public Collider collider { get; internal set; }
-		public Transform transform { get { return collider == null ? null : collider.transform; } }
 		public Vector3 point { get; set; }
-		public Vector3 normal { get; set; }
 		public float distance { get; set; }
 	}
 
@@ -95,14 +76,11 @@ namespace UnityEngine
 			Vector3 p = c.transform.position;
 			float d = Mathf.Max(0, Vector3.Dot(p - ray.origin, ray.direction));
 			if (d > maxDistance) return false;
-			hit = new RaycastHit { collider = c, point = ray.GetPoint(d), normal = -ray.direction, distance = d };
+			hit = new RaycastHit { point = ray.GetPoint(d), distance = d };
 			return true;
 		}
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return Hit(ray, distance, layerMask, null, out hitInfo); }
 		public static bool Raycast(Ray ray, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { RaycastHit h; return Hit(ray, distance, layerMask, null, out h); }
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return Hit(new Ray(origin, direction), distance, layerMask, null, out hitInfo); }
-		public static bool Raycast(Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { RaycastHit h; return Hit(new Ray(origin, direction), distance, layerMask, null, out h); }
-		public static RaycastHit[] RaycastAll(Ray ray, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { RaycastHit h; return Hit(ray, distance, layerMask, null, out h) ? new[] { h } : new RaycastHit[0]; }
 	}
 }

@@ -31,16 +31,12 @@ namespace UnityEngine
 		public static void Destroy(Object obj) { Destroy(obj, 0); }
 		public static void Destroy(Object obj, float t) { if (obj) Scene.DestroyLater(obj, t); }
 		public static void DestroyObject(Object obj) { Destroy(obj, 0); }
-		public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
 		public static void DestroyImmediate(Object obj) { if (obj) Scene.DestroyNow(obj); }
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { DestroyImmediate(obj); }
 		public static void DontDestroyOnLoad(Object target)
 		{
 			GameObject g = target as GameObject ?? (target is Component ? ((Component)target).gameObject : null);
 			if (g != null) g.transform.root.gameObject._persistent = true;
 		}
-		public static Object FindObjectOfType(Type type) { foreach (Object o in Scene.FindAll(type)) return o; return null; }
-		public static Object[] FindObjectsOfType(Type type) { return new List<Object>(Scene.FindAll(type)).ToArray(); }
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
 			List<T> l = new List<T>();
@@ -55,17 +51,16 @@ namespace UnityEngine
 		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
 	}
 
-	[Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 4, NotEditable = 8, HideAndDontSave = 13 }
+	[Flags] public enum HideFlags { HideInHierarchy = 1, HideInInspector = 2 }
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+	public enum PrimitiveType { Sphere }
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
-		public Type m_Type0, m_Type1, m_Type2;
+		public Type m_Type0;
 		public RequireComponent(Type type) { m_Type0 = type; }
-		public RequireComponent(Type type, Type type2) { m_Type0 = type; m_Type1 = type2; }
 	}
 	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }

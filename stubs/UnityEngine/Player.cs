@@ -50,10 +50,9 @@ namespace UnityEngine.StandIn
 			GUI.Clear();
 			Resources.Clear();
 			Levels.Pending = null;
-			Application._log = Application._logThreaded = null;
+			Application._log = null;
 			Application._quit = _quitDone = false;
 			Application.loadedLevelName = null;
-			Application.loadedLevel = -1;
 			Time.Reset();
 			_hover = _pressed = null;
 			_away = false;
@@ -69,14 +68,14 @@ namespace UnityEngine.StandIn
 			EndOfFrame();
 		}
 
-		/// <summary>One frame: Start, Update, invokes, coroutines, LateUpdate, OnGUI, end-of-frame coroutines, Destroy, LoadLevel.</summary>
+		/// <summary>One frame: Start, Update, invokes, coroutines, LateUpdate, OnGUI, Destroy, LoadLevel.</summary>
 		public static void Frame() { Frame(null, null); }
 
 		static void Frame(Action input, Action gui)
 		{
 			_thread = Thread.CurrentThread.ManagedThreadId;
 			double now = Clock;
-			float dt = (float)(now - _lastFrame) * Time.timeScale;
+			float dt = (float)(now - _lastFrame);
 			_lastFrame = now;
 			Time.frameCount++;
 			Time.deltaTime = dt;
@@ -86,11 +85,10 @@ namespace UnityEngine.StandIn
 				if (mb._live && !mb._started && !mb._destroyed) { mb._started = true; Scene.Call(mb, "Start"); }
 			Each("Update");
 			Coroutines.RunInvokes();
-			Coroutines.Run(false);
+			Coroutines.Run();
 			Each("LateUpdate");
 			if (gui != null) gui();
 			GUI.Pass(EventType.Repaint);
-			Coroutines.Run(true);
 			EndOfFrame();
 			Input._down.Clear(); Input._up.Clear();
 			for (int i = 0; i < 3; i++) Input._mDown[i] = Input._mUp[i] = false;
@@ -233,11 +231,11 @@ namespace UnityEngine.StandIn
 			GUI._typedInto = null;
 		}
 
-		/// <summary>A key pressed for one frame (GetKeyDown, GetKey, an OnGUI KeyDown event) and released in the next (GetKeyUp).</summary>
+		/// <summary>A key pressed for one frame (GetKeyDown, an OnGUI KeyDown event) and released in the next (GetKeyUp).</summary>
 		public static void Key(KeyCode key)
 		{
-			Frame(() => { Input._down.Add(key); Input._held.Add(key); }, () => GUI.Pass(EventType.KeyDown, key));
-			Frame(() => { Input._held.Remove(key); Input._up.Add(key); }, null);
+			Frame(() => Input._down.Add(key), () => GUI.Pass(EventType.KeyDown, key));
+			Frame(() => Input._up.Add(key), null);
 		}
 
 		static MemberInfo TextMember(Type t, bool writable)
@@ -369,8 +367,6 @@ namespace UnityEngine.StandIn
 			return l;
 		}
 
-		internal static string Name(int index) { List<string> l = Order(); return index >= 0 && index < l.Count ? l[index] : null; }
-
 		internal static AsyncOperation Request(string name, bool additive)
 		{
 			_name = name; _additive = additive;
@@ -393,8 +389,6 @@ namespace UnityEngine.StandIn
 			List<GameObject> roots = Scene.CloneTrees(Views.Parse(File.ReadAllText(file), file), new Dictionary<Object, Object>());
 			int index = Order().IndexOf(_name);
 			Application.loadedLevelName = _name;
-			Application.loadedLevel = index;
-			if (!_additive) Time._levelStart = Time.time;
 			foreach (GameObject g in roots) Scene.Refresh(g);
 			op.isDone = true;
 			Scene.SendAll("OnLevelWasLoaded", index);

@@ -5,22 +5,22 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-	public enum TextAlignment { Left, Center, Right }
-	public enum TextureWrapMode { Repeat, Clamp }
+	public enum TextAlignment { }
+	public enum TextureWrapMode { Repeat }
 
 	public class Renderer : Component
 	{
 		public bool enabled = true;
 		Material[] _materials = new Material[1];
 		[NonSerialized] bool _own;
-		public Material sharedMaterial { get { return _materials[0] ?? (_materials[0] = new Material()); } set { _materials[0] = value; _own = false; } }
+		public Material sharedMaterial { get { return _materials[0] ?? (_materials[0] = new Material()); } }
 		// As in Unity, .material gives this renderer its own copy of the shared material(s).
 		public Material material
 		{
 			get { Own(); return _materials[0]; }
 			set { _materials[0] = value; }
 		}
-		public Material[] materials { get { Own(); return (Material[])_materials.Clone(); } set { _materials = value; _own = true; } }
+		public Material[] materials { get { Own(); return (Material[])_materials.Clone(); } }
 		void Own()
 		{
 			if (_own) return;
@@ -37,18 +37,15 @@ namespace UnityEngine
 	{
 		public Color color = Color.white;
 		public Shader shader = Shader.Find("Diffuse");
-		public Texture mainTexture;
 		public int renderQueue = -1;
 		Dictionary<string, float> _floats = new Dictionary<string, float>();
 		public Material() { }
-		public Material(Shader shader) { this.shader = shader; }
 		public Material(Material source)
 		{
-			_name = source._name; color = source.color; shader = source.shader; mainTexture = source.mainTexture; renderQueue = source.renderQueue;
+			_name = source._name; color = source.color; shader = source.shader; renderQueue = source.renderQueue;
 			_floats = new Dictionary<string, float>(source._floats);
 		}
 		public void SetFloat(string propertyName, float value) { _floats[propertyName] = value; }
-		public float GetFloat(string propertyName) { float f; return _floats.TryGetValue(propertyName, out f) ? f : 0; }
 	}
 
 	public class Shader : Object
@@ -73,7 +70,7 @@ namespace UnityEngine
 	public class Font : Object
 	{
 		Material _material;
-		public Material material { get { return _material ?? (_material = new Material()); } set { _material = value; } }
+		public Material material { get { return _material ?? (_material = new Material()); } }
 	}
 	[RequireComponent(typeof(MeshRenderer))]
 	public class TextMesh : Component
@@ -116,7 +113,7 @@ namespace UnityEngine
 	public struct Keyframe { public float time, value; public Keyframe(float time, float value) { this.time = time; this.value = value; } }
 	[Serializable] public class AnimationCurve { public Keyframe[] keys = new Keyframe[0]; }
 
-	public class AudioClip : Object { public float length; }
+	public class AudioClip : Object { }
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;

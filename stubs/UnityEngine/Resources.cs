@@ -12,7 +12,6 @@ namespace UnityEngine
 	{
 		internal byte[] _bytes;
 		public string text { get { return Encoding.UTF8.GetString(_bytes); } }
-		public byte[] bytes { get { return _bytes; } }
 	}
 
 	public static class Resources

@@ -39,7 +39,7 @@ namespace UnityEngine.StandIn
 			}
 			bool live = act && mb._enabled;
 			if (live != mb._live) { mb._live = live; Call(mb, live ? "OnEnable" : "OnDisable"); }
-			if (!act) Coroutines.Stop(mb, null, null);
+			if (!act) Coroutines.Stop(mb);
 		}
 
 		#endregion
@@ -60,7 +60,7 @@ namespace UnityEngine.StandIn
 		internal static bool Has(object target, string name) { return Method(target.GetType(), name, 0) != null; }
 
 		// Calls a message on an object by reflection (any access level); Missing when it has no such method.
-		internal static object Call(object target, string name, object arg = null, bool hasArg = false, bool raw = false)
+		internal static object Call(object target, string name, object arg = null, bool hasArg = false)
 		{
 			Type type = target.GetType();
 			MethodInfo m = Method(type, name, hasArg ? 1 : 0) ?? Method(type, name, hasArg ? 0 : 1);
@@ -77,7 +77,7 @@ namespace UnityEngine.StandIn
 			try
 			{
 				object r = m.Invoke(target, args);
-				if (!raw && r is IEnumerator && target is MonoBehaviour) Coroutines.Start((MonoBehaviour)target, (IEnumerator)r, name);
+				if (r is IEnumerator && target is MonoBehaviour) Coroutines.Start((MonoBehaviour)target, (IEnumerator)r);
 				return r;
 			}
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }

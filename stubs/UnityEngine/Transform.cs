@@ -26,11 +26,9 @@ namespace UnityEngine
 			get { return _parent == null ? _rot : _parent.rotation * _rot; }
 			set { _rot = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
 		}
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+		public Vector3 eulerAngles { get { return rotation.eulerAngles; } }
 		public Vector3 lossyScale { get { return _parent == null ? _scale : Vector3.Scale(_parent.lossyScale, _scale); } }
-		public Vector3 right { get { return rotation * Vector3.right; } }
-		public Vector3 up { get { return rotation * Vector3.up; } }
-		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
+		public Vector3 forward { get { return rotation * Vector3.forward; } }
 
 		public Vector3 TransformPoint(Vector3 p)
 		{
@@ -45,7 +43,6 @@ namespace UnityEngine
 		}
 		static float Div(float a, float b) { return b == 0 ? 0 : a / b; }
 
-		public void Translate(Vector3 v) { position += rotation * v; }
 		public void Rotate(Vector3 euler) { _rot = _rot * Quaternion.Euler(euler); }
 		public void Rotate(Vector3 axis, float angle) { _rot = _rot * Quaternion.AngleAxis(angle, axis); }
 		public void RotateAround(Vector3 point, Vector3 axis, float angle)
@@ -55,8 +52,6 @@ namespace UnityEngine
 			rotation = q * rotation;
 		}
 		public void RotateAround(Vector3 axis, float angle) { rotation = Quaternion.AngleAxis(angle, axis) * rotation; }
-		public void LookAt(Vector3 worldPosition) { Vector3 d = worldPosition - position; if (d != Vector3.zero) rotation = Quaternion.LookRotation(d, Vector3.up); }
-		public void LookAt(Transform target) { LookAt(target.position); }
 
 		public Transform parent { get { return _parent; } set { SetParent(value, true); } }
 		public Transform root { get { Transform t = this; while (t._parent != null) t = t._parent; return t; } }
@@ -64,7 +59,6 @@ namespace UnityEngine
 		public Transform GetChild(int index) { return _children[index]; }
 		public IEnumerator GetEnumerator() { return _children.ToArray().GetEnumerator(); }
 
-		public void SetParent(Transform p) { SetParent(p, true); }
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			if (p == _parent) return;

@@ -18,7 +18,6 @@ namespace UnityEngine
 		public Dictionary<string, string> headers { get; private set; }
 		public WWWForm() { headers = new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; }
 		public void AddField(string fieldName, string value) { _body.Append(_body.Length > 0 ? "&" : "").Append(WebUtility.UrlEncode(fieldName)).Append('=').Append(WebUtility.UrlEncode(value)); }
-		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
 		public byte[] data { get { return Encoding.UTF8.GetBytes(_body.ToString()); } }
 	}
 
@@ -35,30 +34,22 @@ namespace UnityEngine
 		public string error { get { return _done ? _error : null; } }
 		public byte[] bytes { get { return _done ? _bytes : new byte[0]; } }
 		public string text { get { return Encoding.UTF8.GetString(bytes); } }
-		public float progress { get { return _done ? 1 : 0; } }
 		public AssetBundle assetBundle { get { return _bundle ?? (_done && _error == null ? _bundle = AssetBundle.FromZip(_bytes) : null); } }
 
-		public WWW(string url) : this(url, null, null, null) { }
-		public WWW(string url, WWWForm form) : this(url, form.data, form.headers, null) { }
-		public WWW(string url, byte[] postData) : this(url, postData, null, null) { }
-		public WWW(string url, byte[] postData, Dictionary<string, string> headers) : this(url, postData, headers, null) { }
+		public WWW(string url) : this(url, null) { }
 
-		WWW(string url, byte[] postData, Dictionary<string, string> headers, string cacheFile)
+		WWW(string url, string cacheFile)
 		{
 			this.url = url;
 			if (cacheFile != null && File.Exists(cacheFile)) { _bytes = File.ReadAllBytes(cacheFile); _done = true; return; }
-			Task.Run(() => Fetch(postData, headers, cacheFile));
+			Task.Run(() => Fetch(cacheFile));
 		}
 
-		async Task Fetch(byte[] postData, Dictionary<string, string> headers, string cacheFile)
+		async Task Fetch(string cacheFile)
 		{
 			try
 			{
-				HttpRequestMessage req = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
-				if (postData != null) req.Content = new ByteArrayContent(postData);
-				if (headers != null)
-					foreach (KeyValuePair<string, string> h in headers)
-						if (!req.Headers.TryAddWithoutValidation(h.Key, h.Value) && req.Content != null) req.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
+				HttpRequestMessage req = new HttpRequestMessage(HttpMethod.Get, url);
 				using (HttpResponseMessage res = await Http.SendAsync(req))
 				{
 					_bytes = await res.Content.ReadAsByteArrayAsync();
@@ -70,7 +61,7 @@ namespace UnityEngine
 			_done = true;
 		}
 
-		public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url, null, null, Caching.File(url, version)); }
+		public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url, Caching.File(url, version)); }
 	}
 
 	public static class Caching
@@ -122,7 +113,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public Object Load(string name) { return Load(name, typeof(Object)); }
 		public Object Load(string name, Type type)
 		{
 			string f = Entry(name);
@@ -135,7 +125,6 @@ namespace UnityEngine
 			return Assets.As(o, type);
 		}
 		public AssetBundleRequest LoadAsync(string name, Type type) { return new AssetBundleRequest { asset = Load(name, type), isDone = true }; }
-		public bool Contains(string name) { return Entry(name) != null; }
 		public void Unload(bool unloadAllLoadedObjects) { _files.Clear(); _loaded.Clear(); }
 		string url { get { return "AssetBundle"; } }
 	}
