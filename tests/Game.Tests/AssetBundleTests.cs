@@ -1,5 +1,7 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -43,13 +45,16 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ArtThatIsNotOnTheCdnFallsBackToABlankPlaceholderFromResources()
+		public void AnAvatarThatIsNotOnTheCdnIsLoadedFromResources()
 		{
 			Start();
 			Assert.Equal(1, CogAssetController.Instance.RegisterAvatarAsset("daggan_hammerhold"));
+			Assert.False(CogAssetController.Instance.HasAssetsForAvatar("daggan_hammerhold"));
 			Loaded();
-			Assert.True(CogAssetController.Instance.HasAssetsForAvatar("daggan_hammerhold"));
-			Assert.NotNull(CogAssetController.Instance.LoadAvatarSpriteFromAssetBundle("Avatars/daggan_hammerhold"));
+			// the CDN was asked and had no bundle: the avatar kept is the Resources texture of that name
+			Assert.Equal(new[] { "started", "finished" }, _downloads);
+			IDictionary avatars = (IDictionary)typeof(CogAssetController).GetField("_avatarDictionary", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(CogAssetController.Instance);
+			Assert.Same(Resources.Load("Avatars/daggan_hammerhold", typeof(Texture2D)), avatars["Avatars/daggan_hammerhold"]);
 		}
 	}
 }

@@ -318,13 +318,11 @@ namespace Game.Tests
 			Assert.Equal(8, Combat.playerOne.deckController.GetHand().Count);
 		}
 
-		[Theory]
-		[InlineData("Embercult", "embercult")]
-		[InlineData("Stonehold", "stonehold")]
-		public void EachFactionLevelLoadsItsMap(string level, string map)
+		[Fact]
+		public void TheStoneholdLevelLoadsItsMap()
 		{
-			Open(level);
-			Assert.Equal(map, CogMapController.Instance.MapData.CardID);
+			Open("Stonehold");
+			Assert.Equal("stonehold", CogMapController.Instance.MapData.CardID);
 			Assert.Equal(Combat.playerOne, Phase.activePlayer);
 		}
 

@@ -12,12 +12,14 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void MenuMusicIsFetchedAsAnAssetAndFadesIn()
+		public void TheMenuPlaysTheMainMenuTrackFadingIn()
 		{
 			Game.Start();
 			AudioSource source = Music();
-			Game.Until(() => source.isPlaying && source.volume == 1, "the music at full volume");
-			Assert.Equal("CONQUEST_Main Menu_2", source.clip.name);
+			Game.Until(() => source.isPlaying, "the menu track");
+			Assert.Same(Resources.Load("Music/CONQUEST_Main Menu_2", typeof(AudioClip)), source.clip);
+			Assert.Equal(0, source.volume);
+			Game.Until(() => source.volume == 1, "the fade in", 2);
 		}
 
 		[Fact]
