@@ -151,25 +151,38 @@ namespace Game.Tests
 			Assert.Null(Challenge(Rival.Of(name).Id));
 		}
 
+		// a timed challenge sent from the Friends screen to the friend selected there
+		static void TimedChallengeFromTheFriendsScreen()
+		{
+			Player.Click("SelectedFriend/AcceptedFriendContent/ChallengeFriendButton");
+			Player.Click("ChallengeTypeDialog(Clone)/DialogBox/TimedButton");
+			Game.Until(() => Active(Confirm), "the heroes");
+			Game.Run(0.2f);
+			Player.Click(Confirm);
+			Game.Until(() => Active("ChallengeWaitingModal(Clone)"), "the challenge waiting modal");
+		}
+
 		[Fact]
 		public void TheChallengeWaitingModalHearsTheAnswer()
 		{
 			Game.Start();
 			string name = Game.NewPlayer(2);
 			Rival friend = Friend(name, 1);
-			long declined = (long)Rival.Of(name).Send("mms/submit-challenge", new { deckId = 2, isTimed = true, userIdFriend = friend.Id })["gameQueueId"];
-			CogWindowController.Instance.OpenWindow("Menus/CurrentGames/ChallengeWaitingModal", true, true).GetComponent<CogTimedMatchWaitingModalController>().GameQueueId = declined;
+			Player.Click("MainMenuContents(Clone)/Buttons/Profile");
+			Game.Run(0.5f);
+			Player.Click("Tabs/Friends");
+			Game.Until(() => Active("List/FriendRow(Clone)/Button"), "the friend");
+			Player.Click("List/FriendRow(Clone)/Button");
+			TimedChallengeFromTheFriendsScreen();
 			Shows("Waiting for your friend to accept...");
-			friend.Send("mms/acknowledge-challenge", new { gameQueueId = declined, deckId = (long?)null });
+			friend.Send("mms/acknowledge-challenge", new { gameQueueId = Challenge(Rival.Of(name).Id).Id, deckId = (long?)null });
 			Shows("Your challenge was declined.");
 			Player.Click("ChallengeWaitingModal(Clone)/DialogBox/ExitButton");
 			Game.Until(() => !Active("ChallengeWaitingModal(Clone)"), "the modal to close");
 
-			long accepted = (long)Rival.Of(name).Send("mms/submit-challenge", new { deckId = 2, isTimed = true, userIdFriend = friend.Id })["gameQueueId"];
-			CogWindowController.Instance.OpenWindow("Menus/CurrentGames/ChallengeWaitingModal", true, true).GetComponent<CogTimedMatchWaitingModalController>().GameQueueId = accepted;
-			friend.Send("mms/acknowledge-challenge", new { gameQueueId = accepted, deckId = 1 });
-			// the hero data that the menu's hero choice would have fetched is not here, so the map is the code's default
-			Game.Until(() => Application.loadedLevelName == "Embercult", "the game's map", 20);
+			TimedChallengeFromTheFriendsScreen();
+			friend.Send("mms/acknowledge-challenge", new { gameQueueId = Challenge(Rival.Of(name).Id).Id, deckId = 1 });
+			Game.Until(() => Application.loadedLevelName == "Briarwood", "the game's map", 20);
 			Assert.Equal(Server(s => s.Games.Single(g => g.Of(friend.Id) != null).Id), CogGameManager.Instance.GameId);
 		}
 	}

@@ -47,7 +47,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void InviteAFriendWhoAcceptsThenViewAndChallengeThem()
+		public void InviteAFriendWhoAcceptsThenViewTheirStats()
 		{
 			long me = OpenFriends();
 			Rival b = Rival.New();
@@ -77,11 +77,6 @@ namespace Game.Tests
 			Assert.Null(Player.Find("FriendsContent/List"));
 			Player.Click("FriendStats/BackButton");
 			Assert.NotNull(Player.Find("FriendsContent/List"));
-
-			Player.Click("SelectedFriend/AcceptedFriendContent/ChallengeFriendButton");
-			Assert.Equal(b.Id, CogGameManager.Instance.ChallengingUserId);
-			Player.Click("ChallengeTypeDialog(Clone)/DialogBox/RegularButton");
-			Game.Until(() => Player.Find("DeckSelection(Clone)") != null, "the hero selection for the challenge");
 		}
 
 		[Fact]
