@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -8,57 +9,67 @@ namespace Game.Tests
 {
 	public class RankingsTests
 	{
-		// the names of the server's ranking order
-		static List<string> Ranked()
+		static IEnumerable<Transform> Rows()
 		{
-			lock (Game.Server.State) return Game.Server.State.Accounts.OrderBy(Game.Server.State.Rank).Select(a => a.Name).ToList();
+			return Player.Find("RankingsContent/List").transform.Cast<Transform>();
 		}
 
+		// the rows shown: "rank name wins losses"
 		static List<string> Shown()
 		{
-			return Player.Find("RankingsContent/List").transform.Cast<Transform>().Select(r => r.FindChild("PlayerName").GetComponent<CogTextMesh>().text).ToList();
+			return Rows().Select(r => string.Join(" ", new[] { "Rank", "PlayerName", "Wins", "Losses" }.Select(l => r.FindChild(l).GetComponent<CogTextMesh>().text))).ToList();
 		}
 
-		// rows are all named RankRow(Clone): the test names the player's row to click it
-		internal static string Row(string list, string player)
+		// the server's answer to the game's request for a page of ten, as rows
+		static List<string> Answer(Rival asking, int page)
 		{
-			Transform row = Player.Find(list).transform.Cast<Transform>().First(r => r.FindChild("PlayerName").GetComponent<CogTextMesh>().text.StartsWith(player));
-			row.name = "Row_" + player;
-			return list + "/Row_" + player;
+			return asking.Send("gs/get-rankings", new { page, resultsPerPage = 10 })["rankings"].AsArray()
+				.Select(r => r["rank"] + " " + r["username"] + " " + r["rankedGamesWon"] + " " + ((int)r["rankedGamesPlayed"] - (int)r["rankedGamesWon"])).ToList();
+		}
+
+		// the rows of the page with that highlight on
+		static List<int> Lit(string highlight)
+		{
+			return Rows().Select((r, i) => r.FindChild(highlight).gameObject.activeSelf ? i : -1).Where(i => i >= 0).ToList();
+		}
+
+		static void ShowsPage(List<string> page)
+		{
+			Game.Until(() => Player.Find("RankingsContent/List") != null && Shown().SequenceEqual(page), "the page " + string.Join(", ", page));
 		}
 
 		[Fact]
-		public void TheRankingsArePagedInRankOrderAndShowAPlayersStats()
+		public void TheRankingsShowTheServersPagesThePlayersOwnRowAndAPlayersStats()
 		{
 			Game.Start();
 			string me = FriendsTests.LogIn();
 			Rival b = Rival.New(1), c = Rival.New(2);
-			while (Ranked().Count <= 10) Rival.New();
+			while (Answer(b, 1).Count == 0) Rival.New();
+			// the best ratings: b first, then the player
+			lock (Game.Server.State)
+			{
+				int top = Game.Server.State.Accounts.Max(a => a.Rating);
+				Game.Server.State.FindUser(b.Name).Rating = top + 2;
+				Game.Server.State.FindUser(me).Rating = top + 1;
+			}
 			// b beats c in a friendly game: c forfeits
 			long queue = (long)b.Send("mms/submit-challenge", new { deckId = 1, isTimed = false, userIdFriend = c.Id })["gameQueueId"];
 			long game = (long)c.Send("mms/acknowledge-challenge", new { gameQueueId = queue, deckId = 2 })["gameId"];
 			c.Send("gs/forfeit-game", new { gameId = game });
 
-			CogWindowController.Instance.SetSubPageToLoad(1);
-			CogWindowController.Instance.OpenWindow(CogWindowController.Menus.Profile);
-			List<string> ranked = Ranked();
-			Game.Until(() => Player.Find("RankingsContent/List") != null && Shown().SequenceEqual(ranked.Take(10)), "the first page in rank order");
-			Assert.NotNull(Player.Find("RankingsContent/RankInstructions"));
-			int page = 0;
-			void Next()
-			{
-				Player.Click("RankingsContent/Pagination/NextPageButton");
-				page++;
-				Game.Until(() => Player.Find("RankingsContent/List") != null && Shown().SequenceEqual(ranked.Skip(page * 10).Take(10)), "page " + page);
-			}
-			while (!Shown().Contains(me)) Next();
-			// only the player's own row is highlighted; b comes next (same rating, made later)
-			Assert.Single(Player.Find("RankingsContent/List").transform.Cast<Transform>(), r => r.FindChild("PlayerHighlight").gameObject.activeSelf);
-			Assert.NotNull(Player.Find(Row("RankingsContent/List", me) + "/PlayerHighlight"));
-			Assert.Equal(b.Name, ranked[ranked.IndexOf(me) + 1]);
-			if (!Shown().Contains(b.Name)) Next();
+			Player.Click("MainMenuContents(Clone)/Buttons/Rankings");
+			List<string> first = Answer(b, 0);
+			ShowsPage(first);
+			// the player's own row, and the top rank that is another player's
+			Assert.Equal(new[] { 1 }, Lit("PlayerHighlight"));
+			Assert.Equal(new[] { 0 }, Lit("TopHighlight"));
+			Player.Click("RankingsContent/Pagination/NextPageButton");
+			ShowsPage(Answer(b, 1));
+			Assert.Empty(Lit("PlayerHighlight"));
+			Player.Click("RankingsContent/Pagination/PrevPageButton");
+			ShowsPage(first);
 
-			Player.Click(Row("RankingsContent/List", b.Name) + "/Button");
+			Player.Click(Rows().First().FindChild("Button").gameObject);
 			FriendsTests.Expect("SelectedRank/Avatar/LabelPlayerName", b.Name);
 			Assert.Null(Player.Find("RankingsContent/RankInstructions"));
 			Player.Click("SelectedRank/SelectedRankContent/ViewRankButton");
