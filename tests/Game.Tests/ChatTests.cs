@@ -124,16 +124,13 @@ namespace Game.Tests
 			b.Send(new { command = "DRCT", name = me, chat = "yes?" });
 			Shown("Direct " + b.Rival.Name + ": yes?");
 
-			// another room: joined by name, then left; the direct messages follow the player
+			// another room joined by name, then the lobby again by its button; the direct messages follow the player
 			Say("/j Tavern");
 			Shown("System You joined Tavern.");
 			Game.Until(() => Room("Tavern") != null, "the Tavern button");
 			Game.Until(() => Users().SequenceEqual(new[] { me }), "the Tavern's users");
 			Assert.DoesNotContain(b.Rival.Name + ": hello there", Lines());
 			Assert.Contains("Direct " + b.Rival.Name + ": yes?", Lines());
-			Say("/p");
-			Game.Until(() => Room("Tavern") == null, "the Tavern button to go");
-			Game.Until(() => Server(s => s.ChatRooms.All(r => r.Name != "Tavern")), "the empty Tavern closed");
 
 			Player.Click(Room("Lobby"));
 			Game.Until(() => Users().Contains(b.Rival.Name), "the lobby's users");

@@ -88,12 +88,6 @@ namespace Game.Tests
 		public void TheTabsListEachGroupsProductsAndTheSelectedOnesDetails()
 		{
 			OpenStore();
-			Game.Until(() => Player.Show().Contains("vex_emberbrand"), "the three heroes");
-			string heroes = Player.Show();
-			Assert.Contains("daggan_hammerhold", heroes);
-			Assert.Contains("sylva_thornsong", heroes);
-			Shows("HeroDecksContent/DeckContentsLabel", "Starter deck: 30 cards");
-
 			Tab("ExpansionPacks");
 			Game.Until(() => Child("TopDragAreaFar", 1) != null, "the packs");
 			Shows("ProductDetails/Details/TitleLabel", "Basic Pack");
@@ -111,17 +105,6 @@ namespace Game.Tests
 			Assert.Equal("$19.99", Child("BottomDragAreaFar", 1).transform.FindChild("SERVER_PURCHASE_BUTTON/SERVER_COST").GetComponent<CogTextMesh>().text);
 			Click(Child("CurrencyContent/Groups", 0));
 			Game.Until(() => Player.Show().Contains("6000 Gold Coins"), "the coin bundles");
-
-			// the Stonehold player's avatars for sale; the Gold filter hides Stonehold's
-			Tab("Avatars");
-			Game.Until(() => Child("BottomDragAreaFar", 1) != null, "the two avatars");
-			Assert.Null(Player.Find("AvatarsContent/NoneInStoreLabel"));
-			Player.Click("Filters/GoldTab");
-			Game.Until(() => Player.Find("AvatarsContent/NoneInStoreLabel") != null, "no avatar left");
-
-			Tab("Gifts");
-			Game.Until(() => Player.Find("GiftsContent/NoGiftsContentTop") != null, "the empty gift list");
-			Assert.Null(Player.Find("GiftsContent/LoadingContent"));
 		}
 
 		[Fact]

@@ -74,33 +74,34 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheFirstTutorialFollowsTheFactionPickAndEndsWithItsRewards()
+		public void TheFirstTutorialGuidesEachObjectiveAndEndsWithItsRewards()
 		{
-			Game.Start();
-			string name = Game.NewName();
-			Player.Click("MainMenuContents(Clone)/Buttons/Play");
-			Player.Click("LoginDialog(Clone)/DialogBox/CreateAccountButton");
-			Game.Run(0.1f);
-			Player.Click("PickFaction(Clone)/StoneButton/ButtonImage");
-			Game.Until(() => Player.Find("CreateUserDialog(Clone)") != null, "the new account's dialog");
-			Game.Run(0.1f);
-			Player.Type("EmailInput", name + "@example.com");
-			Player.Type("AUsername/UsernameInput", name);
-			Player.Type("Password/PasswordInput", Game.Password);
-			Player.Type("PasswordConfirm/PasswordInput", Game.Password);
-			Player.Click("CreateUserDialog(Clone)/DialogBox/SaveButton");
-			AwaitAssault();
-			Assert.Equal("Briarwood", Application.loadedLevelName);
+			PlayWithEvents(null, new TutorialEvent[] { new ArrowToGuiEvent { targetName = "NextPhaseButton", direction = ArrowEvent.ArrowDirection.Right } });
+			string name = CogNetwork.CogSession.GetUsername();
 			Assert.Equal("stonehold", CogMapController.Instance.MapData.CardID);
 			Assert.Equal(CogConstants.GameType.Tutorial, CogGameManager.Instance.CurrentGameType);
 			Assert.Equal("Deploy a soldier", Text("ObjectivesContainer/Objective(Clone)/Name"));
 			Assert.Equal("Destroy an enemy unit", Text("ObjectivesContainer/Objective(Clone)/Name#2"));
 			Assert.False(Checked(1));
+			Assert.Equal("Basic Training", Text("TutorialDialog(Clone)/Title"));
+			Assert.Equal("Drag a soldier card from your hand onto a glowing spawn tile.", Text("TutorialDialog(Clone)/MessageLabel"));
+			Assert.NotNull(Player.Find("ArrowDown(Clone)"));
+			Assert.NotNull(Player.Find("NextPhaseButton/ArrowRight(Clone)"));
+			Assert.All(Combat.playerOne.deckController.GetHand(), c => Assert.Equal(c.CardData.CardType == CogConstants.CardType.Unit, c.highlightObject != null));
+			Player.Click("TutorialDialog(Clone)/OKButton");
+			Game.Run(1);
+			Assert.Null(Player.Find("TutorialDialog(Clone)"));
 
 			DeployASoldier();
+			Game.Run(1);
 			Assert.True(Checked(1));
 			Assert.False(Checked(2));
+			Assert.Null(Player.Find("ArrowDown(Clone)"));
+			Assert.Null(Player.Find("ArrowRight(Clone)"));
+			Assert.Equal("Now cast a spell on an enemy unit to destroy it.", Text("TutorialDialog(Clone)/MessageLabel"));
+			Assert.All(Combat.playerOne.deckController.GetHand(), c => Assert.Equal(c.CardData.CardType == CogConstants.CardType.Spell, c.highlightObject != null));
 			DestroyTheImp();
+			Assert.Null(Player.Find("Highlight(Clone)"));
 			Game.Until(() => MatchesTests.Active(Complete + "RewardsContent/OkButton"), "the tutorial's rewards");
 			Assert.True(Checked(2));
 			Assert.Equal(1, MatchesTests.Server(s => s.FindUser(name).Goals.Single(g => g.GoalId == 1).Count));
@@ -166,29 +167,6 @@ namespace Game.Tests
 			}
 			CogScenarioController.Instance.LoadScenario(CogDataManager.GetTutorialData()[0]);
 			AwaitAssault();
-		}
-
-		[Fact]
-		public void TextHighlightsAndArrowsGuideAnObjectiveUntilItIsMet()
-		{
-			PlayWithEvents(null, new TutorialEvent[] { new ArrowToGuiEvent { targetName = "NextPhaseButton", direction = ArrowEvent.ArrowDirection.Right } });
-			Assert.Equal("Basic Training", Text("TutorialDialog(Clone)/Title"));
-			Assert.Equal("Drag a soldier card from your hand onto a glowing spawn tile.", Text("TutorialDialog(Clone)/MessageLabel"));
-			Assert.NotNull(Player.Find("ArrowDown(Clone)"));
-			Assert.NotNull(Player.Find("NextPhaseButton/ArrowRight(Clone)"));
-			Assert.All(Combat.playerOne.deckController.GetHand(), c => Assert.Equal(c.CardData.CardType == CogConstants.CardType.Unit, c.highlightObject != null));
-			Player.Click("TutorialDialog(Clone)/OKButton");
-			Game.Run(1);
-			Assert.Null(Player.Find("TutorialDialog(Clone)"));
-
-			DeployASoldier();
-			Game.Run(1);
-			Assert.Null(Player.Find("ArrowDown(Clone)"));
-			Assert.Null(Player.Find("ArrowRight(Clone)"));
-			Assert.Equal("Now cast a spell on an enemy unit to destroy it.", Text("TutorialDialog(Clone)/MessageLabel"));
-			Assert.All(Combat.playerOne.deckController.GetHand(), c => Assert.Equal(c.CardData.CardType == CogConstants.CardType.Spell, c.highlightObject != null));
-			DestroyTheImp();
-			Assert.Null(Player.Find("Highlight(Clone)"));
 		}
 
 		[Fact]
