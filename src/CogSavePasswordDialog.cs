@@ -7,6 +7,7 @@ public class CogSavePasswordDialog : CogDialog {
 	private CogButton _actionButton;
 	private CogInputBox _passwordInput;
 	private CogInputBox _repasswordInput;
+	private GameObject _waitingDialog;
 	
 	public CogSavePasswordDialog(){}
 	
@@ -15,6 +16,7 @@ public class CogSavePasswordDialog : CogDialog {
 		base.Start();
 		
 		CogNotificationController.Instance.AddListenerForNotificationWithResponder(this, "cogUserLoggedIn", OnLogin);
+		CogNotificationController.Instance.AddListenerForNotificationWithResponder(this, "cogAccountCreated", OnAccountCreated);
 		
 		_actionButton = CogTransform.FindChild("LoginContent").FindChild("OKButton").GetComponent<CogButton>();
 		_passwordInput = CogTransform.FindChild("LoginContent").FindChild("Password").FindChild("Input").GetComponent<CogInputBox>();
@@ -35,6 +37,13 @@ public class CogSavePasswordDialog : CogDialog {
 		
 		if (CogSession.IsValidPassword(_passwordInput.text))
 		{
+			_waitingDialog = CogWindowController.Instance.DisplayOKDialog("Creating Account", "Creating your new user account",null, true, true);
+			CreateUserRequest message = new CreateUserRequest();
+			message.name = CogSession.GetUsername();
+			message.password = _passwordInput.text;
+			message.version = "1";
+		
+			CogNetworkController.Instance.Send(message);
 		}
 		else
 		{
@@ -47,10 +56,36 @@ public class CogSavePasswordDialog : CogDialog {
 		Close();
 	}
 	
+	private void OnAccountCreated(Dictionary<string, object> notificationData)
+	{
+		CogWindowController.Instance.CloseWindow(_waitingDialog);
+		
+		bool success = (bool)notificationData["success"];
+		if (success == true)
+		{
+			CogSession.Instance.RequestLogin(CogSession.GetUsername(), _passwordInput.text, false);
+		}
+		else
+		{
+			string error = "UnknownError";
+			if (notificationData.ContainsKey("error") && notificationData["error"] != null)
+			{
+				error = (string)notificationData["error"];
+			}
+			else if (notificationData.ContainsKey("status") && notificationData["status"] != null)
+			{
+				error = (string)notificationData["status"];
+			}
+			
+			CogWindowController.Instance.DisplayOKDialog("Error", "An error occurred trying to create your account. Error: "+error);
+		}
+	}
+	
 	protected override void OnDestroy()
 	{
 		base.OnDestroy();
 		
 		CogNotificationController.Instance.RemoveListenerForNotificationWithResponder(this, "cogUserLoggedIn", OnLogin);
+		CogNotificationController.Instance.RemoveListenerForNotificationWithResponder(this, "cogAccountCreated", OnAccountCreated);
 	}
 }
