@@ -240,6 +240,7 @@ public class CogPickFaction : CogDialog
 	{
 		long factionID;
 		factionID = CogUtil.GetServerIDForFaction(CogConstants.Faction.Stonehold);
+		CogSession.GetPlayer().StartingFaction = CogConstants.Faction.Stonehold;
 
 		CogEventController.Instance.DispatchEvent("Player.CreateAccount.ChoseFaction", CogUtil.GetDescription(CogConstants.Faction.Stonehold));
 		CogEventController.Instance.DispatchLocalMilestone("ChoseFaction", CogUtil.GetDescription(CogConstants.Faction.Stonehold));
@@ -254,6 +255,7 @@ public class CogPickFaction : CogDialog
 	{
 		long factionID;
 		factionID = CogUtil.GetServerIDForFaction(CogConstants.Faction.Briarwood);
+		CogSession.GetPlayer().StartingFaction = CogConstants.Faction.Briarwood;
 
 		CogEventController.Instance.DispatchEvent("Player.CreateAccount.ChoseFaction", CogUtil.GetDescription(CogConstants.Faction.Briarwood));
 		CogEventController.Instance.DispatchLocalMilestone("ChoseFaction", CogUtil.GetDescription(CogConstants.Faction.Briarwood));
@@ -268,6 +270,7 @@ public class CogPickFaction : CogDialog
 	{
 		long factionID;
 		factionID = CogUtil.GetServerIDForFaction(CogConstants.Faction.Embercult);
+		CogSession.GetPlayer().StartingFaction = CogConstants.Faction.Embercult;
 
 		CogEventController.Instance.DispatchEvent("Player.CreateAccount.ChoseFaction", CogUtil.GetDescription(CogConstants.Faction.Embercult));
 		CogEventController.Instance.DispatchLocalMilestone("ChoseFaction", CogUtil.GetDescription(CogConstants.Faction.Embercult));
