@@ -12,7 +12,7 @@ namespace GameServerStandIn
 		[Path("ams/authenticate", true)]
 		Reply Authenticate(Call c)
 		{
-			if (OldClient(c) is Reply old) return old;
+			if (OldClient(c, State.RequiredLoginVersion) is Reply old) return old;
 			string name = c.S("name") ?? "";
 			Account a = State.FindUser(name) ?? State.Accounts.FirstOrDefault(x => !string.IsNullOrEmpty(x.Email) && string.Equals(x.Email, name, StringComparison.OrdinalIgnoreCase));
 			if (a == null || a.Password != c.S("password")) return Fail(401, "Invalid username or password", "-3");

@@ -250,13 +250,14 @@ namespace GameServerStandIn
 			return new Reply { Status = status, Body = body };
 		}
 
-		// code -5 when the request names a client version older than the required one
-		Reply OldClient(Call c)
+		// code -5 when the request names a client version older than the required one (the game services' unless named);
+		// 426, not 400, which the matchmaking handlers read as "already in the queue" without looking at the code
+		Reply OldClient(Call c, string required = null)
 		{
 			string version = c.S("clientVersion");
-			if (!string.IsNullOrEmpty(version) && Version.TryParse(version, out Version have) && Version.TryParse(State.RequiredClientVersion, out Version need) && have < need)
+			if (!string.IsNullOrEmpty(version) && Version.TryParse(version, out Version have) && Version.TryParse(required ?? State.RequiredClientVersion, out Version need) && have < need)
 			{
-				return Fail(400, "A new version of the game is required", "-5");
+				return Fail(426, "A new version of the game is required", "-5");
 			}
 			return null;
 		}

@@ -207,7 +207,8 @@ namespace GameServerStandIn
 			{ "game.maximumTurnRewardsBot", "5" },
 			{ "game.maximumTurnRewardsPvP", "10" }
 		};
-		public string RequiredClientVersion = "1.0.10";
+		// the client version that the game services require (COG_REQUIRED_CLIENT_VERSION), and the one that signing in requires
+		public string RequiredClientVersion = Environment.GetEnvironmentVariable("COG_REQUIRED_CLIENT_VERSION") ?? "1.0.10", RequiredLoginVersion = "1.0.10";
 		public int TimedTurnSeconds = 300, MaxActiveGames = 10;
 		long _nextId = 100;
 		readonly Random _random = new Random(7);
