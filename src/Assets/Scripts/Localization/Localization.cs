@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Localized strings: a language file holds one "key=value" line a string ("\n" for a line break, "#" starts a comment);
-/// {0}, {1} ... in a value take the parameters. A missing key gives the key itself.
+/// {0}, {1} ... in a value take the parameters. A missing key gives the key itself; looked up with a revision (the
+/// content's names and descriptions), it gives "unknown", as CogAbilityData and the other data classes test.
 /// </summary>
 public static class Localization
 {
@@ -21,7 +22,8 @@ public static class Localization
 
 	public static string GetLocalizedString(LocalizationSettings.LanguageFiles file, string key, int revision, params object[] parameters)
 	{
-		return GetLocalizedString(file, key, parameters);
+		string text;
+		return key != null && GetFile(file).TryGetValue(key, out text) ? ParseParameters(text, parameters) : "unknown";
 	}
 
 	public static string GetTokenForString(LocalizationSettings.LanguageFiles file, string text)
