@@ -93,12 +93,15 @@ namespace UnityEngine
 			_inCallback = true;
 			try
 			{
-				if (Application._logThreaded != null) Application._logThreaded(message, stack = stack ?? Environment.StackTrace, type);
-				if (Application._log != null && Player.OnFrameThread) Application._log(message, stack ?? Environment.StackTrace, type);
+				if (Application._logThreaded != null) Application._logThreaded(message, stack = UnityStack(stack ?? Environment.StackTrace), type);
+				if (Application._log != null && Player.OnFrameThread) Application._log(message, UnityStack(stack ?? Environment.StackTrace), type);
 			}
 			catch (Exception e) { lock (typeof(Debug)) w.WriteLine("Exception: log callback: " + e); }
 			finally { _inCallback = false; }
 		}
+
+		// The stack as Unity hands it to the log callbacks: a frame a line, "Ns.Class.Method (args)", not .NET's "   at Ns.Class.Method(args) in file:line N".
+		static string UnityStack(string stack) { return System.Text.RegularExpressions.Regex.Replace(stack, @"^\s*at (\S+?)\((.*?)\)(?: in .*)?\r?$", "$1 ($2)", System.Text.RegularExpressions.RegexOptions.Multiline); }
 	}
 
 	public static class PlayerPrefs
