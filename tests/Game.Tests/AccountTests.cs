@@ -184,11 +184,9 @@ namespace Game.Tests
 			Assert.NotNull(Player.Find("CreateUserDialog(Clone)"));
 		}
 
-		[Fact]
-		public void AQuickStartSavesANameAndAnEmailOnly()
+		// the quick start from the welcome up to the dialog that saves the named player
+		static void QuickStart(string name)
 		{
-			Game.Start();
-			string name = Game.NewName();
 			OpenLoginDialog("CreateAccountButton");
 			Player.Click("PickFaction(Clone)/WelcomeButton");
 			Shell.Await("WelcomeToFactionDialog(Clone)");
@@ -203,11 +201,47 @@ namespace Game.Tests
 			Player.Click(Ok + "OKButton");
 			Player.Click(Ok + "OKButton");
 			Shell.Await("SaveDataDialog(Clone)");
+		}
+
+		[Fact]
+		public void AQuickStartSavesANameAndAnEmailOnly()
+		{
+			Game.Start();
+			string name = Game.NewName();
+			QuickStart(name);
 			Player.Type("EmailInput", name + "@example.com");
 			Player.Click("SaveDataDialog(Clone)/DialogBox/SaveButton");
 			Game.Until(CogSession.IsLoggedIn, "the login of the saved name");
 			Assert.Equal(name, CogSession.GetUsername());
 			Assert.Equal("password", Account(name).Password);
+		}
+
+		[Fact]
+		public void AQuickStartSavesANameAndAPasswordOnly()
+		{
+			Game.Start();
+			string name = Game.NewName();
+			QuickStart(name);
+			Player.Click("SaveDataDialog(Clone)/DialogBox/NoThanksButton");
+			Shell.Await("SavePasswordDialog(Clone)");
+			Player.Type("Password/Input", Game.Password);
+			Player.Type("RePassword/Input", Game.Password);
+			Player.Click("SavePasswordDialog(Clone)/LoginContent/OKButton");
+			Game.Until(CogSession.IsLoggedIn, "the login of the saved name");
+			Shell.Await("PickFaction(Clone)");
+			Assert.Null(Player.Find("SavePasswordDialog(Clone)"));
+			Assert.Equal(Game.Password, Account(name).Password);
+			Assert.Equal("", Account(name).Email);
+		}
+
+		[Fact]
+		public void TheWelcomeNamesThePickedFaction()
+		{
+			Game.Start();
+			NewAccountDialog("Ember");
+			CogWindowController.Instance.OpenWindow("Menus/Dialogs/WelcomeToFactionDialog", true);
+			Shell.Await("WelcomeToFactionDialog(Clone)");
+			Assert.Equal("Welcome to EMBERCULT!", Shell.Text("WelcomeToFactionDialog(Clone)/DialogBox/Title"));
 		}
 
 		[Fact]

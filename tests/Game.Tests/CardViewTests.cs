@@ -24,7 +24,7 @@ namespace Game.Tests
 			const string Deck = "BuilderDetailsContent/Deck/DragArea";
 
 			GameObject axeman = Collection.Card(Deck, "stonehold_axeman").transform.parent.parent.gameObject;
-			Assert.Equal(new[] { CogDataManager.GetCardData(11).DisplayName, "DWARF", "1", "Common", "2", "3", "1", "6", "2", "1" },
+			Assert.Equal(new[] { "Axeman", "DWARF", "1", "Common", "2", "3", "1", "6", "2", "1" },
 				Texts(axeman, "UnitName/NameLabel", "CardType", "CardLevel/CardLevelLabel", "CardRarity", "Cost/Cost1/Cost1Label", "Attributes/Attack/AttackLabel", "Attributes/Defense/DefenseLabel", "Attributes/HP/HPLabel", "Attributes/Movement/MovementLabel", "Attributes/Range/RangeLabel"));
 			Assert.False(axeman.transform.FindChild("CardContent/Cost/Cost2").gameObject.activeSelf);
 

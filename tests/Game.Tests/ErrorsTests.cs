@@ -37,7 +37,8 @@ namespace Game.Tests
 			Event report = Reports(message)[0];
 			lock (Game.Server.State) Assert.Equal(Game.Server.State.FindUser(name).Id, report.UserId);
 			Assert.Equal("InvalidOperationException: " + message, report.Data["dataString1"].ToString());
-			Assert.Contains("Faulty.Start", report.Data["dataText"].ToString());
+			Assert.StartsWith("Game.Tests.ErrorsTests.Faulty.Start ()", report.Data["dataText"].ToString());
+			Assert.Equal("Game.Tests.ErrorsTests.Faulty.Start", report.Data["dataString2"].ToString());
 		}
 
 		[Fact]

@@ -5,7 +5,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using CogNetwork;
 using CogNetwork.AccountService;
-using CogNetwork.GameService;
+using CogNetwork.MatchmakingService;
 using CogNetwork.Shared;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -117,11 +117,11 @@ namespace Game.Tests
 		public void UpdateRequiredLogsOutAndItsOkReloadsTheMenuLevel()
 		{
 			Game.Start();
-			Game.SignUpAndLogIn();
 			lock (Game.Server.State) Game.Server.State.RequiredClientVersion = "2.0";
 			try
 			{
-				CogNetworkController.Instance.Send(new GetGameRequest { gameId = 1, clientVersion = "1.0.10" });
+				Game.SignUpAndLogIn();
+				CogNetworkController.Instance.Send(new EnterMatchmakerRequest { deckId = 1, gameTypeId = 1, clientVersion = "1.0.10" });
 				Shell.Await("UpdateRequiredDialog(Clone)");
 			}
 			finally
