@@ -25,7 +25,7 @@ namespace Game.Tests
 		public void CardsMovedBetweenCollectionAndDeckAreSaved()
 		{
 			Account a = EditDeck(40);
-			Assert.Equal("daggan_hammerhold", Collection.Text("HeroCard/DragArea/HeroCardSmall(Clone)/CardContent/UnitName/NameLabel"));
+			Assert.Equal("Daggan Hammerhold", Collection.Text("HeroCard/DragArea/HeroCardSmall(Clone)/CardContent/UnitName/NameLabel"));
 			Collection.Drag(Collection.Card(Deck, "stonehold_axeman"), Player.Find(Owned));
 			Collection.Drag(Collection.Card(Owned, "upgrade_mine"), Player.Find(Deck));
 			Assert.Equal(new[] { "30", "3", "23" }, new[] { Collection.Text("TotalCardsAmount"), Collection.Text("TotalSoldiersAmount"), Collection.Text("TotalMinesAmount") });

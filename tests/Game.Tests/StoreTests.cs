@@ -88,10 +88,10 @@ namespace Game.Tests
 		public void TheTabsListEachGroupsProductsAndTheSelectedOnesDetails()
 		{
 			OpenStore();
-			Game.Until(() => Player.Show().Contains("vex_emberbrand"), "the three heroes");
+			Game.Until(() => Player.Show().Contains("Vex Emberbrand"), "the three heroes");
 			string heroes = Player.Show();
-			Assert.Contains("daggan_hammerhold", heroes);
-			Assert.Contains("sylva_thornsong", heroes);
+			Assert.Contains("Daggan Hammerhold", heroes);
+			Assert.Contains("Sylva Thornsong", heroes);
 			Shows("HeroDecksContent/DeckContentsLabel", "Starter deck: 30 cards");
 
 			Tab("ExpansionPacks");
@@ -203,7 +203,7 @@ namespace Game.Tests
 		public void AHeroStarterDeckIsBoughtForCoins()
 		{
 			string name = OpenStore(coins: 1000);
-			Game.Until(() => Player.Show().Contains("vex_emberbrand"), "the three heroes");
+			Game.Until(() => Player.Show().Contains("Vex Emberbrand"), "the three heroes");
 			Assert.Null(Player.Find("HeroDecksContent/PurchaseDeckButton"));
 			Click(Child("Heroes/DragArea", 1), "CardContent/CardBlocker");
 			Shows("HeroDecksContent/PurchaseDeckButton/SERVER_OFFSET_COST", "1000");
@@ -213,7 +213,7 @@ namespace Game.Tests
 			Assert.Equal(0, Balance(name, State.Coins));
 			// the store shows the hero as owned, still selected with its deck
 			Game.Until(() => Child("Heroes/DragArea", 1) != null && Child("Heroes/DragArea", 1).transform.FindChild("Owned").gameObject.activeSelf, "the hero marked owned");
-			Assert.Contains("briarwood_archer", Player.Show());
+			Assert.Contains("Archer", Player.Show());
 			Assert.Null(Player.Find("HeroDecksContent/PurchaseDeckButton"));
 			Assert.Null(Player.Find("LoadingDialog(Clone)"));
 		}
