@@ -242,6 +242,7 @@ public class CogPickFaction : CogDialog
 	{
 		long factionID;
 		factionID = CogUtil.GetServerIDForFaction(CogConstants.Faction.Stonehold);
+		CogSession.GetPlayer().StartingFaction = CogConstants.Faction.Stonehold;
 
 		CogEventController.Instance.DispatchEvent("Player.CreateAccount.ChoseFaction", CogUtil.GetDescription(CogConstants.Faction.Stonehold));
 		CogEventController.Instance.DispatchLocalMilestone("ChoseFaction", CogUtil.GetDescription(CogConstants.Faction.Stonehold));
@@ -256,6 +257,7 @@ public class CogPickFaction : CogDialog
 	{
 		long factionID;
 		factionID = CogUtil.GetServerIDForFaction(CogConstants.Faction.Briarwood);
+		CogSession.GetPlayer().StartingFaction = CogConstants.Faction.Briarwood;
 
 		CogEventController.Instance.DispatchEvent("Player.CreateAccount.ChoseFaction", CogUtil.GetDescription(CogConstants.Faction.Briarwood));
 		CogEventController.Instance.DispatchLocalMilestone("ChoseFaction", CogUtil.GetDescription(CogConstants.Faction.Briarwood));
@@ -270,6 +272,7 @@ public class CogPickFaction : CogDialog
 	{
 		long factionID;
 		factionID = CogUtil.GetServerIDForFaction(CogConstants.Faction.Embercult);
+		CogSession.GetPlayer().StartingFaction = CogConstants.Faction.Embercult;
 
 		CogEventController.Instance.DispatchEvent("Player.CreateAccount.ChoseFaction", CogUtil.GetDescription(CogConstants.Faction.Embercult));
 		CogEventController.Instance.DispatchLocalMilestone("ChoseFaction", CogUtil.GetDescription(CogConstants.Faction.Embercult));
