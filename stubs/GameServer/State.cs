@@ -332,7 +332,7 @@ namespace GameServerStandIn
 			return new Attr { name = "Experience", amount = amount, contextLong = factionId };
 		}
 
-		// gives a product's contents: cards drawn from the content, currencies, a hero deck or an avatar
+		// gives a product's contents: cards and components drawn from the content, currencies, a hero deck or an avatar
 		public Fulfillment Fulfill(Account a, Product p, long entitlementId)
 		{
 			Fulfillment f = new Fulfillment { entitlementId = entitlementId };
@@ -349,7 +349,7 @@ namespace GameServerStandIn
 				f.items.Add(new Grant { id = p.ContentId.Value, quantity = 1 });
 			}
 			Pack pack = new Pack();
-			List<Item> pool = Content.Items.Where(i => i.IsCard).ToList();
+			List<Item> pool = Content.Items.Where(i => i.IsCard || i.Is(7)).ToList(); // packs and crates hold components too
 			for (int i = 0; i < p.Cards && pool.Count > 0; i++)
 			{
 				Item card = pool[_random.Next(pool.Count)];

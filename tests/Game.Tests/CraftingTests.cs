@@ -34,6 +34,7 @@ namespace Game.Tests
 			Game.Run(0.5f);
 			Assert.Equal(CogDataManager.GetCardData(14).DisplayName, Collection.Text("BigCardParent/HeroCard(Clone)/CardContent/UnitName/NameLabel"));
 			Assert.Equal(new[] { "iron_ingot", "ancient_rune" }, Player.Find(Components).GetComponentsInChildren<CogComponentCardGUIController>().Select(c => c.CardData.CardID));
+			Assert.Equal("Owned: 2", Collection.Text(Components + "/ComponentCard(Clone)/CardContent/Bottom/Count/CountLabel"));
 			Assert.Null(Player.Find("EnoughLabel"));
 
 			Player.Click("CraftButton");
@@ -47,6 +48,16 @@ namespace Game.Tests
 			Player.Click("SuccessContent/OkButton");
 			Game.Run(0.2f);
 			Assert.Null(Player.Find("CraftingDialog(Clone)"));
+		}
+
+		[Fact]
+		public void PacksBoughtGiveComponentsToCraftWith()
+		{
+			Account a = Collection.NewPlayer(1);
+			Game.Server.Grant(a.Name, State.Crystals, 250);
+			for (int i = 0; i < 10; i++) CogNetwork.CogNetworkController.Instance.Send(new CogNetwork.StoreService.PurchaseProductRequest { productId = 2, currencyId = (int)State.Crystals });
+			Game.Until(() => { lock (Game.Server.State) return a.Balance(State.Crystals) == 0; }, "ten six-card packs");
+			lock (Game.Server.State) Assert.Contains(a.Cards, c => Game.Server.State.Content.Get(c.ItemId).Is(7));
 		}
 
 		[Fact]

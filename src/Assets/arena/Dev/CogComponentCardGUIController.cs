@@ -124,6 +124,7 @@ public class CogComponentCardGUIController : CogCardGUIController
         int count = CogInventoryManager.Instance.GetNumberOwned(CardData.id);
         transform.FindChild("CardContent").FindChild("Bottom").FindChild("Count").FindChild("CountLabel").GetComponent<CogTextMesh>().SetPreParsedText("Owned: " + count.ToString());
         stackLabel.SetLocalPosition(showingStackPosition);
+        stackLabel.gameObject.SetActive(true);
     }
 
     public override void BuildCard()
