@@ -77,6 +77,7 @@ public class CogCardFusionController : CogCollectionScreenController
 	{
 		CogCardInstance card = (CogCardInstance)notificationData["cardData"];
 		CogDeckBuilderDetailsCard entry = (CogDeckBuilderDetailsCard)notificationData["dragEntry"];
+		card = entry.StackInstances.Find(c => !c.InDeck) ?? card; // copies that are in no deck first
 
 		CogDragArea area = _target == null ? _targetArea : _sourcesArea;
 		if (_target == null)
