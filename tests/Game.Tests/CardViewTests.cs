@@ -43,6 +43,14 @@ namespace Game.Tests
 			Player.Click("HeroCard(Clone)/Blocker");
 			Game.Run(0.2f);
 			Assert.Null(Player.Find("HeroCard(Clone)"));
+
+			// the large spell card closes as the hero card does; the small ones keep no blocker
+			Collection.Click(boulder.transform.FindChild("CardContent/ExpandButton").gameObject);
+			Game.Run(0.3f);
+			Player.Click("SpellCard(Clone)/Blocker");
+			Game.Run(0.2f);
+			Assert.Null(Player.Find("SpellCard(Clone)/Blocker"));
+			Assert.NotNull(Player.Find(Deck));
 		}
 	}
 }
