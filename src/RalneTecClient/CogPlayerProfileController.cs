@@ -174,9 +174,9 @@ public class CogPlayerProfileController : CogMonoBehaviour {
 	private void OnProfileRetrieved(Dictionary<string, object> notificationData) {
 		bool success = (bool)notificationData["success"];
 		if(success) {
-			RefreshTab();
 			_loadingLabel.gameObject.SetActive(false);
 			RefreshPlayerInfo(notificationData);
+			RefreshTab();
 		} else {
 			string error = ((string)notificationData["error"]);
 			_loadingLabel.SetPreParsedText("Could not load profile: " + error);

@@ -122,7 +122,7 @@ namespace GameServerStandIn
 			if (f == null) return Fail(400, "No such friend");
 			if (action == 1 || action == 2)
 			{
-				if (f.TargetId != c.User.Id || f.Acknowledged != null) return Fail(400, "No invitation to answer");
+				if ((f.TargetId != c.User.Id && action == 1) || f.Acknowledged != null) return Fail(400, "No invitation to answer");
 				if (action == 1) f.Acknowledged = State.Now;
 				else State.Friendships.Remove(f);
 				State.Notify(other, action == 1 ? "FriendRequestAcceptedNotification" : "FriendRequestRejectedNotification", new { friendId = c.User.Id });

@@ -113,6 +113,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheMainMenusFriendsButtonListsAnInvitationThatItsSenderWithdraws()
+		{
+			Game.Start();
+			LogIn();
+			Rival b = Rival.New();
+			long me = CogPlayerController.Instance.Player.UserId;
+			CogNetwork.CogNetworkController.Instance.Send(new CogNetwork.AccountService.AddFriendRequest { friendKey = b.Name });
+			Game.Until(() => Between(me, b.Id) != null, "the invitation");
+			Player.Click("Buttons/Friends");
+			Expect("List/FriendRow(Clone)/PlayerName", b.Name + " (Pending Approval)");
+			Player.Click("List/FriendRow(Clone)/Button");
+			Player.Click("SelectedFriend/InvitedFriendContent/CancelFriendRequestButton");
+			Expect("FriendsContent/NoFriendsLabel", "You have no friends yet.");
+			Assert.Null(Between(me, b.Id));
+		}
+
+		[Fact]
 		public void AnUnknownNameGivesAnErrorAndAnEmptyNameSendsNothing()
 		{
 			OpenFriends();
