@@ -20,6 +20,21 @@ namespace Game.Tests
 			Assert.Equal("CONQUEST_Main Menu_2", source.clip.name);
 		}
 
+		// every sound bank and clip that the code plays or looks up by name has a clip, as have units, mines and gems
+		[Fact]
+		public void SoundEffectsHaveClips()
+		{
+			Game.Start();
+			foreach (System.Reflection.FieldInfo f in typeof(CogSoundController).GetFields())
+			{
+				object clip = f.GetValue(CogSoundController.Instance);
+				Assert.True(clip is AudioClip[] bank ? bank.Length > 0 : f.FieldType != typeof(AudioClip) || clip != null, f.Name);
+			}
+			Assert.NotNull(Resources.Load<CogSoldierController>("Units/Prefabs/soldier").walkingAudio);
+			Assert.NotNull(Resources.Load<CogMineController>("Map/Mine").mineShootGemSoundEffect);
+			Assert.NotNull(Resources.Load<CogResourceTile>("GameLogic/Traps/ResourceTile").collectGemSound);
+		}
+
 		[Fact]
 		public void ANewTrackFadesTheOldOutAndMutingSilencesAndIsSaved()
 		{
