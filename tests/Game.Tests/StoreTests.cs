@@ -102,6 +102,7 @@ namespace Game.Tests
 			Game.Run(0.5f);
 			Shows("ProductDetails/Details/TitleLabel", "Large Pack");
 			Shows("ProductDetails/Details/DescriptionLabel", "Six random cards.");
+			Assert.Equal(1, Player.Find("ProductDetails/Details/DescriptionPrefab").transform.childCount); // the old description faded out and went
 			Shows("StoreMenu(Clone)/PurchaseButton/SERVER_OFFSET_COST", "25");
 			Assert.NotNull(Player.Find("StoreMenu(Clone)/PurchaseButton/SERVER_CRYSTAL_IMAGE"));
 
