@@ -337,11 +337,15 @@ namespace Game.Tests
 			MatchesTests.OpenCurrentGames(name);
 			// the menu hides its developers' button: shown here as a developer would
 			GameObject.Find("CurrentGamesMenu(Clone)").transform.FindChild("CreateLocalTestGameButton").gameObject.SetActive(true);
+			List<Dictionary<string, object>> decks = Shell.Catch("cogDeckManagerDeckAvailable");
 			Player.Click("CreateLocalTestGameButton");
-			Game.Until(() => MatchesTests.Active(Confirm), "the heroes");
-			Game.Run(0.2f);
+			// a player presses Play once the selected hero's deck is in (a request and its cards' content)
+			Game.Until(() => MatchesTests.Active(Confirm) && decks.Count > 0, "the heroes and the selected hero's deck");
 			Player.Click(Confirm);
-			Game.Run(0.2f);
+			// the deck Play asks for again does not confirm player two: only the next press does
+			Game.Until(() => decks.Count > 1, "the deck asked for by Play");
+			Game.Run(3f);
+			Assert.Null(Player.Find("LoadingGameDialog(Clone)"));
 			Player.Click(Confirm);
 			Game.Until(() => Phase != null && Phase.currentPhase == CogGamePhaseController.Phase.Assault, "the test game's first assault", 30f);
 			Assert.Equal("Briarwood", Application.loadedLevelName);

@@ -188,7 +188,7 @@ public class CogHeroSelectionController : CogMonoBehaviour
 	
 	private void OnDeckReceived(Dictionary<string,object> notificationData)
 	{
-		if (_deckSelectionType == DeckSelectionType.Local) OnDeckConfirmed();
+		
 	}
 	
 	private void OnContentReceived(Dictionary<string,object> notificationData)
@@ -308,6 +308,8 @@ public class CogHeroSelectionController : CogMonoBehaviour
 			playLabel.SetText("hero.P2",LocalizationSettings.LanguageFiles.Menus);
 			
 			CogInventoryManager.Instance.RequestDeck(selectedHero);
+			
+			OnDeckConfirmed();
 		}
 		else
 		{
