@@ -223,7 +223,7 @@ public class CogMainMenuController : CogMonoBehaviour {
 					continue;
 				}
 				
-				if ((gameData.currentTurn || gameData.status == (int)CogNetwork.EGameStatus.PENDING_CLOSED) && !_trackedMatches.Contains(gameData.gameId)){
+				if (gameData.currentTurn && !_trackedMatches.Contains(gameData.gameId)){
 					_trackedMatches.Add(gameData.gameId);
 					count ++;
 				}
