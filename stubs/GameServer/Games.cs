@@ -394,12 +394,6 @@ namespace GameServerStandIn
 			batch.ForEach(n => n.Delivered = true);
 			return Ok(new { notifications = batch.Select(n => new { type = n.Type, content = n.Content }).ToList() });
 		}
-
-		[Path("ns/check-notifications")]
-		Reply CheckNotifications(Call c)
-		{
-			return Ok(new { count = c.User.Notifications.Count(n => !n.Delivered) });
-		}
 		#endregion
 	}
 }

@@ -4,14 +4,6 @@ using CogNetwork.Shared;
 
 namespace CogNetwork.NotificationService
 {
-public class CheckNotificationsRequest : CogMessage
-{
-    public CheckNotificationsRequest()
-    {
-        service = "ns/check-notifications";
-    }
-}
-
 public class GetNotificationsRequest : CogMessage
 {
     public GetNotificationsRequest()

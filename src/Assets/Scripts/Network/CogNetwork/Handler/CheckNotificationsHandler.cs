@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace CogNetwork
 {
-public class CheckNotificationsResponseHandler : CogHandler
+public class CheckNotificationsHandler : CogHandler
 {
 	public override bool Process (CogMessage msg, HTTP.Response response)
 	{
