@@ -170,22 +170,9 @@ namespace GameServerStandIn
 					.Select(g => new { goal = g.Json(), count = (long?)(c.User.Goals.FirstOrDefault(u => u.GoalId == g.Id)?.Count ?? 0) }).ToList()
 			});
 		}
-
-		[Path("ams/update-goal")]
-		Reply UpdateGoal(Call c)
-		{
-			GoalDef goal = State.Content.Goals.FirstOrDefault(g => g.Id == c.L("goalId"));
-			if (goal == null) return Fail(400, "No such goal");
-			float progress = (float)(c["progress"]?.GetValue<double>() ?? 0);
-			UserGoal done = c.User.Goals.FirstOrDefault(g => g.GoalId == goal.Id);
-			if (progress >= 1 && (done == null || done.Count == 0)) return Ok(new { fulfillment = State.CompleteGoal(c.User, goal) });
-			if (done == null) c.User.Goals.Add(done = new UserGoal { Id = State.NewId(), GoalId = goal.Id });
-			done.Progress = Math.Max(done.Progress, progress);
-			return Ok(new { fulfillment = (Fulfillment)null });
-		}
 		#endregion
 
-		#region Values, blobs, events
+		#region Values, events
 		[Path("ams/get-values")]
 		Reply GetValues(Call c)
 		{
@@ -197,16 +184,6 @@ namespace GameServerStandIn
 		Reply SetValues(Call c)
 		{
 			foreach (KeyValuePair<string, JsonNode> pair in c["keyValues"] as JsonObject ?? new JsonObject()) c.User.Values[pair.Key] = pair.Value?.ToString();
-			return Ok(Empty);
-		}
-
-		[Path("ams/get-blob")]
-		Reply GetBlob(Call c) { return Ok(new { blob = c.User.Blob }); }
-
-		[Path("ams/set-blob")]
-		Reply SetBlob(Call c)
-		{
-			c.User.Blob = c.S("blob");
 			return Ok(Empty);
 		}
 

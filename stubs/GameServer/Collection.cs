@@ -45,28 +45,11 @@ namespace GameServerStandIn
 			return deck == null ? Fail(400, "No such deck") : Ok(DeckJson(c.User, deck));
 		}
 
-		[Path("ds/get-hero-deck")]
-		Reply GetHeroDeck(Call c)
-		{
-			Deck deck = c.User.Decks.FirstOrDefault(d => d.HeroId == c.L("heroId"));
-			return deck == null ? Fail(400, "No deck for that hero") : Ok(DeckJson(c.User, deck));
-		}
-
 		[Path("ds/save")]
 		Reply SaveDeck(Call c)
 		{
 			Deck deck = c.User.Decks.FirstOrDefault(d => d.Id == c.L("deckId"));
 			return deck == null ? Fail(400, "No such deck") : Save(c, deck);
-		}
-
-		[Path("ds/save-hero-deck")]
-		Reply SaveHeroDeck(Call c)
-		{
-			long heroId = c.L("heroId");
-			if (!c.User.Cards.Any(x => x.ItemId == heroId)) return Fail(400, "That hero is not in the collection");
-			Deck deck = c.User.Decks.FirstOrDefault(d => d.HeroId == heroId);
-			if (deck == null) c.User.Decks.Add(deck = new Deck { Id = State.NewId(), HeroId = heroId, Name = "Deck" });
-			return Save(c, deck);
 		}
 
 		// inventoryIds name owned copies, itemIds cards by content id (any other owned copy)

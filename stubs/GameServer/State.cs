@@ -11,7 +11,7 @@ namespace GameServerStandIn
 	public sealed class Account
 	{
 		public long Id;
-		public string Name, Password, Email, Blob;
+		public string Name, Password, Email;
 		public List<string> Tokens = new List<string>();
 		public Dictionary<long, int> Balances = new Dictionary<long, int> { { State.Crystals, 0 }, { State.Coins, 0 } };
 		public List<Card> Cards = new List<Card>();

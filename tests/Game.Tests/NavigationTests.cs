@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using CogNetwork;
-using CogNetwork.AccountService;
 using CogNetwork.GameService;
 using CogNetwork.Shared;
 using UnityEngine;
@@ -66,6 +65,12 @@ namespace Game.Tests
 
 	public class NavigationTests
 	{
+		// a request on a path the server does not have, and no handler of its name
+		class NoSuchServiceRequest : CogMessage
+		{
+			public NoSuchServiceRequest() { service = "ams/no-such-service"; }
+		}
+
 		[Fact]
 		public void SideBarAndMenuButtonsSwitchMenusAndBackReturns()
 		{
@@ -167,10 +172,10 @@ namespace Game.Tests
 		{
 			Game.Start();
 			Game.SignUpAndLogIn();
-			CogNetworkController.Instance.Send(new GetBlobRequest());
+			CogNetworkController.Instance.Send(new NoSuchServiceRequest());
 			Shell.Await("OkDialog(Clone)");
 			Assert.Equal("Unhandled Error", Shell.Text("OkDialog(Clone)/DialogBox/Title"));
-			Assert.Equal("HTTP Status: 200", Shell.Text("OkDialog(Clone)/DialogBox/MessageLabel"));
+			Assert.Equal("HTTP Status: 404", Shell.Text("OkDialog(Clone)/DialogBox/MessageLabel"));
 		}
 
 		[Fact]
