@@ -147,7 +147,8 @@ namespace UnityEngine
 	public class AnimationClip : Object { public float length; }
 	public class Animation : Behaviour
 	{
-		public AnimationClip clip;
+		// The default clip: a blank placeholder one second long.
+		public AnimationClip clip = new AnimationClip { length = 1f };
 		public bool Play(string animation) { return true; }
 		public void PlayQueued(string animation) { }
 	}

@@ -226,6 +226,17 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AnAttackFromBehindDamagesTheTarget()
+		{
+			Open();
+			CogUnitController imp = Combat.SpawnUnit(Combat.playerTwo, null, 31, new Vector2(1, 6), CogConstants.SpawnType.ScenarioSetup, 0, 1);
+			ClickTile(2, 6);
+			ClickTile(1, 6);
+			Game.Until(() => imp.GetCurrentHitPoints() < 4, "the attack from behind");
+			Assert.Equal(4 - 3, imp.GetCurrentHitPoints());
+		}
+
+		[Fact]
 		public void MinesAreBuiltByNeighboursDamagedByEnemiesAndUpgradedByTheMineCard()
 		{
 			Open();

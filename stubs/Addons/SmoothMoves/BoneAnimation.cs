@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace SmoothMoves
 {
+	[RequireComponent(typeof(Animation))]
 	public class BoneAnimation : MonoBehaviour
 	{
 		public AnimationClipSM_Lite[] mAnimationClips = new AnimationClipSM_Lite[0];
