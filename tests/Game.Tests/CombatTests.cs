@@ -270,6 +270,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheHandFollowsTheUpgradedMinesLateGem()
+		{
+			Open("Briarwood", 2);
+			CogCombatCardSpell upgrade = (CogCombatCardSpell)Card(Combat.playerOne, "upgrade_mine");
+			Click(upgrade);
+			Game.Run(0.5f);
+			Player.Drag(upgrade.gameObject, Tile(2, 1));
+			Game.Until(() => CogMapController.Instance.mines.Find(m => m.GetTile() == new Vector2(2, 1)).Upgraded, "the upgrade");
+			EndTurn();
+			EndTurn();
+			Game.Until(() => Phase.GetAmountOfAvailableResources(CogConstants.ResourceType.Emerald) == 3, "the upgraded mine's second gem");
+			CogCombatCardBehavior treant = Card(Combat.playerOne, "briarwood_treant");
+			Click(treant);
+			Game.Run(0.5f);
+			Player.Drag(treant.gameObject, CogMapController.showingTiles.Find(t => t is CogTargetSpawnSoldierTile).gameObject);
+			Game.Until(() => treant.CardInstance.State == CogCardInstance.CardState.InPlay, "the treant's deployment");
+		}
+
+		[Fact]
 		public void LeftoverGemsFillTheHeroWhoTranscendsAtTen()
 		{
 			Open("Briarwood", 2);

@@ -345,6 +345,7 @@ public class CogMineController : CogUnitController
 
 	public void CollectResource(CogCollectingGemBehavior gem) {
 		CogGamePhaseController.Instance.AddResources(_resourceType, 1);
+		CogNotificationController.Instance.SendNotification("cogPhaseInfoUpdated");
 		ConsumeResources(1);
 		gems.Remove(gem);
 		AudioClip mineCollectSound = null;
