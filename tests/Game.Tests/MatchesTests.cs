@@ -193,6 +193,39 @@ namespace Game.Tests
 			Assert.Equal(3, CogGameManager.Instance.GetHero_P2());
 		}
 
+		[Fact]
+		public void ANewGameAfterAPendingTurnStartsClean()
+		{
+			Game.Start();
+			string name = Game.NewPlayer(1);
+			Rival me = Rival.Of(name), a = Rival.New(2);
+			long gameId = RankedGame(me, 1, a, 2);
+			OpenCurrentGames(name, 1);
+			Click(Listing(a.Name), "CurrentContent/PlayButton");
+			Game.Until(() => Active("RedrawDialog(Clone)/DialogBox/KeepButton"), "the first hand", 60);
+			Player.Click("RedrawDialog(Clone)/DialogBox/KeepButton");
+			Player.Click("NextPhaseButton");
+			Game.Until(() => Active("GameOverModal(Clone)/SuccessContent/LootTray/Loot/OkButton"), "the turn's rewards", 30);
+			// the opponent's turn arrives while the rewards are open: kept, not loaded, when the player leaves
+			GameServerStandIn.Turn turn = Server(s => s.Games.Single(g => g.Id == gameId).Turns[0]);
+			a.Send("gs/submit-turn", new { gameId, gameState = turn.State, gameDelta = turn.Delta, productIds = new long[0] });
+			Game.Until(() => CogGameManager.Instance.SerializedGameState != null, "the opponent's turn");
+			Player.Click("OptionsButton");
+			Player.Click("InGameOptionsDialog(Clone)/DialogBox/LeaveButton");
+			Game.Until(() => Active("MainMenuContents(Clone)/Buttons/Campaign"), "the menu", 20);
+			Player.Click("MainMenuContents(Clone)/Buttons/Campaign");
+			Game.Until(() => Active("GameListing_Campaign(Clone)/PlayButton"), "the campaign listing");
+			Player.Click("GameListing_Campaign(Clone)/PlayButton");
+			Game.Until(() => Active("GameListing_CampaignLevel(Clone)/PlayButton"), "the level listing");
+			Player.Click("GameListing_CampaignLevel(Clone)/PlayButton");
+			Game.Until(() => Active("DeckSelection(Clone)/SelectYourHero/HeroSelection/ConfirmButton"), "the heroes");
+			Game.Run(0.2f);
+			Player.Click("DeckSelection(Clone)/SelectYourHero/HeroSelection/ConfirmButton");
+			Game.Until(() => Active("RedrawDialog(Clone)/DialogBox/KeepButton"), "the campaign's first hand", 60);
+			Assert.Equal(1, CogGamePhaseController.Instance.Turn);
+			Assert.Equal(3, CogCombatController.Instance.playerTwo.hero.UnitData.id);
+		}
+
 		/// <summary>A player with a bot game on the first campaign level, its level listing open.</summary>
 		static Rival CampaignLevelInPlay(out long gameId)
 		{

@@ -485,6 +485,9 @@ public class CogGameManager {
         if(gameTurn == 0) {
             NewGame = true;
             MapId = mapId;
+            SerializedGameState = null;
+            SerializedGameDelta = null;
+            SerializedActivity = null;
             
             Debug.Log("playerDeckId=" + playerDeck.deckId + " opponentHeroId=" + opponentHeroId) ;
             
