@@ -171,11 +171,11 @@ namespace Game.Tests
 		[Fact]
 		public void TextHighlightsAndArrowsGuideAnObjectiveUntilItIsMet()
 		{
-			PlayWithEvents(null, new TutorialEvent[] { new ArrowToGuiEvent { targetName = "NextPhaseButton", direction = ArrowEvent.ArrowDirection.Right } });
+			PlayWithEvents(null, new TutorialEvent[] { new ArrowToGuiEvent { targetName = "OptionsButton", direction = ArrowEvent.ArrowDirection.Right } });
 			Assert.Equal("Basic Training", Text("TutorialDialog(Clone)/Title"));
 			Assert.Equal("Drag a soldier card from your hand onto a glowing spawn tile.", Text("TutorialDialog(Clone)/MessageLabel"));
 			Assert.NotNull(Player.Find("ArrowDown(Clone)"));
-			Assert.NotNull(Player.Find("NextPhaseButton/ArrowRight(Clone)"));
+			Assert.NotNull(Player.Find("OptionsButton/ArrowRight(Clone)"));
 			Assert.All(Combat.playerOne.deckController.GetHand(), c => Assert.Equal(c.CardData.CardType == CogConstants.CardType.Unit, c.highlightObject != null));
 			Player.Click("TutorialDialog(Clone)/OKButton");
 			Game.Run(1);
@@ -228,11 +228,7 @@ namespace Game.Tests
 		[Fact]
 		public void OutOfActionPointsTheTutorialIsFailedAndPlayedAgain()
 		{
-			PlayWithEvents(null, new TutorialEvent[]
-			{
-				new TutorialFailEvent { ModalPath = "Scenarios/GUI/TutorialFailedDialog", TutorialData = "tutorial_1" },
-				new TryAgainEvent()
-			});
+			PlayWithEvents(null);
 			Assert.Null(Player.Find("NextPhaseButton"));
 			Assert.NotNull(Player.Find("LowerRight/TutorialRetryButton"));
 			while (Phase.actionPoints > 0)
