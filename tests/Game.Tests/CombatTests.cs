@@ -226,6 +226,17 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AnAttackFromBehindDamagesTheTarget()
+		{
+			Open();
+			CogUnitController imp = Combat.SpawnUnit(Combat.playerTwo, null, 31, new Vector2(1, 6), CogConstants.SpawnType.ScenarioSetup, 0, 1);
+			ClickTile(2, 6);
+			ClickTile(1, 6);
+			Game.Until(() => imp.GetCurrentHitPoints() < 4, "the attack from behind");
+			Assert.Equal(4 - 3, imp.GetCurrentHitPoints());
+		}
+
+		[Fact]
 		public void MinesAreBuiltByNeighboursDamagedByEnemiesAndUpgradedByTheMineCard()
 		{
 			Open();
@@ -256,6 +267,25 @@ namespace Game.Tests
 			Game.Run(0.5f);
 			Player.Drag(upgrade.gameObject, Tile(7, 1));
 			Game.Until(() => neutral.Upgraded, "the upgrade");
+		}
+
+		[Fact]
+		public void TheHandFollowsTheUpgradedMinesLateGem()
+		{
+			Open("Briarwood", 2);
+			CogCombatCardSpell upgrade = (CogCombatCardSpell)Card(Combat.playerOne, "upgrade_mine");
+			Click(upgrade);
+			Game.Run(0.5f);
+			Player.Drag(upgrade.gameObject, Tile(2, 1));
+			Game.Until(() => CogMapController.Instance.mines.Find(m => m.GetTile() == new Vector2(2, 1)).Upgraded, "the upgrade");
+			EndTurn();
+			EndTurn();
+			Game.Until(() => Phase.GetAmountOfAvailableResources(CogConstants.ResourceType.Emerald) == 3, "the upgraded mine's second gem");
+			CogCombatCardBehavior treant = Card(Combat.playerOne, "briarwood_treant");
+			Click(treant);
+			Game.Run(0.5f);
+			Player.Drag(treant.gameObject, CogMapController.showingTiles.Find(t => t is CogTargetSpawnSoldierTile).gameObject);
+			Game.Until(() => treant.CardInstance.State == CogCardInstance.CardState.InPlay, "the treant's deployment");
 		}
 
 		[Fact]
