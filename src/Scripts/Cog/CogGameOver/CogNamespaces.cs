@@ -1,4 +1,0 @@
-// Namespaces that CogGameOverModalController names in `using` lines (CogAvatar, CogStore).
-// Nothing of theirs is in this code, so they are empty here.
-namespace CogAvatar { }
-namespace CogStore { }
