@@ -141,11 +141,11 @@ namespace UnityEngine
 	}
 	public class ParticleAnimator : Component { public Vector3 force, rndForce; }
 
-	public class AnimationClip : Object { public float length; }
+	public class AnimationClip : Object { }
 	public class Animation : Behaviour
 	{
-		// The default clip: a blank placeholder one second long.
-		public AnimationClip clip = new AnimationClip { length = 1f };
+		// The default clip: a blank placeholder.
+		public AnimationClip clip = new AnimationClip();
 		public bool Play(string animation) { return true; }
 		public void PlayQueued(string animation) { }
 	}

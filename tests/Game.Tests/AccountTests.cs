@@ -184,15 +184,10 @@ namespace Game.Tests
 			Assert.NotNull(Player.Find("CreateUserDialog(Clone)"));
 		}
 
-		// the quick start from the welcome up to the dialog that saves the named player
+		// the quick start from the new account dialog up to the dialog that saves the named player
 		static void QuickStart(string name)
 		{
-			OpenLoginDialog("CreateAccountButton");
-			Player.Click("PickFaction(Clone)/WelcomeButton");
-			Shell.Await("WelcomeToFactionDialog(Clone)");
-			Assert.StartsWith("Welcome to ", Shell.Text("WelcomeToFactionDialog(Clone)/DialogBox/Title"));
-			Player.Click("WelcomeToFactionDialog(Clone)/DialogBox/NextButton");
-			Shell.Await("CreateUserDialog(Clone)");
+			NewAccountDialog("Briar");
 			Player.Click("CreateUserDialog(Clone)/DialogBox/QuickStartButton");
 			Shell.Await("SaveNameDialog(Clone)");
 			Player.Type("UsernameInput", name);
@@ -239,9 +234,11 @@ namespace Game.Tests
 		{
 			Game.Start();
 			NewAccountDialog("Ember");
-			CogWindowController.Instance.OpenWindow("Menus/Dialogs/WelcomeToFactionDialog", true);
+			Player.Click("CreateUserDialog(Clone)/WelcomeButton");
 			Shell.Await("WelcomeToFactionDialog(Clone)");
 			Assert.Equal("Welcome to EMBERCULT!", Shell.Text("WelcomeToFactionDialog(Clone)/DialogBox/Title"));
+			Player.Click("WelcomeToFactionDialog(Clone)/DialogBox/NextButton");
+			Shell.Await("CreateUserDialog(Clone)");
 		}
 
 		[Fact]

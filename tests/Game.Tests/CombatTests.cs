@@ -264,6 +264,7 @@ namespace Game.Tests
 			CogCombatCardSpell upgrade = (CogCombatCardSpell)Card(Combat.playerOne, "upgrade_mine");
 			Click(upgrade);
 			Assert.NotNull(CogMapController.showingTiles.Find(t => t.CurrentTile == neutral.GetTile()));
+			Assert.DoesNotContain(CogMapController.showingTiles, t => CogMapController.Instance.mines.Exists(m => m.OwningPlayer == Combat.playerTwo && m.GetTile() == t.CurrentTile));
 			Game.Run(0.5f);
 			Player.Drag(upgrade.gameObject, Tile(7, 1));
 			Game.Until(() => neutral.Upgraded, "the upgrade");

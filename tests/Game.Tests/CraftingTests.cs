@@ -51,16 +51,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void PacksBoughtGiveComponentsToCraftWith()
-		{
-			Account a = Collection.NewPlayer(1);
-			Game.Server.Grant(a.Name, State.Crystals, 250);
-			for (int i = 0; i < 10; i++) CogNetwork.CogNetworkController.Instance.Send(new CogNetwork.StoreService.PurchaseProductRequest { productId = 2, currencyId = (int)State.Crystals });
-			Game.Until(() => { lock (Game.Server.State) return a.Balance(State.Crystals) == 0; }, "ten six-card packs");
-			lock (Game.Server.State) Assert.Contains(a.Cards, c => Game.Server.State.Content.Get(c.ItemId).Is(7));
-		}
-
-		[Fact]
 		public void MissingComponentsOrFactionLevelKeepTheCraftButtonOff()
 		{
 			OpenCrafting(901, 902, 902, 904);

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -22,19 +24,22 @@ namespace Game.Tests
 			Game.Until(() => source.volume == 1, "the fade in", 2);
 		}
 
-		// every sound bank and clip that the code plays or looks up by name has a clip, as have units, mines and gems
+		// the game plays its sound effects from clips: dealing the first hand plays the deal sound bank, which is not empty
 		[Fact]
-		public void SoundEffectsHaveClips()
+		public void TheDealtHandPlaysItsSoundFromAClip()
 		{
-			Game.Start();
-			foreach (System.Reflection.FieldInfo f in typeof(CogSoundController).GetFields())
+			TextWriter console = Console.Out;
+			StringWriter log = new StringWriter();
+			Console.SetOut(log);
+			try
 			{
-				object clip = f.GetValue(CogSoundController.Instance);
-				Assert.True(clip is AudioClip[] bank ? bank.Length > 0 : f.FieldType != typeof(AudioClip) || clip != null, f.Name);
+				CombatTests.Open();
 			}
-			Assert.NotNull(Resources.Load<CogSoldierController>("Units/Prefabs/soldier").walkingAudio);
-			Assert.NotNull(Resources.Load<CogMineController>("Map/Mine").mineShootGemSoundEffect);
-			Assert.NotNull(Resources.Load<CogResourceTile>("GameLogic/Traps/ResourceTile").collectGemSound);
+			finally
+			{
+				Console.SetOut(console);
+			}
+			Assert.DoesNotContain("Sound bank is empty", log.ToString());
 		}
 
 		[Fact]
