@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -28,18 +26,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheDealtHandPlaysItsSoundFromAClip()
 		{
-			TextWriter console = Console.Out;
-			StringWriter log = new StringWriter();
-			Console.SetOut(log);
-			try
-			{
-				CombatTests.Open();
-			}
-			finally
-			{
-				Console.SetOut(console);
-			}
-			Assert.DoesNotContain("Sound bank is empty", log.ToString());
+			Assert.DoesNotContain("Sound bank is empty", StoreTests.Logged(() => CombatTests.Open()));
 		}
 
 		[Fact]

@@ -68,7 +68,7 @@ namespace Game.Tests
 		}
 
 		// what the game logs while doing it
-		static string Logged(Action action)
+		internal static string Logged(Action action)
 		{
 			TextWriter old = Console.Out;
 			StringWriter log = new StringWriter();
