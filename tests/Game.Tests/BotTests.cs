@@ -136,7 +136,7 @@ namespace Game.Tests
 			CogNotificationController.Instance.AddListenerForNotificationWithResponder(this, "cogBotTurnBegin", d =>
 			{
 				Bot.deckController.ClearHand();
-				Bot.deckController.DealCard(Bot.deckController.Deck.First(c => c.CardData.CardID == "embercult_fireball"));
+				Bot.deckController.DealCard(Bot.deckController.DeckState.First(c => c.CardData.CardID == "embercult_fireball"));
 				Phase.AddResources(CogConstants.ResourceType.Amethyst, 2);
 			});
 			int hp = Combat.playerOne.hero.GetCurrentHitPoints();
