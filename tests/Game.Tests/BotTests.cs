@@ -25,13 +25,7 @@ namespace Game.Tests
 			string name = Game.NewPlayer(1);
 			MatchesTests.OpenCurrentGames(name);
 			Player.Click(MatchesTests.Menu + "Tabs/CampaignsTab");
-			Game.Until(() => MatchesTests.Active("GameListing_Campaign(Clone)/PlayButton"), "the campaign listing");
-			Player.Click("GameListing_Campaign(Clone)/PlayButton");
-			Game.Until(() => MatchesTests.Active("GameListing_CampaignLevel(Clone)/PlayButton"), "the level listing");
-			Player.Click("GameListing_CampaignLevel(Clone)/PlayButton");
-			Game.Until(() => MatchesTests.Active("DeckSelection(Clone)/SelectYourHero/HeroSelection/ConfirmButton"), "the heroes");
-			Game.Run(0.2f);
-			Player.Click("DeckSelection(Clone)/SelectYourHero/HeroSelection/ConfirmButton");
+			MatchesTests.PlayTheFirstLevel();
 			Game.Until(() => Phase != null && Phase.activePlayer == Combat.playerOne && Phase.currentPhase == CogGamePhaseController.Phase.Assault, "the player's assault", 60);
 			Game.Run(0.5f);
 			if (Player.Find("RedrawDialog(Clone)") != null)

@@ -171,13 +171,9 @@ namespace Game.Tests
 			Assert.Null(Player.Find("GameListing_CampaignLevel(Clone)"));
 		}
 
-		[Fact]
-		public void PlayingACampaignLevelCreatesItsBotGameAndLoadsTheMap()
+		/// <summary>From the campaign listing, the first level played with the hero offered.</summary>
+		internal static void PlayTheFirstLevel()
 		{
-			Game.Start();
-			string name = Game.NewPlayer(1);
-			OpenCurrentGames(name);
-			Player.Click(Menu + "Tabs/CampaignsTab");
 			Game.Until(() => Active("GameListing_Campaign(Clone)/PlayButton"), "the campaign listing");
 			Player.Click("GameListing_Campaign(Clone)/PlayButton");
 			Game.Until(() => Active("GameListing_CampaignLevel(Clone)/PlayButton"), "the level listing");
@@ -185,6 +181,29 @@ namespace Game.Tests
 			Game.Until(() => Active("DeckSelection(Clone)/SelectYourHero/HeroSelection/ConfirmButton"), "the heroes");
 			Game.Run(0.2f);
 			Player.Click("DeckSelection(Clone)/SelectYourHero/HeroSelection/ConfirmButton");
+		}
+
+		/// <summary>A new player's ranked game against a second player, played from its listing.</summary>
+		static long PlayRankedGame(out Rival a)
+		{
+			Game.Start();
+			string name = Game.NewPlayer(1);
+			Rival me = Rival.Of(name);
+			a = Rival.New(2);
+			long gameId = RankedGame(me, 1, a, 2);
+			OpenCurrentGames(name, 1);
+			Click(Listing(a.Name), "CurrentContent/PlayButton");
+			return gameId;
+		}
+
+		[Fact]
+		public void PlayingACampaignLevelCreatesItsBotGameAndLoadsTheMap()
+		{
+			Game.Start();
+			string name = Game.NewPlayer(1);
+			OpenCurrentGames(name);
+			Player.Click(Menu + "Tabs/CampaignsTab");
+			PlayTheFirstLevel();
 			Game.Until(() => Application.loadedLevelName == "Embercult", "the campaign map", 20);
 			long gameId = Server(s => s.Games.Single(g => g.Of(s.FindUser(name).Id) != null).Id);
 			Assert.Equal(gameId, CogGameManager.Instance.GameId);
@@ -196,12 +215,7 @@ namespace Game.Tests
 		[Fact]
 		public void ANewGameAfterAPendingTurnStartsClean()
 		{
-			Game.Start();
-			string name = Game.NewPlayer(1);
-			Rival me = Rival.Of(name), a = Rival.New(2);
-			long gameId = RankedGame(me, 1, a, 2);
-			OpenCurrentGames(name, 1);
-			Click(Listing(a.Name), "CurrentContent/PlayButton");
+			long gameId = PlayRankedGame(out Rival a);
 			Game.Until(() => Active("RedrawDialog(Clone)/DialogBox/KeepButton"), "the first hand", 60);
 			Player.Click("RedrawDialog(Clone)/DialogBox/KeepButton");
 			Player.Click("NextPhaseButton");
@@ -214,13 +228,7 @@ namespace Game.Tests
 			Player.Click("InGameOptionsDialog(Clone)/DialogBox/LeaveButton");
 			Game.Until(() => Active("MainMenuContents(Clone)/Buttons/Campaign"), "the menu", 20);
 			Player.Click("MainMenuContents(Clone)/Buttons/Campaign");
-			Game.Until(() => Active("GameListing_Campaign(Clone)/PlayButton"), "the campaign listing");
-			Player.Click("GameListing_Campaign(Clone)/PlayButton");
-			Game.Until(() => Active("GameListing_CampaignLevel(Clone)/PlayButton"), "the level listing");
-			Player.Click("GameListing_CampaignLevel(Clone)/PlayButton");
-			Game.Until(() => Active("DeckSelection(Clone)/SelectYourHero/HeroSelection/ConfirmButton"), "the heroes");
-			Game.Run(0.2f);
-			Player.Click("DeckSelection(Clone)/SelectYourHero/HeroSelection/ConfirmButton");
+			PlayTheFirstLevel();
 			Game.Until(() => Active("RedrawDialog(Clone)/DialogBox/KeepButton"), "the campaign's first hand", 60);
 			Assert.Equal(1, CogGamePhaseController.Instance.Turn);
 			Assert.Equal(3, CogCombatController.Instance.playerTwo.hero.UnitData.id);
@@ -267,12 +275,7 @@ namespace Game.Tests
 		[Fact]
 		public void PlayOnAGameListingLoadsTheGameIntoItsMap()
 		{
-			Game.Start();
-			string name = Game.NewPlayer(1);
-			Rival me = Rival.Of(name), a = Rival.New(2);
-			long gameId = RankedGame(me, 1, a, 2);
-			OpenCurrentGames(name, 1);
-			Click(Listing(a.Name), "CurrentContent/PlayButton");
+			long gameId = PlayRankedGame(out Rival a);
 			Game.Until(() => Application.loadedLevelName == "Briarwood", "the Briarwood map", 20);
 			Assert.Equal(gameId, CogGameManager.Instance.GameId);
 			Assert.Equal(a.Name, CogGameManager.Instance.OpponentName);
