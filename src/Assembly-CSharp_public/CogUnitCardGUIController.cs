@@ -397,12 +397,11 @@ public class CogUnitCardGUIController : CogCardGUIController
         bounds = blocker.bounds;
         Vector3 minScreenPos = Camera.main.WorldToScreenPoint(new Vector3(bounds.min.x, bounds.min.y, 0f));
         Vector3 maxScreenPos = Camera.main.WorldToScreenPoint(new Vector3(bounds.max.x, bounds.max.y, 0f));
-        Vector3 sizeScreenPos = Camera.main.WorldToScreenPoint(new Vector3(bounds.size.x, bounds.size.y, 0f));
         
         clipRect.x = Mathf.Round(minScreenPos.x);
         clipRect.y = Mathf.Round(minScreenPos.y);
-        clipRect.z = sizeScreenPos.x;
-        clipRect.w = sizeScreenPos.y;
+        clipRect.z = maxScreenPos.x - minScreenPos.x;
+        clipRect.w = maxScreenPos.y - minScreenPos.y;
         return clipRect;
     }
     
