@@ -48,7 +48,7 @@ public class CogGroundedBehavior
                 sprite.color = calculatedColor;
             }
         }
-        else
+        else if (sprite != null)
         {
             var calculatedColor = sprite.color;
             calculatedColor.a = Math.Min(.75f, this.unit.ColorModifier.a);
