@@ -198,8 +198,7 @@ public class CogHotSpotFollowBehavior : CogUnitBehavior
         {
             if (this._lastFaced != this._unit.Facing)
             {
-                this.CogTransform.localRotation = new Quaternion(this.CogTransform.localRotation.x,
-                    this.CogTransform.localRotation.y + 180, this.CogTransform.localRotation.z, this.CogTransform.localRotation.w);
+                this.CogTransform.localRotation = this.CogTransform.localRotation * Quaternion.Euler(0f, 180f, 0f);
                 this._lastFaced = this._unit.Facing;
             }
         }
