@@ -23,6 +23,7 @@ public class CogWalkBehavior : CogMonoBehaviour
     {
         moveInfo = CogCombatUtil.GetTileRangeInfo(unit, start);
         dangerousMoveInfo = CogCombatUtil.GetTileRangeInfo(unit, start, false, false);
+        dangerousDestinations.Clear();
         if (CogGamePhaseController.Instance.InPlayback || !CogGamePhaseController.Instance.IsLocalPlayersTurn())
             return;
         foreach (Vector2 tilePos in moveInfo.closedSet)
