@@ -648,7 +648,7 @@ public class CogDataManager
                 d = CogUtil.Decode<CogMapData>(version.asset);
                 break;
             case 13:
-                d = ScriptableObject.CreateInstance<CogAvatarData>();
+                d = CogUtil.Decode<CogAvatarData>(version.asset);
                 break;
 			case 17:
 				d = CogUtil.Decode<CogCampaignData>(version.asset);
