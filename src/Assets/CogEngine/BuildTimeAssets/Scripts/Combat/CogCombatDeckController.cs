@@ -363,7 +363,7 @@ public class CogCombatDeckController : CogMonoBehaviour {
 				CogCardTargetable card = new CogCardTargetable(ci);
 				candidates.Add(card);
 				count++;
-			} else if (cd != null && (criteria.cardType == CogConstants.CardType.Hero ||
+			} else if (cd != null && ((criteria.cardType == CogConstants.CardType.Hero && cd.CardType == CogConstants.CardType.Hero) ||
 			                        (criteria.cardType == CogConstants.CardType.Soldier && cd.CardType == CogConstants.CardType.Soldier))) {
 				CogUnitData unit = cd as CogUnitData;
 				if (unit.CardType == criteria.cardType) {
