@@ -53,7 +53,7 @@ public class CogBuffAbilityFunction : CogAbilityFunction {
         }
         
         _targetUnit = target as CogUnitController;
-        if (_targetUnit.IsDead()) { 
+        if (_targetUnit != null && _targetUnit.IsDead()) { 
             Debug.LogWarning("[WARN] Target is Dead: " + gameObject + " target: " + _targetUnit);
             return false;
         }
