@@ -260,7 +260,7 @@ public class CogAbilityTargetFilter : CogMonoBehaviour
                     if (notificationData != null && notificationData.ContainsKey("cardData") && notificationData["cardData"] != null)
                     {
                         CogCardData card = (CogCardData) notificationData["cardData"];
-                        if (filters[i].FilterValue == CogUtil.GetDescription(card.Faction))
+                        if (filters[i].FilterValue != CogUtil.GetDescription(card.Faction))
                         {
                             unitList.Clear();
                         }
