@@ -9,7 +9,7 @@ public class CogApplyAnimationAbilityFunction : CogAbilityFunction {
 
 	public override bool DoEffect(ICogTargetable target, Dictionary<string, object> notificationData) {
 		CogUnitController targetUnit = notificationData == null || !notificationData.ContainsKey("target") || !(notificationData["target"] is CogUnitController) ? null : (CogUnitController)notificationData["target"];
-		CogSoldierController soldierTarget = (CogSoldierController)target;
+		CogSoldierController soldierTarget = target as CogSoldierController;
 		
 		if(soldierTarget == null || soldierTarget.IsDead()) {
 			return false;
