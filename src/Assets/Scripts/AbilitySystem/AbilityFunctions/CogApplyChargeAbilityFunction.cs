@@ -12,7 +12,7 @@ public class CogApplyChargeAbilityFunction : CogAbilityFunction {
 
 		CogAttackInfo attackInfo = new CogAttackInfo();
 		Vector2 closestTile = unit.GetTile();
-		int closestDiff = 0;
+		int closestDiff = int.MaxValue;
 		
 		foreach(Vector2 tile in target.GetOccupiedTiles()) {
 			int diff = 0;
@@ -20,7 +20,7 @@ public class CogApplyChargeAbilityFunction : CogAbilityFunction {
 				diff = (int)unit.GetTile().y - (int)tile.y;
 				// Negative diffs need there to be one added, otherwise stop the charge before the unit
 				diff = diff < 0 ? diff + 1 : diff - 1;
-				if(closestDiff == 0 || Mathf.Abs(closestDiff) > Mathf.Abs(diff)) {
+				if(Mathf.Abs(closestDiff) > Mathf.Abs(diff)) {
 					closestTile = unit.GetTile() + new Vector2(0, diff / -1);
 					closestDiff = diff;
 				}
@@ -28,7 +28,7 @@ public class CogApplyChargeAbilityFunction : CogAbilityFunction {
 				diff = (int)unit.GetTile().x - (int)tile.x;
 				// Negative diffs need there to be one added, otherwise stop the charge before the unit
 				diff = diff < 0 ? diff + 1 : diff - 1;
-				if(closestDiff == 0 || Mathf.Abs(closestDiff) > Mathf.Abs(diff)) {
+				if(Mathf.Abs(closestDiff) > Mathf.Abs(diff)) {
 					closestTile = unit.GetTile() + new Vector2(diff / -1, 0);
 					closestDiff = diff;
 				}
