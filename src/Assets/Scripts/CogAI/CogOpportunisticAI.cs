@@ -102,7 +102,7 @@ namespace CogAI
             if (!emptyMine.IsEmpty())
             {
                 emptyMine.Influcence = new Vector2(-0.2f, 0);
-                Add(new GameObject(), emptyMine);
+                Add(this, emptyMine);
             }
         }
 
@@ -118,7 +118,7 @@ namespace CogAI
                 Field field = new Field();
                 field.Add(node);
                 field.Influcence = influence;
-                Add(new GameObject(), field);
+                Add(this, field);
             }
         }
 
@@ -134,7 +134,7 @@ namespace CogAI
                 Field field = new Field();
                 field.Add(grid.Get(tile.CurrentTile));
                 field.Influcence = influence;
-                Add(new GameObject(), field);
+                Add(this, field);
             }
         }
 
