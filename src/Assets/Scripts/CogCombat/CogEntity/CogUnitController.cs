@@ -881,9 +881,10 @@ public class CogUnitController : CogSortableMonoBehaviour,
 			_modifyHeight = false;
 		}
 		
-		_height += _heightDelta * TicksSinceLastUpdate();
+		float heightStep = _heightDelta * TicksSinceLastUpdate();
+		_height += heightStep;
 		
-		scaleBehavior.AddToLocalPosition( new Vector3(0, _heightDelta * TicksSinceLastUpdate(), 0));
+		scaleBehavior.AddToLocalPosition( new Vector3(0, heightStep, 0));
 	}
 	
 	public virtual void UpdateStandingPosition ()
