@@ -965,7 +965,7 @@ public class CogGamePhaseController : CogMonoBehaviour
         if (!IsLocalPlayersTurn() || card.CardData == null || currentPhase == Phase.GameOver ||
             Instance.InPlayback)
         {
-            if (!IsBotTurn())
+            if (!IsBotTurn() || card.CardData == null)
             {
                 return false;
             }
