@@ -652,7 +652,10 @@ public class CogDraggableObject : CogMonoBehaviour, IComparable<CogDraggableObje
 		monitorMouseForDragAndDrop = false;
 		returningFromDragAndDrop = false;
 		
-		myButton.SetEnabled(true);
+		if (myButton != null)
+		{
+			myButton.SetEnabled(true);
+		}
 		
 		DestroyDragAndDropObject();
 	}
@@ -727,6 +730,12 @@ public class CogDraggableObject : CogMonoBehaviour, IComparable<CogDraggableObje
 	protected override void OnDestroy()
 	{
 		base.OnDestroy();
+		
+		if (inDragAndDrop == true)
+		{
+			--dragAndDropsInProgress;
+			inDragAndDrop = false;
+		}
 		
 		try
 		{
