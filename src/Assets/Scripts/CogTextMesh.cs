@@ -187,7 +187,7 @@ public class CogTextMesh : CogMonoBehaviour
             if (_textMesh != null)
             {
                 _textMesh.font = value;
-                if (!Application.isPlaying && Application.isEditor)
+                if (!Application.isPlaying && Application.isEditor && _font != null)
                 {
                     _textMesh.renderer.material = _font.material;
                 }
