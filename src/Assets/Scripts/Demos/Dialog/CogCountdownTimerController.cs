@@ -6,6 +6,8 @@ public class CogCountdownTimerController : CogMonoBehaviour {
 	public long EndTimeMilis = -1;
 	public TimerFinishedDelegate TimerFinished;
 	
+	private long _finishedEndTimeMilis = long.MinValue;
+	
 	private CogTextMesh _hoursLabel;
 	private CogTextMesh _minutesLabel;
 	private CogTextMesh _secondsLabel;
@@ -30,7 +32,10 @@ public class CogCountdownTimerController : CogMonoBehaviour {
 		long timeDiffMilis = EndTimeMilis - currentTimeMilis;
 		
 		if (timeDiffMilis <= 0) {
-			TimerFinished();
+			if (_finishedEndTimeMilis != EndTimeMilis) {
+				_finishedEndTimeMilis = EndTimeMilis;
+				TimerFinished();
+			}
 			return;
 		}
 
