@@ -16,8 +16,6 @@ namespace GameServerStandIn
 	{
 		// error codes the client knows
 		const int InvalidUser = 100, InvalidRoom = 101, NotInRoom = 103, InvalidMessage = 104, NoAuth = 105, UnknownCommand = 106, InvalidToken = 108, InvalidRoomName = 109;
-		// the client reads one message per socket read: a pause between two messages keeps them apart
-		static readonly TimeSpan Gap = TimeSpan.FromMilliseconds(50);
 
 		sealed class Client
 		{
@@ -81,7 +79,6 @@ namespace GameServerStandIn
 				await foreach (byte[] message in client.Outbox.Reader.ReadAllAsync())
 				{
 					await client.Tcp.GetStream().WriteAsync(message, 0, message.Length);
-					await Task.Delay(Gap);
 				}
 			}
 			catch (Exception)

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -45,6 +47,44 @@ namespace Game.Tests
 		}
 
 		public void Dispose() { _tcp.Close(); }
+	}
+
+	// Between the game and the chat server: what the server sends in a short while is passed on at once, cut in two mid-message.
+	public sealed class RegroupingChatLink : IDisposable
+	{
+		readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+		readonly TcpClient _server = new TcpClient();
+		TcpClient _game;
+
+		public RegroupingChatLink()
+		{
+			_listener.Start();
+			Task.Run(async () =>
+			{
+				_game = await _listener.AcceptTcpClientAsync();
+				await _server.ConnectAsync("127.0.0.1", Game.Server.ChatPort);
+				NetworkStream from = _server.GetStream(), to = _game.GetStream();
+				_ = to.CopyToAsync(from);
+				byte[] buffer = new byte[65536];
+				for (int n; (n = await from.ReadAsync(buffer, 0, buffer.Length)) > 0;)
+				{
+					await Task.Delay(300);
+					while (from.DataAvailable) n += await from.ReadAsync(buffer, n, buffer.Length - n);
+					await to.WriteAsync(buffer, 0, n / 2);
+					await Task.Delay(100);
+					await to.WriteAsync(buffer, n / 2, n - n / 2);
+				}
+			});
+		}
+
+		public int Port { get { return ((IPEndPoint)_listener.LocalEndpoint).Port; } }
+
+		public void Dispose()
+		{
+			_listener.Stop();
+			_game?.Close();
+			_server.Close();
+		}
 	}
 
 	/// <summary>Job 49 (lobby chat over TCP) and job 50 (in-game chat).</summary>
@@ -136,6 +176,29 @@ namespace Game.Tests
 			Game.Until(() => Users().Contains(b.Rival.Name), "the lobby's users");
 			b.Send(new { command = "PART", roomId = 1 });
 			Game.Until(() => !Users().Contains(b.Rival.Name), "the other player to leave the list");
+		}
+
+		[Fact]
+		public void MessagesThatArriveTogetherOrInPiecesAreAllShown()
+		{
+			using RegroupingChatLink link = new RegroupingChatLink();
+			Environment.SetEnvironmentVariable("COG_CHAT_PORT", link.Port.ToString());
+			try
+			{
+				string me = Start();
+				Game.Until(() => Users().SequenceEqual(new[] { me }), "the player in the user list");
+				using ChatPeer b = new ChatPeer();
+				b.Send(new { command = "JOIN", name = "Lobby" });
+				b.Send(new { command = "CHAT", roomId = 1, chat = "one", type = 1 });
+				b.Send(new { command = "CHAT", roomId = 1, chat = "two", type = 1 });
+				Shown(b.Rival.Name + ": one");
+				Shown(b.Rival.Name + ": two");
+				Assert.Contains(b.Rival.Name, Users());
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("COG_CHAT_PORT", Game.Server.ChatPort.ToString());
+			}
 		}
 
 		[Fact]

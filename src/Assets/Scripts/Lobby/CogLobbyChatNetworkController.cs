@@ -32,6 +32,11 @@ public class CogLobbyChatNetworkController : CogMonoBehaviour
 	/// The buffer to read incoming data into
 	/// </summary>
 	private byte[] _readBuffer = new byte[READ_BUFFER_SIZE];
+
+	/// <summary>
+	/// Received bytes that do not yet form a complete length-prefixed message
+	/// </summary>
+	private List<byte> _receivedBytes = new List<byte>();
 	
 	public CogChatUser MyUser{ get { return _myUser; } }
 	
@@ -315,6 +320,7 @@ public class CogLobbyChatNetworkController : CogMonoBehaviour
 			_client = new TcpClient(hostName, PORT_NUM);
 			
 			_networkStream = _client.GetStream();
+			_receivedBytes.Clear();
 			_networkStream.BeginRead(_readBuffer,0,READ_BUFFER_SIZE,DoRead,null);
 			
 			Debug.Log("[chat] Connected to the chat server! ");
@@ -364,10 +370,21 @@ public class CogLobbyChatNetworkController : CogMonoBehaviour
 		{
 			//Handle the read request and send another if necessary
 			int nBytesRead = _networkStream.EndRead(ar);
-			if (nBytesRead < 3) return;
-			strMessage = System.Text.Encoding.UTF8.GetString(_readBuffer,2,nBytesRead - 2);
+			if (nBytesRead < 1) return;
+			for (int i = 0; i < nBytesRead; i++)
+			{
+				_receivedBytes.Add(_readBuffer[i]);
+			}
 
-			ProcessCommands(strMessage);
+			while (_receivedBytes.Count >= 2)
+			{
+				int length = (_receivedBytes[0] << 8) | _receivedBytes[1];
+				if (_receivedBytes.Count < length + 2) break;
+				strMessage = System.Text.Encoding.UTF8.GetString(_receivedBytes.GetRange(2, length).ToArray());
+				_receivedBytes.RemoveRange(0, length + 2);
+
+				ProcessCommands(strMessage);
+			}
 
 			_networkStream.BeginRead(_readBuffer,0,READ_BUFFER_SIZE,DoRead,null);
 			
