@@ -33,7 +33,7 @@ public class CreateUserResponseHandler : CogHandler
         }
         catch (Exception e)
         {
-            notificationData.Add("success", false);
+            notificationData["success"] = false;
             
             Dictionary<string, string> responseObject = CogUtil.Decode<Dictionary<string,string>>(response.Text);
             string errorMessage = e.Message;
