@@ -209,7 +209,7 @@ public class CogAssetManifest {
 			newAssetBundle.Version = assetBundleManifest[filePath.ToLower()].Version + 1 ;
 		}
 		
-		assetBundleManifest[filePath] = newAssetBundle;
+		assetBundleManifest[filePath.ToLower()] = newAssetBundle;
 	}
 
     private void WriteAllEntries(StreamWriter streamWriter, Dictionary<string, AssetVersion> assetBundleManifest) {
