@@ -51,7 +51,7 @@ public class CogKeyBindingsController
 	 */
 	public bool SetValue(string bindingName, KeyCode keyboadKey)
 	{
-		if ( !bindings.ContainsKey(bindingName) && !bindings.ContainsValue(keyboadKey))
+		if ( !bindings.ContainsValue(keyboadKey) || (bindings.ContainsKey(bindingName) && bindings[bindingName] == keyboadKey))
 		{
 			bindings[bindingName] = keyboadKey;
 			return true;
