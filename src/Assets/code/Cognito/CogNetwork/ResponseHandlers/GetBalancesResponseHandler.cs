@@ -60,7 +60,7 @@ namespace CogNetwork
 			}
 			catch ( Exception e )
 			{
-				data.Add( "success", false );
+				data[ "success" ] = false;
 				data.Add( "error", e.Message );
 				CogNotificationController.Instance.SendNotification( "cogBalancesRetrieved", data );
 				
