@@ -174,6 +174,12 @@ public class CogChallengeGameListingController : CogDraggableObject
             
             // display an error
             Debug.LogError("[ERROR] Retrieving Game on Current Game Listing: " + error);
+
+            // kill the loading game modal
+            if (_loadingModal != null)
+                DestroyImmediate(_loadingModal);
+
+            _loadingModal = null;
         }
     }
 
