@@ -105,8 +105,8 @@ public class CogCampaignLevelListingController : CogTutorialGameListingControlle
 	}
 
 	private void OnGameRetrieved(System.Collections.Generic.Dictionary<string, object> notificationData) {
-		CogNotificationController.Instance.RemoveListenerForNotificationWithResponder(this, "cogGameRetrieved", OnGameRetrieved);
 		if (_game == null) {
+			CogNotificationController.Instance.RemoveListenerForNotificationWithResponder(this, "cogGameRetrieved", OnGameRetrieved);
 			return;
 		}
 
@@ -116,6 +116,7 @@ public class CogCampaignLevelListingController : CogTutorialGameListingControlle
 			if (notificationData.ContainsKey("gameId") && (long)notificationData["gameId"] != _game.gameId) {
 				return;
 			}
+			CogNotificationController.Instance.RemoveListenerForNotificationWithResponder(this, "cogGameRetrieved", OnGameRetrieved);
 
 			if (!_loadingGame) {
 				return;
@@ -137,6 +138,7 @@ public class CogCampaignLevelListingController : CogTutorialGameListingControlle
 			if ((long)notificationData["gameId"] != _game.gameId) {
 				return;
 			}
+			CogNotificationController.Instance.RemoveListenerForNotificationWithResponder(this, "cogGameRetrieved", OnGameRetrieved);
 	
 			if (!_loadingGame) {
 				// We only process non-successful responses that came from requests we generate.  Otherwise, the
@@ -153,6 +155,11 @@ public class CogCampaignLevelListingController : CogTutorialGameListingControlle
 			}
 
 			Debug.LogError("[ERROR] Retrieving Game on Current Game Listing: " + error);
+			if (_loadingModal != null) {
+				DestroyImmediate(_loadingModal);
+			}
+			_loadingModal = null;
+			_loadingGame = false;
 		}
 	}
 }
