@@ -323,7 +323,7 @@ public class CogPlayerController
 
             int page = (int)notificationData["page"];
             int friendsPerPage = (int)notificationData["friendsPerPage"];
-            _friends.InsertRange(page * friendsPerPage, newFriends);
+            _friends.InsertRange(System.Math.Min(page * friendsPerPage, _friends.Count), newFriends);
             _friendsCount = (long)notificationData["friendsCount"];
             CogNotificationController.Instance.SendNotification("cogFriendsListRetrieved");
         }
