@@ -576,7 +576,7 @@ public class CogUtil
         SmoothMoves.BoneAnimation[] smoothMoves = gameObject.GetComponentsInChildren<SmoothMoves.BoneAnimation>();
         foreach (SmoothMoves.BoneAnimation sm in smoothMoves)
         {
-            FadeAnimation(sm, duration);
+            FadeAnimation(sm, sm.mMeshColor.a, targetOpacity, duration);
         }
     }
 
@@ -1258,7 +1258,7 @@ public class CogUtil
     public static List<ICogTargetable> GetListOfSoldiers(CogCombatUtil.UnitListScope owner, CogCombatPlayerController player, bool includeShrines = true)
     {
         List<ICogTargetable> list = new List<ICogTargetable>();
-        foreach (ICogTargetable target in CogCombatUtil.GetUnitList(null, CogCombatUtil.UnitListScope.All))
+        foreach (ICogTargetable target in CogCombatUtil.GetUnitList(player, owner, includeShrines))
         {
             if ((target is CogSoldierController) && !(target is CogHeroController))
                 list.Add(target);
@@ -1305,7 +1305,7 @@ public class CogUtil
             if (useGameLogicRandom)
                 removeIndex = CogCombatController.Instance.RandomRange(0, list.Count-1);
             else
-                removeIndex = UnityEngine.Random.Range(0, list.Count-1);
+                removeIndex = UnityEngine.Random.Range(0, list.Count);
             
             newPattern.Add(list[removeIndex]);
             list.RemoveAt(removeIndex);
