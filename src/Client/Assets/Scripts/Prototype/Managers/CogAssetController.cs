@@ -764,9 +764,10 @@ public class CogAssetController : CogMonoBehaviour {
 	public int RegisterAssetsForUnitAtlas(CogUnitData unitData){
 		int assetsRequestedDownload = 0;
 		if (UseAssetBundles){
-			if (AssetRequiresAssetBundle(unitData.UnitAtlas, CogAssetManifest.AssetType.Units)){
+			string unitAssetBundleKey = unitData.Faction+"Units";
+			if (AssetRequiresAssetBundle(unitAssetBundleKey, unitData.UnitAtlas, CogAssetManifest.AssetType.Units)){
 				AssetsBeingLoaded++;
-				CogAssetBundleController.Instance.RetrieveAssetBundle(unitData.UnitAtlas, "Units/"+unitData.Faction+"/atlas/"+unitData.UnitAtlas, CogAssetManifest.AssetType.Units);
+				CogAssetBundleController.Instance.RetrieveAssetBundle(unitAssetBundleKey, "Units/"+unitData.Faction+"/atlas/"+unitData.UnitAtlas, unitData.UnitAtlas, CogAssetManifest.AssetType.Units);
 				assetsRequestedDownload++;
 			}
 		} else {
@@ -803,7 +804,7 @@ public class CogAssetController : CogMonoBehaviour {
 				if (animationData.CardFlyingAnimationPrefabName != animationData.FlyingAnimationPrefabName){
 					if (AssetRequiresAssetBundle(animationData.CardFlyingAnimationPrefabName, CogAssetManifest.AssetType.UnitAnimations)){
 						AssetsBeingLoaded++;
-						CogAssetBundleController.Instance.RetrieveAssetBundle(animationData.CardFlyingAnimationPrefabName, "Units/Prefabs/"+animationData.FlyingAnimationPrefabName, CogAssetManifest.AssetType.UnitAnimations);
+						CogAssetBundleController.Instance.RetrieveAssetBundle(animationData.CardFlyingAnimationPrefabName, "Units/Prefabs/"+animationData.CardFlyingAnimationPrefabName, CogAssetManifest.AssetType.UnitAnimations);
 						assetsRequestedDownload++;
 					}
 				}
