@@ -313,7 +313,7 @@ public class CogAbilityFunction : CogSortableMonoBehaviour {
 
 		List<ICogTargetable> affectedUnitList = affectedType != CogAbility.AbilityFunctionAffectedType.NextClosestEnemyUnit ? getAffectedUnits(notificationData) : null;
 		if(wait==0){
-			doFunctionOnAffectedUnits(affectedUnitList, notificationData);
+			doFunctionOnAffectedUnits(affectedUnitList ?? getAffectedUnits(notificationData), notificationData);
 		}else{
 			StartCoroutine(ScheduleFunction(affectedUnitList, notificationData));		
 		}
