@@ -154,6 +154,7 @@ public class CogScaleTransformBehavior : CogMonoBehaviour
 		//this is here because we need sprite to be non-null but do not refresh the scale if this object is not active (because it doesn't work)
 		//  scale will be correctly set when OnEnable is called.
 		if (!gameObject.activeInHierarchy) {
+			_refreshOnEnable = true;
 			return;
 		}
 
@@ -379,7 +380,7 @@ public class CogScaleTransformBehavior : CogMonoBehaviour
 	}
 	public Vector3 GetPosition ()
 	{
-		return GetParentPosition() + GetLocalPosition();
+		return GetParentPosition() + CogUtil.Multiply(GetParentTotalScale(), GetLocalPosition());
 	}
 	public Vector3 GetActualLocalPosition ()
 	{
