@@ -57,7 +57,7 @@ public class CogSerializableActionConverter : JsonConverter
     
     public override object ReadJson (Type type, Dictionary<string, object> values)
     {
-        CogSerializableAction.CogActionType actionType = (CogSerializableAction.CogActionType)Enum.Parse(typeof(CogSerializableAction.CogActionType), values["ActionType"].ToString());
+        CogSerializableAction.CogActionType actionType = (CogSerializableAction.CogActionType)Enum.Parse(typeof(CogSerializableAction.CogActionType), values["ActionType"].ToString(), true);
         CogSerializableAction retInstance = null;
         
         switch (actionType)
