@@ -164,7 +164,7 @@ public class CogDamageResistAbilityFunction : CogAbilityFunction
 				}
 				else if (amountType == amount.Percent)
 				{
-					damage = (int)(damage * (resistAmount / 100f));
+					damage -= (int)(damage * (resistAmount / 100f));
 				}
 			}
 			
