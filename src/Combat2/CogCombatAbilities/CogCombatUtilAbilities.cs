@@ -387,14 +387,15 @@ public class CogGhostlyRespawnAbilityFunction : CogApplyAbilityAbilityFunction
 
         int? unitRevision = null;
         var targetUnitController = (CogUnitController)target;
+        int spawnUnitID = unitID;
 
-        if (unitID < 1)
+        if (spawnUnitID < 1)
         {
-            unitID = targetUnitController.UnitData.id;
+            spawnUnitID = targetUnitController.UnitData.id;
             unitRevision = targetUnitController.UnitData.Revision;
         }
 
-        if (unitID < 1)
+        if (spawnUnitID < 1)
         {
             Debug.LogError("Failed to get unit id. Target is " + targetUnitController.UnitData.id);
         }
@@ -431,7 +432,7 @@ public class CogGhostlyRespawnAbilityFunction : CogApplyAbilityAbilityFunction
             spawnLocation = ((CogUnitController)target).GetTile();
         }
 
-        CogCardInstance defaultCardInstance = new CogCardInstance(unitID, -1, CogCardInstance.CardState.InPlay, 0, targetUnitController.CardLevel, unitRevision);
+        CogCardInstance defaultCardInstance = new CogCardInstance(spawnUnitID, -1, CogCardInstance.CardState.InPlay, 0, targetUnitController.CardLevel, unitRevision);
 		CogUnitController spawnedUnit = CogCombatController.Instance.SpawnUnit(spawnPlayer, null, defaultCardInstance, -1, spawnLocation, CogConstants.SpawnType.Deployment, false);
         if (TransferCardToNewUnit)
         {
