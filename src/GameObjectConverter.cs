@@ -92,6 +92,18 @@ public class GameObjectConverter : JsonConverter
                 }
             }
             
+            if (values.ContainsKey("children")) {
+                foreach (object child in (object[])values["children"]) {
+                    GameObject childGameObject = child as GameObject;
+                    if (childGameObject == null && child is Dictionary<string, object>) {
+                        childGameObject = (GameObject)ReadJson(typeof(GameObject), (Dictionary<string, object>)child);
+                    }
+                    if (childGameObject != null) {
+                        childGameObject.transform.parent = newGameObject.transform;
+                    }
+                }
+            }
+            
 			return newGameObject;
 		}
 
