@@ -122,7 +122,14 @@ public class CogActivatedAbility : CogAbility
         {
             if ( CogCombatUtil.SpendNeutralResources(SpellData.DeployCostNeutral, this._unit, this, null))
             {
-                UseAbility(tileTouched, notificationData);
+                if (!_usedSecondary || _secondaryTargeter == null || _initialTarget == null)
+                {
+                    UseAbility(tileTouched, notificationData);
+                }
+                else
+                {
+                    UseAbility(_initialTarget.GetTile(), tileTouched, notificationData);
+                }
             }
             else
             {
