@@ -143,6 +143,15 @@ public class CogBuffMultipleAbilityFunction : CogBuffAbilityFunction {
                     }
                 }
             }
+            if(_storedUnit != null){
+                int existingCount = 0;
+                foreach(CogUnitCondition condition in _storedUnit.UnitConditions) {
+                    if(condition.ConditionKey == buffConditionKey) {
+                        existingCount ++;
+                    }
+                }
+                RemoveBuffs(existingCount);
+            }
             ApplyBuffs(numberToApply);
         }
     }
