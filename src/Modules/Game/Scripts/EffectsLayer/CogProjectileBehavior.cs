@@ -41,12 +41,12 @@ public class CogProjectileBehavior : CogPathFollowBehavior
     protected override void Update()
     {
         base.Update();
-        if (!done || _target == null)
+        if (!done)
         {
             return;
         }
 
-        if (!string.IsNullOrEmpty(_projectileInfo.effectEndPrefab))
+        if (_target != null && !string.IsNullOrEmpty(_projectileInfo.effectEndPrefab))
         {
             CogCombatUtil.ApplyEffect(_target, _projectileInfo.effectEndPrefab, _source != null ? _source : _target);
         }
