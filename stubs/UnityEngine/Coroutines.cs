@@ -107,6 +107,11 @@ namespace UnityEngine.StandIn
 			_invokes.RemoveAll(i => i.dead);
 		}
 
+		internal static bool IsInvoking(MonoBehaviour mb, string name)
+		{
+			return _invokes.Exists(i => !i.dead && i.mb == (object)mb && i.name == name);
+		}
+
 		internal static void CancelInvoke(MonoBehaviour mb, string name)
 		{
 			foreach (Invocation i in _invokes) if (i.mb == (object)mb && (name == null || i.name == name)) i.dead = true;

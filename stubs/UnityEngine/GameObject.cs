@@ -159,5 +159,6 @@ namespace UnityEngine
 		public void Invoke(string methodName, float time) { Coroutines.Invoke(this, methodName, time); }
 		public void CancelInvoke() { Coroutines.CancelInvoke(this, null); }
 		public void CancelInvoke(string methodName) { Coroutines.CancelInvoke(this, methodName); }
+		public bool IsInvoking(string methodName) { return Coroutines.IsInvoking(this, methodName); }
 	}
 }

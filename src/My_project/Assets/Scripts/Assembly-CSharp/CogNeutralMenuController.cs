@@ -202,8 +202,9 @@ public class CogNeutralMenuController : CogMonoBehaviour
 	
 	private void OnConfirm(Dictionary<string, object> notificationData)
 	{
-		if (_neutralAmount == _neutralCost)
+		if (_neutralAmount == _neutralCost && !IsInvoking("UseAbilityOnTarget"))
 		{
+			spentResources = (int[])_resourcesToSpend.Clone();
 			CogCombatUtil.SpendResources(_resourcesToSpend, _activatedAbility, null);
 			if (_activatedAbility != null)
 			{
