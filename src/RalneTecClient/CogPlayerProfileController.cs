@@ -175,6 +175,7 @@ public class CogPlayerProfileController : CogMonoBehaviour {
 		bool success = (bool)notificationData["success"];
 		if(success) {
 			_loadingLabel.gameObject.SetActive(false);
+			_errorShowing = false;
 			RefreshPlayerInfo(notificationData);
 			RefreshTab();
 		} else {
