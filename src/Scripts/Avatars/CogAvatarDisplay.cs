@@ -115,6 +115,9 @@ public class CogAvatarDisplay : CogMonoBehaviour {
 
 	private void OnChecklistUpdated(Dictionary<string, object> notificationData) {
 		// Check to see if our avatar ID maps to a new name now
+		if(avatarId == null) {
+			return;
+		}
 		string avatarName = GetAvatarNameFromId(avatarId);
 		CogAssetController.Instance.StartCoroutine(UpdateImage(avatarName));
 	}
@@ -145,9 +148,13 @@ public class CogAvatarDisplay : CogMonoBehaviour {
 			yield return 1;
 		}
 
+		if(this == null) {
+			yield break;
+		}
+
 		// Try to swap in our image
 		// Method has fallback to default if the avatar asset is incorrect
-		bool success = SwapWithImage(avatarName);
+		bool success = (alternateAvatar == null || CollectionData(avatarName) != null) && SwapWithImage(avatarName);
 
 		// Attempt to use our alternate avatar on failure
 		if(!success && alternateAvatar != null) {
@@ -155,6 +162,10 @@ public class CogAvatarDisplay : CogMonoBehaviour {
 			while(CogAssetController.Instance.AssetsBeingLoaded > 0 &&
 				   (!string.IsNullOrEmpty(alternateAvatar) && !CogAssetController.Instance.HasAssetsForAvatar(alternateAvatar))) {
 				yield return 1;
+			}
+
+			if(this == null) {
+				yield break;
 			}
 
 			// Retry with our alternate avatar
