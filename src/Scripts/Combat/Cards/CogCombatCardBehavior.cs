@@ -164,7 +164,7 @@ public class CogCombatCardBehavior : CogDraggableObject, System.IComparable<CogC
 	}
 
 	void UpdateCardInfoFromConditions() {
-		CogConstants.CardAttribute costGroupForAttribute = CogConstants.CardAttribute.GoldCost;
+		CogConstants.CardAttribute costGroupForAttribute = CardData.DeployCostGold > 0 ? CogConstants.CardAttribute.GoldCost : CogConstants.CardAttribute.NeutralCost;
 
 		if (CardData.DeployCostAmethyst > 0) {
 			costGroupForAttribute = CogConstants.CardAttribute.AmethystCost;
@@ -184,9 +184,9 @@ public class CogCombatCardBehavior : CogDraggableObject, System.IComparable<CogC
 			} else {
 				amountLabel.ChangeColor(attributeNormalColor);
 			}
-		} else if (CardData.DeployCostGold > GetAttribute(costGroupForAttribute)) {
+		} else if ((CardData.DeployCostGold > 0 ? CardData.DeployCostGold : CardData.DeployCostNeutral) > GetAttribute(costGroupForAttribute)) {
 			amountLabel.ChangeColor(attributeOverColor);
-		} else if (CardData.DeployCostGold < GetAttribute(costGroupForAttribute)) {
+		} else if ((CardData.DeployCostGold > 0 ? CardData.DeployCostGold : CardData.DeployCostNeutral) < GetAttribute(costGroupForAttribute)) {
 			amountLabel.ChangeColor(attributeUnderColor);
 		} else {
 			amountLabel.ChangeColor(attributeNormalColor);
