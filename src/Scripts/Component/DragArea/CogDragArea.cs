@@ -824,6 +824,7 @@ public class CogDragArea : CogMonoBehaviour
             }
 
             draggableObjects.Remove(groupName);
+            enableFlags.Remove(groupName);
         }
     }
 
