@@ -65,7 +65,7 @@ public class CogDraggableCard : CogDraggableObject
                 return 0;
             }
 
-            return this.ComparisonString.CompareTo(card.ComparisonString);
+            return string.Compare(this.ComparisonString, card.ComparisonString);
         }
 
         return base.CompareTo(obj);
