@@ -214,7 +214,7 @@ public class CogSoundController : CogMonoBehaviour
 		_nextSource = newSource;
 		
 		//if there currently is music playing fade it out first
-		if(fade && newSource != null && musicSource != null) {
+		if(fade && musicSource != null) {
 			TweenParms parms = new TweenParms().Prop("Volume", 0.0f).OnComplete(PlayNextMusic);
 			HOTween.To(this, 1.0f, parms);
 		}
@@ -231,6 +231,9 @@ public class CogSoundController : CogMonoBehaviour
 	
 	public void PlayNextMusic()
 	{
+		if(musicSource != null && musicSource != _nextSource) {
+			musicSource.Stop();
+		}
 		musicSource = _nextSource;
 	
 		if(musicSource != null) {
