@@ -82,7 +82,7 @@ namespace CogAI
 			}
 			nodes.Sort(new Comparison<FieldNode>((a,b) => 
 			{ 
-				return (int)((a.Value - b.Value)); 
+				return b.Value.CompareTo(a.Value); 
 			}));
 		}
 		
