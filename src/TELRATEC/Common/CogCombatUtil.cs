@@ -943,7 +943,7 @@ public class CogCombatUtil : CogMonoBehaviour {
 			withoutNeutralCost.Amethyst += card.DeployCostNeutral;
 		} else if (withoutNeutralCost.Emerald > 0) {
 			withoutNeutralCost.Emerald += card.DeployCostNeutral;
-		} else if (withoutNeutralCost.Gold > 0) {
+		} else {
 			withoutNeutralCost.Gold += card.DeployCostNeutral;
 		}
 
