@@ -1342,6 +1342,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 				{
 					this._abilitiyCastButtonTransform.gameObject.SetActive(false);
 				}
+				this._abilityInfoTransform.FindChild("CancelButton").GetComponent<CogButton>().ButtonPressedEvent -= new CogButton.ButtonHandlerDelegate(this.OnAbilityCancelButtonPressed);
 				this._abilityInfoTransform.FindChild("CancelButton").GetComponent<CogButton>().ButtonPressedEvent += new CogButton.ButtonHandlerDelegate(this.OnAbilityCancelButtonPressed);
 			}
 		}
