@@ -141,5 +141,30 @@ namespace Game.Tests
 			Player.Click(Waiting + "MainMenuButton/MainMenuBtn");
 			Game.Until(() => Application.loadedLevelName == "Menu" && Active("CurrentGamesMenu(Clone)"), "the current games menu", 20);
 		}
+
+		[Fact]
+		public void AGameTurningToThePlayerWhileTheyWaitIsOfferedAsTheNextGame()
+		{
+			const string Next = "CombatGui/WaitingModal/Background/WaitingContent/NextGameButton/NextGameBtn";
+			Game.Start();
+			string name = Game.NewPlayer(1);
+			Rival me = Rival.Of(name), a = Rival.New(2), b = Rival.New(2);
+			long first = RankedGame(me, 1, a, 2), second = RankedGame(b, 2, me, 1);
+			OpenCurrentGames(name, 2);
+			Player.Click(Path(Listing(a.Name).transform) + "/CurrentContent/PlayButton");
+			Game.Until(() => Application.loadedLevelName == "Briarwood" && CogCombatGuiController.Instance != null, "the first game's map", 20);
+			Game.Run(1);
+			CogCombatGuiController.Instance.ShowWaitingModal();
+			Game.Until(() => Active(Next), "the waiting modal");
+			Game.Run(1);
+			Player.Click(Next);
+			Game.Run(1);
+			Assert.Equal(first, CogGameManager.Instance.GameId);
+			b.Send("gs/submit-turn", new { gameId = second, gameState = "{}", gameDelta = "{}", productIds = new long[0] });
+			Game.Until(() => Server(s => s.FindUser(name).Notifications.All(n => n.Delivered)), "the turn's notification");
+			Game.Run(1);
+			Player.Click(Next);
+			Game.Until(() => CogGameManager.Instance.GameId == second, "the next game", 20);
+		}
 	}
 }

@@ -69,6 +69,7 @@ public class CogWaitingModalController : CogMonoBehaviour
 		
         CogNotificationController.Instance.AddListenerForNotificationWithResponder(this, "cogGameOver", OnGameEnded);
         CogNotificationController.Instance.AddListenerForNotificationWithResponder(this, "cogGameRetrieved", OnGameRetrieved);
+        CogNotificationController.Instance.AddListenerForNotificationWithResponder(this, "cogNotificationTurnsEnded", OnTurnEnded);
         CogNotificationController.Instance.AddListenerForNotificationWithResponder(this, "cogGamesListRetrieved", OnRetrievedGamesList);
         CogNotificationController.Instance.AddListenerForNotificationWithResponder(this, "cogNotificationGameUpdatesReceieved", OnGameUpdatesReceived);
     }
@@ -142,7 +143,7 @@ public class CogWaitingModalController : CogMonoBehaviour
     {
         if(CogGamePhaseController.Instance.currentPhase == CogGamePhaseController.Phase.Assault)
         {
-            if(!this._timerObject.activeSelf)
+            if(!this._timerObject.activeSelf && this._timerFinishedTime == 0)
             {
                 this.ShowTimer();
             }
@@ -200,6 +201,7 @@ public class CogWaitingModalController : CogMonoBehaviour
                 else if(this._availableGames.Count > 0)
                 {
                     this._nextGame = this._availableGames[0];
+                    this._availableGames.RemoveAt(0);
                     OnNextGame(null);
                 }
                 else
@@ -232,7 +234,7 @@ public class CogWaitingModalController : CogMonoBehaviour
             }
             else if(notificationData.ContainsKey("status") && notificationData["status"] != null)
             {
-                error = (string)notificationData["status"];
+                error = notificationData["status"].ToString();
             }
             CogWindowController.Instance.DisplayOKDialog("Error", "An error occurred trying to retrieve your game. Error: " + error);
             this._nextGameButton.SetEnabled(false);
