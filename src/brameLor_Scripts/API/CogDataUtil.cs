@@ -235,7 +235,7 @@ public class CogDataUtil
 					{
 						if( condition.IntData != null && condition.IntData[i] > 0 )
 						{
-							if (!CogDataManager.HasUnitData(condition.IntData[i]))
+							if (CogDataManager.HasUnitData(condition.IntData[i]))
 							{
 								CogUnitData unitData = CogDataManager.GetUnitData(condition.IntData[i]);
 								if (unitData != null)
@@ -275,6 +275,9 @@ public class CogDataUtil
 		{
 			foreach( CogNetwork.CoreDataService.KeyAndRevision key in requiredKeys )
 			{
+				if (key == null)
+					continue;
+
 				CogItemData itemDataRequired = null;
 				CogAbilityData abilityDataRequired = null;
 				if (key.contentId != null)
