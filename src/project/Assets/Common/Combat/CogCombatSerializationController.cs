@@ -966,8 +966,8 @@ public class CogCombatSerializationController : CogMonoBehaviour {
 			cardIdsToFetch.Add(card.Key);
 		}
 		foreach (CogCardInstance card in CogGameManager.Instance.AllPlayerDecks) {
-			if (cardIdsToFetch.Contains(card.ItemData.id) == false) {
-				cardIdsToFetch.Add(card.ItemData.id);
+			if (cardIdsToFetch.Contains(card.ItemDBId) == false) {
+				cardIdsToFetch.Add(card.ItemDBId);
 			}
 		}
 
@@ -1874,7 +1874,9 @@ public class CogCombatSerializationController : CogMonoBehaviour {
 			if(foundUnit == false) {
 				Debug.LogError("Serialized Unit " + serializedUnit.IdKey + " is not in play even though it should be for Game: " + CogGameManager.Instance.GameId + " at turn : " + turn);
 				CogUnitController controller = SpawnUnit(serializedUnit);
-				SyncUnit(controller, serializedUnit, false, SyncPass.EndTurnResync);
+				if (controller != null) {
+					SyncUnit(controller, serializedUnit, false, SyncPass.EndTurnResync);
+				}
 			}
 		}
 
