@@ -359,6 +359,11 @@ public class CogCurrentGamesMenuController : CogMonoBehaviour
 		
 		if( !success )
 		{
+			if( _waitingForBotGames )
+			{
+				_waitingForBotGames = false;
+				DestroyLoadingModal();
+			}
 			ShowError( notificationData, "An error occurred trying to retrieve your games"  );
 			return;
 		}
@@ -1046,6 +1051,8 @@ public class CogCurrentGamesMenuController : CogMonoBehaviour
 		
 		if( !success )
 		{
+			CogNotificationController.Instance.RemoveListenerForNotificationWithResponder( this, "cogGoalsRetrieved", OnTutorialGoalsRetrieved );
+			DestroyLoadingModal();
 			ShowError( notificationData, string.Empty );
 			return;
 		}
