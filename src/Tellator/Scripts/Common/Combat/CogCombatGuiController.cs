@@ -452,16 +452,14 @@ public class CogCombatGuiController : CogMonoBehaviour
 		}
 		for (int j = 0; j < 10; j++)
 		{
-			bool flag = CogCombatController.Instance.LocalPlayer != null && CogCombatController.Instance.LocalPlayer.hero != null;
-			if (flag)
+			if (CogCombatController.Instance.LocalPlayer != null && CogCombatController.Instance.LocalPlayer.hero != null)
 			{
 				if (CogCombatController.Instance.LocalPlayer.hero.HasTranscended)
 				{
 					CogTextMesh heroResLabel = CogTransform.FindChild("Deck").FindChild("LowerRight").FindChild("TransendHero").FindChild("EliteHeroLabel").GetComponent<CogTextMesh>();
 					heroResLabel.SetText("heroResourceBank", LocalizationSettings.LanguageFiles.Game, new object[0]);
 				}
-				bool flag2 = CogCombatController.Instance.LocalPlayer.hero.GetTotalResourceCount() > j;
-				if (flag2)
+				if (CogCombatController.Instance.LocalPlayer.hero.GetTotalResourceCount() > j)
 				{
 					this.SetupHeroResourceImage(CogCombatController.Instance.LocalPlayer.Faction);
 					this.heroResources[j].gameObject.SetActive(true);
@@ -475,8 +473,8 @@ public class CogCombatGuiController : CogMonoBehaviour
 		{
 			foreach (KeyValuePair<CogConstants.ResourceType, CogTextMesh> kvPair in this.resourceLabels)
 			{
-				int num = (CogGamePhaseController.Instance.resourcesToSpend != null && CogGamePhaseController.Instance.resourcesToSpend.ContainsKey(kvPair.Key)) ? CogGamePhaseController.Instance.resourcesToSpend[kvPair.Key] : 0;
-				kvPair.Value.SetPreParsedText(num.ToString());
+				int resourceAmount = (CogGamePhaseController.Instance.resourcesToSpend != null && CogGamePhaseController.Instance.resourcesToSpend.ContainsKey(kvPair.Key)) ? CogGamePhaseController.Instance.resourcesToSpend[kvPair.Key] : 0;
+				kvPair.Value.SetPreParsedText(resourceAmount.ToString());
 			}
 		}
 		bool leftDeckArrowButton = this.leftDeckArrowButton;
@@ -493,34 +491,28 @@ public class CogCombatGuiController : CogMonoBehaviour
 		CogUtil.SetToOpacity(this.leftDeckArrowAccent, this.dragArea.entryOffToLeft ? 0.5098039f : 0f);
 		CogUtil.SetToOpacity(this.rightDeckArrow, this.dragArea.entryOffToRight ? 1f : 0f);
 		CogUtil.SetToOpacity(this.rightDeckArrowAccent, this.dragArea.entryOffToRight ? 0.5098039f : 0f);
-		bool flag3 = (CogGameManager.Instance.NewGame && CogMapController.Instance.ShrinesInitiated) || (CogCombatController.Instance.playerOne != null && !CogGamePhaseController.Instance.Loading);
-		if (flag3)
+		if ((CogGameManager.Instance.NewGame && CogMapController.Instance.ShrinesInitiated) || (CogCombatController.Instance.playerOne != null && !CogGamePhaseController.Instance.Loading))
 		{
 			this.healthBarP1.clipTopRight = new Vector2((float)this.GetCurrentHitPointsForHealthBar(1) / (float)this.GetMaxHitPointsForHealthBar(1), 1f);
 			this.healthBarP2.clipBottomLeft = new Vector2(1f - (float)this.GetCurrentHitPointsForHealthBar(2) / (float)this.GetMaxHitPointsForHealthBar(2), 0f);
 		}
-		bool flag4 = CogCombatController.Instance.playerOne != null && CogCombatController.Instance.playerOne.deckController != null;
-		if (flag4)
+		if (CogCombatController.Instance.playerOne != null && CogCombatController.Instance.playerOne.deckController != null)
 		{
 			this.p1HandLabel.SetPreParsedText(CogCombatController.Instance.playerOne.deckController.GetHand().Count.ToString());
 			this.p1DeckLabel.SetPreParsedText(CogCombatController.Instance.playerOne.deckController.Deck.Count.ToString());
 		}
-		bool flag5 = CogCombatController.Instance.playerTwo != null && CogCombatController.Instance.playerTwo.deckController != null;
-		if (flag5)
+		if (CogCombatController.Instance.playerTwo != null && CogCombatController.Instance.playerTwo.deckController != null)
 		{
 			this.p2HandLabel.SetPreParsedText(CogCombatController.Instance.playerTwo.deckController.GetHand().Count.ToString());
 			this.p2DeckLabel.SetPreParsedText(CogCombatController.Instance.playerTwo.deckController.Deck.Count.ToString());
 		}
-		bool flag6 = Input.GetKeyDown(CogKeyBindingsController.Instance.GetKey("cogCancelKey"));
-		if (flag6)
+		if (Input.GetKeyDown(CogKeyBindingsController.Instance.GetKey("cogCancelKey")))
 		{
 			this.CancelAll();
 		}
-		bool flag7 = CogGamePhaseController.Instance.ResourceCount() >= 1;
-		if (flag7)
+		if (CogGamePhaseController.Instance.ResourceCount() >= 1)
 		{
-			bool flag8 = !CogGamePhaseController.Instance.InPlayback && CogGamePhaseController.Instance.activePlayer.deckController.Deck.Count > 0 && !this._hasUsedExtraCardButton && !this._forceDisableExtraCard;
-			if (flag8)
+			if (!CogGamePhaseController.Instance.InPlayback && CogGamePhaseController.Instance.activePlayer.deckController.Deck.Count > 0 && !this._hasUsedExtraCardButton && !this._forceDisableExtraCard)
 			{
 				this._extraCardButton.SetEnabled(true, false);
 			}
@@ -528,8 +520,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 			{
 				this._extraCardButton.SetEnabled(false, false);
 			}
-			bool flag9 = !CogGamePhaseController.Instance.InPlayback && CogGamePhaseController.Instance.ResourceCount() > 1 && CogGamePhaseController.Instance.actionPoints <= 7 && !this._hasUsedExtraApButton && !this._forceDisableExtraAp;
-			if (flag9)
+			if (!CogGamePhaseController.Instance.InPlayback && CogGamePhaseController.Instance.ResourceCount() > 1 && CogGamePhaseController.Instance.actionPoints <= 7 && !this._hasUsedExtraApButton && !this._forceDisableExtraAp)
 			{
 				this._extraAPButton.SetEnabled(true, false);
 			}
@@ -543,8 +534,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 			this._extraCardButton.SetEnabled(false, false);
 			this._extraAPButton.SetEnabled(false, false);
 		}
-		bool flag10 = !CogGamePhaseController.Instance.InPlayback && CogGamePhaseController.Instance.activePlayer != null && CogGamePhaseController.Instance.activePlayer.retryModeCount < 1 && !CogGameManager.Instance.TutorialGame && this.assaultPhaseStarted;
-		if (flag10)
+		if (!CogGamePhaseController.Instance.InPlayback && CogGamePhaseController.Instance.activePlayer != null && CogGamePhaseController.Instance.activePlayer.retryModeCount < 1 && !CogGameManager.Instance.TutorialGame && this.assaultPhaseStarted)
 		{
 			this.replayButton.SetEnabled(true, false);
 		}
@@ -552,30 +542,26 @@ public class CogCombatGuiController : CogMonoBehaviour
 		{
 			this.replayButton.SetEnabled(false, false);
 		}
-		bool flag11 = CogGameManager.Instance.TimedGame && CogGamePhaseController.Instance.currentPhase == CogGamePhaseController.Phase.Assault && !CogGamePhaseController.Instance.InPlayback && CogGamePhaseController.Instance.IsLocalPlayersTurn();
-		if (flag11)
+		if (CogGameManager.Instance.TimedGame && CogGamePhaseController.Instance.currentPhase == CogGamePhaseController.Phase.Assault && !CogGamePhaseController.Instance.InPlayback && CogGamePhaseController.Instance.IsLocalPlayersTurn())
 		{
-			bool flag12 = !this._timerObject.activeSelf;
-			if (flag12)
+			if (!this._timerObject.activeSelf)
 			{
 				this._timerObject.SetActive(true);
 			}
-			float num2 = CogGamePhaseController.Instance.SecondsLeftInTurn();
-			int num3 = (int)Mathf.Max(num2 / 60f, 0f);
-			int num4 = (int)Mathf.Max(num2 % 60f, 0f);
-			this._timerMinutesLabel.SetPreParsedText(num3.ToString());
-			this._timerSecondsLabel.SetPreParsedText(num4.ToString("D2"));
-			bool flag13 = num2 <= 10f;
-			if (flag13)
+			float secondsLeft = CogGamePhaseController.Instance.SecondsLeftInTurn();
+			int minutes = (int)Mathf.Max(secondsLeft / 60f, 0f);
+			int seconds = (int)Mathf.Max(secondsLeft % 60f, 0f);
+			this._timerMinutesLabel.SetPreParsedText(minutes.ToString());
+			this._timerSecondsLabel.SetPreParsedText(seconds.ToString("D2"));
+			if (secondsLeft <= 10f)
 			{
-				int num5 = (int)(num2 * 10f) % 10;
-				bool flag14 = num5 > 5;
-				if (flag14)
+				int blinkPhase = (int)(secondsLeft * 10f) % 10;
+				if (blinkPhase > 5)
 				{
-					num5 = 10 - num5;
+					blinkPhase = 10 - blinkPhase;
 				}
-				this._timerMinutesLabel.ChangeColor(new Color(1f, (float)(5 - num5) / 5f, (float)(5 - num5) / 5f, 1f), false);
-				this._timerSecondsLabel.ChangeColor(new Color(1f, (float)(5 - num5) / 5f, (float)(5 - num5) / 5f, 1f), false);
+				this._timerMinutesLabel.ChangeColor(new Color(1f, (float)(5 - blinkPhase) / 5f, (float)(5 - blinkPhase) / 5f, 1f), false);
+				this._timerSecondsLabel.ChangeColor(new Color(1f, (float)(5 - blinkPhase) / 5f, (float)(5 - blinkPhase) / 5f, 1f), false);
 			}
 			else
 			{
@@ -596,14 +582,12 @@ public class CogCombatGuiController : CogMonoBehaviour
 	public int GetCurrentHitPointsForHealthBar(int player)
 	{
 		int HitPoints = 0;
-		bool flag = CogCombatController.Instance.EssentialUnits != null && CogCombatController.Instance.EssentialUnits.ContainsKey(player);
-		if (flag)
+		if (CogCombatController.Instance.EssentialUnits != null && CogCombatController.Instance.EssentialUnits.ContainsKey(player))
 		{
 			List<CogUnitController> essentialUnits = CogCombatController.Instance.EssentialUnits[player];
 			foreach (CogUnitController essentialUnit in essentialUnits)
 			{
-				bool flag2 = essentialUnit.IsDead();
-				if (!flag2)
+				if (!essentialUnit.IsDead())
 				{
 					HitPoints += essentialUnit.GetCurrentHitPoints();
 				}
@@ -614,16 +598,14 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	public int GetMaxHitPointsForHealthBar(int playerNum)
 	{
-		bool flag = playerNum == 1 && this._player1MaxHp != 0;
 		int result;
-		if (flag)
+		if (playerNum == 1 && this._player1MaxHp != 0)
 		{
 			result = this._player1MaxHp;
 		}
 		else
 		{
-			bool flag2 = playerNum == 2 && this._player2MaxHP != 0;
-			if (flag2)
+			if (playerNum == 2 && this._player2MaxHP != 0)
 			{
 				result = this._player2MaxHP;
 			}
@@ -640,8 +622,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 				{
 					player = CogCombatController.Instance.playerTwo;
 				}
-				bool flag3 = player == null;
-				if (flag3)
+				if (player == null)
 				{
 					result = 1;
 				}
@@ -649,16 +630,14 @@ public class CogCombatGuiController : CogMonoBehaviour
 				{
 					CogHeroController hero = player.hero;
 					heroId = player.HeroId;
-					bool flag4 = heroId == -1L && hero == null;
-					if (flag4)
+					if (heroId == -1L && hero == null)
 					{
 						result = 1;
 					}
 					else
 					{
 						long shrineId = -1L;
-						bool flag5 = hero != null;
-						if (flag5)
+						if (hero != null)
 						{
 							maxHitPoints += hero.GetMaxHitPoints();
 							shrineId = ((CogHeroData)hero.UnitData).ShrineId;
@@ -666,8 +645,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 						else
 						{
 							CogHeroData hData = (CogHeroData)CogDataManager.GetUnitData(heroId, null);
-							bool flag6 = hData == null;
-							if (flag6)
+							if (hData == null)
 							{
 								result = 1;
 								return result;
@@ -676,21 +654,18 @@ public class CogCombatGuiController : CogMonoBehaviour
 							shrineId = hData.ShrineId;
 						}
 						CogUnitData sData = CogDataManager.GetUnitData(shrineId, null);
-						bool flag7 = sData == null;
-						if (flag7)
+						if (sData == null)
 						{
 							result = maxHitPoints;
 						}
 						else
 						{
 							int shrineCount = 0;
-							bool flag8 = playerNum == 1;
-							if (flag8)
+							if (playerNum == 1)
 							{
 								shrineCount = CogMapController.Instance.MapData.ShrineLocationsP1.Length;
 							}
-							bool flag9 = playerNum == 2;
-							if (flag9)
+							if (playerNum == 2)
 							{
                                 shrineCount = CogMapController.Instance.MapData.ShrineLocationsP2.Length;
 							}
@@ -698,8 +673,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 							{
 								maxHitPoints += sData.MaxHitPoints;
 							}
-							bool flag10 = playerNum == 1;
-							if (flag10)
+							if (playerNum == 1)
 							{
 								this._player1MaxHp = maxHitPoints;
 							}
@@ -739,8 +713,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	public void SignalNoActionPoints()
 	{
-		bool flag = CogSoundController.Instance.noAP != null;
-		if (flag)
+		if (CogSoundController.Instance.noAP != null)
 		{
 			CogSoundController.PlaySound(CogSoundController.Instance.noAP, default(Vector3), 1f);
 		}
@@ -748,8 +721,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 		{
 			Debug.LogWarning("Sound for noAP not configured");
 		}
-		bool flag2 = this._lastNoAPSignalTime + 1.2f < Time.realtimeSinceStartup;
-		if (flag2)
+		if (this._lastNoAPSignalTime + 1.2f < Time.realtimeSinceStartup)
 		{
 			tk2dBaseSprite apIcon = CogTransform.FindChild("Deck").FindChild("LowerLeft").FindChild("RibbonReverse").GetComponent<tk2dBaseSprite>();
 			Color originalColor = apIcon.color;
@@ -780,37 +752,32 @@ public class CogCombatGuiController : CogMonoBehaviour
 	public void ShowSpellCardSelected(CogCombatCardSpell spell)
 	{
 		string actionKey = string.Empty;
-		bool flag = ((CogSpellData)spell.CardData).CardType == CogConstants.CardType.Enhancement;
-		if (flag)
+		if (((CogSpellData)spell.CardData).CardType == CogConstants.CardType.Enhancement)
 		{
 			actionKey = "actionSelectToEquip";
 		}
 		else
 		{
 			CogAbilityTargeter targeter = (spell.isEnabled && !(spell.ability == null)) ? spell.ability.gameObject.GetComponent<CogAbilityTargeter>() : null;
-			bool flag2 = targeter == null;
-			if (flag2)
+			if (targeter == null)
 			{
 				actionKey = "actionNotEnoughRes";
 			}
 			else
 			{
-				bool flag3 = targeter is CogAbilityGlobalTargeter;
-				if (flag3)
+				if (targeter is CogAbilityGlobalTargeter)
 				{
 					actionKey = "actionDragSpellToCast";
 				}
 				else
 				{
-					bool flag4 = targeter is CogAbilityAoeTargeter;
-					if (flag4)
+					if (targeter is CogAbilityAoeTargeter)
 					{
 						actionKey = "actionSelectAreaToCast";
 					}
 					else
 					{
-						bool flag5 = targeter is CogAbilityMineTargeter;
-						if (flag5)
+						if (targeter is CogAbilityMineTargeter)
 						{
 							actionKey = "actionSelectMine";
 						}
@@ -832,14 +799,12 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	public void ShowUnitSelected(CogUnitController unit)
 	{
-		bool flag = unit != null && this._selectedUnit != unit;
-		if (flag)
+		if (unit != null && this._selectedUnit != unit)
 		{
 			this._selectedUnit = unit;
 			this._selectedCard = null;
 			this._selectedAbility = null;
-			bool flag2 = this.abilityPanelStatus != CogCombatGuiController.AbilityPanelStatus.Closed && this.infoPanelOpen;
-			if (flag2)
+			if (this.abilityPanelStatus != CogCombatGuiController.AbilityPanelStatus.Closed && this.infoPanelOpen)
 			{
 				base.StartCoroutine(this.UpdatePanelInfo(unit, 0.2f));
 			}
@@ -854,14 +819,12 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	public void ShowUnitCardSelected(CogCombatCardBehavior unitCard)
 	{
-		bool flag = unitCard.CardInstance != null && this._selectedCard != unitCard.CardInstance;
-		if (flag)
+		if (unitCard.CardInstance != null && this._selectedCard != unitCard.CardInstance)
 		{
 			this._selectedCard = unitCard.CardInstance;
 			this._selectedUnit = null;
 			this._selectedAbility = null;
-			bool flag2 = this.abilityPanelStatus != CogCombatGuiController.AbilityPanelStatus.Closed && this.infoPanelOpen;
-			if (flag2)
+			if (this.abilityPanelStatus != CogCombatGuiController.AbilityPanelStatus.Closed && this.infoPanelOpen)
 			{
 				base.StartCoroutine(this.UpdatePanelInfo(this._selectedCard, 0.2f));
 			}
@@ -876,13 +839,11 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	public void DeselectCard()
 	{
-		bool flag = !this._quitting;
-		if (flag)
+		if (!this._quitting)
 		{
 			base.StartCoroutine(this.ToggleCastPanel(false, true));
 		}
-		bool flag2 = !this._quitting;
-		if (flag2)
+		if (!this._quitting)
 		{
 			base.StartCoroutine(this.ToggleInfoPanel(false, true));
 		}
@@ -893,14 +854,12 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	private IEnumerator UpdatePanelInfo(CogCardInstance cardInstance, float delay = 0f)
 	{
-		bool flag = cardInstance == null;
-		if (flag)
+		if (cardInstance == null)
 		{
 			Debug.LogWarning("Attempted to update panel info with null card instance");
 			yield break;
 		}
-		bool flag2 = delay > 0f;
-		if (flag2)
+		if (delay > 0f)
 		{
 			yield return new WaitForSeconds(delay);
 		}
@@ -932,14 +891,12 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	private IEnumerator UpdatePanelInfo(CogUnitController unit, float delay = 0f)
 	{
-		bool flag = unit == null;
-		if (flag)
+		if (unit == null)
 		{
 			Debug.LogWarning("Attempted to update panel info with a null unit");
 			yield break;
 		}
-		bool flag2 = delay > 0f;
-		if (flag2)
+		if (delay > 0f)
 		{
 			yield return new WaitForSeconds(delay);
 		}
@@ -970,14 +927,12 @@ public class CogCombatGuiController : CogMonoBehaviour
 		rangeAmount.SetPreParsedText(range.ToString());
 		this.UpdateTextRelativeToBase(rangeAmount.GetComponent<CogTextMesh>(), range, baseRange);
 		Transform mineProgressTransform = this.infoPanel.transform.FindChild("Attributes").FindChild("MineProgress");
-		bool flag3 = unit is CogMineController;
-		if (flag3)
+		if (unit is CogMineController)
 		{
 			CogMineController mine = (CogMineController)unit;
 			this.infoPanel.transform.FindChild("AvatarContent").FindChild("DisplayAvatar").GetComponent<CogAvatarDisplay>().SetupWithAvatarName(mine.AvatarName(), false);
 			int mineProgress = mine.Progress;
-			bool flag4 = mineProgress == 2 && mine.Upgraded;
-			if (flag4)
+			if (mineProgress == 2 && mine.Upgraded)
 			{
 				this.infoPanel.transform.FindChild("UnitNameLabel").GetComponent<CogTextMesh>().SetText("combatGui.MineUpgradedName", LocalizationSettings.LanguageFiles.Menus, new object[0]);
 				mineProgressTransform.GetComponent<CogTextMesh>().SetText("combatGui.MineUpgraded", LocalizationSettings.LanguageFiles.Menus, new object[]
@@ -987,8 +942,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 			}
 			else
 			{
-				bool flag5 = mineProgress == 2;
-				if (flag5)
+				if (mineProgress == 2)
 				{
 					this.infoPanel.transform.FindChild("UnitNameLabel").GetComponent<CogTextMesh>().SetText("combatGui.MineCompleteName", LocalizationSettings.LanguageFiles.Menus, new object[0]);
 					mineProgressTransform.GetComponent<CogTextMesh>().SetText("combatGui.MineComplete", LocalizationSettings.LanguageFiles.Menus, new object[]
@@ -1018,8 +972,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	private void SetMovementInfo()
 	{
-		bool flag = this._selectedUnit != null;
-		if (flag)
+		if (this._selectedUnit != null)
 		{
 			CogTextMesh moveAmount = this.infoPanel.transform.FindChild("Attributes").FindChild("Move").FindChild("MoveAmount").GetComponent<CogTextMesh>();
 			int currentMoves = this._selectedUnit.GetCurrentMoves();
@@ -1076,15 +1029,13 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	private void UpdateTextRelativeToBase(CogTextMesh textBehavior, int currentStat, int baseStat)
 	{
-		bool flag = currentStat > baseStat;
-		if (flag)
+		if (currentStat > baseStat)
 		{
 			textBehavior.ChangeColor(this.attributeOverColor, false);
 		}
 		else
 		{
-			bool flag2 = currentStat < baseStat;
-			if (flag2)
+			if (currentStat < baseStat)
 			{
 				textBehavior.ChangeColor(this.attributeUnderColor, false);
 			}
@@ -1103,8 +1054,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 	private void SetAbilities(CogUnitData unitData)
 	{
 		this.sortedAbilities.Clear();
-		bool flag = unitData == null;
-		if (flag)
+		if (unitData == null)
 		{
 			Debug.LogWarning("Attempting to set abilities with null unit data");
 		}
@@ -1113,8 +1063,7 @@ public class CogCombatGuiController : CogMonoBehaviour
             foreach (string abilityId in unitData.Abilities)
 			{
 				CogAbilityData abilityData = CogDataManager.GetAbilityData(abilityId, null);
-				bool flag2 = abilityData == null || abilityData.Hidden;
-				if (!flag2)
+				if (!(abilityData == null || abilityData.Hidden))
 				{
 					bool isActivated = abilityData.IsActivated;
 					if (isActivated)
@@ -1137,15 +1086,12 @@ public class CogCombatGuiController : CogMonoBehaviour
 		foreach (GameObject abilityObject in unit.CurrentAbilities)
 		{
 			CogAbility ability = abilityObject.GetComponent<CogAbility>();
-			bool flag = ability == null;
-			if (!flag)
+			if (!(ability == null))
 			{
-				bool flag2 = ability.type == CogAbility.AbilityType.Enhancement;
-				if (!flag2)
+				if (!(ability.type == CogAbility.AbilityType.Enhancement))
 				{
 					CogAbilityData abilityData = ability.AbilityData;
-					bool flag3 = abilityData.Hidden;
-					if (!flag3)
+					if (!abilityData.Hidden)
 					{
 						bool isActivated = abilityData.IsActivated;
 						if (isActivated)
@@ -1166,8 +1112,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 	private void SetAbilities(List<CogAbilityData> sortedAbilities, CogUnitController unit = null)
 	{
 		Transform abilitiesTransform = this.infoPanel.transform.FindChild("Abilities");
-		bool flag = sortedAbilities.Count == 0;
-		if (flag)
+		if (sortedAbilities.Count == 0)
 		{
 			abilitiesTransform.gameObject.SetActive(false);
 		}
@@ -1193,15 +1138,13 @@ public class CogCombatGuiController : CogMonoBehaviour
 					this.UpdateAbilityPanelWithAbilityInfo(true);
 					showingActivatedAbility = true;
 					CogScale9TransformBehavior activateAbilityPositionScript = abilityButton.GetComponent<CogScale9TransformBehavior>();
-					bool flag2 = sortedAbilities.Count == 1;
-					if (flag2)
+					if (sortedAbilities.Count == 1)
 					{
 						activateAbilityPositionScript.SetLocalPositionX(450f);
 					}
 					else
 					{
-						bool flag3 = activateAbilityPositionScript.localPosition.x == 450f;
-						if (flag3)
+						if (activateAbilityPositionScript.localPosition.x == 450f)
 						{
 							activateAbilityPositionScript.SetLocalPositionX(562f);
 						}
@@ -1209,11 +1152,9 @@ public class CogCombatGuiController : CogMonoBehaviour
 				}
 				else
 				{
-					bool flag4 = passiveButtonCount > 2;
-					if (flag4)
+					if (passiveButtonCount > 2)
 					{
-						bool flag5 = unit != null;
-						if (flag5)
+						if (unit != null)
 						{
 							Debug.LogWarning("Unit " + unit.UnitData.CardID + " has too many passive abilities (" + abilityData.CardID + " not being shown)");
 						}
@@ -1223,8 +1164,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 						GameObject abilityButton2 = abilitiesTransform.FindChild("PassiveAbilityButton" + passiveButtonCount).gameObject;
 						abilityButton2.SetActive(true);
 						abilityButton2.transform.FindChild("PassiveLabel").GetComponent<CogTextMesh>().SetPreParsedText(abilityData.DisplayName);
-						bool flag6 = !showingActivatedAbility;
-						if (flag6)
+						if (!showingActivatedAbility)
 						{
 							this.UpdateAbilityPanelWithAbilityInfo(false);
 						}
@@ -1233,16 +1173,14 @@ public class CogCombatGuiController : CogMonoBehaviour
 				}
 			}
 			CogScale9TransformBehavior positionScript = abilitiesTransform.FindChild("PassiveAbilityButton1").GetComponent<CogScale9TransformBehavior>();
-			bool flag7 = sortedAbilities.Count == 1;
-			if (flag7)
+			if (sortedAbilities.Count == 1)
 			{
 				abilitiesTransform.FindChild("PassiveAbilityButton2").gameObject.SetActive(false);
 				positionScript.SetLocalPositionX(450f);
 			}
 			else
 			{
-				bool flag8 = positionScript.localPosition.x == 450f;
-				if (flag8)
+				if (positionScript.localPosition.x == 450f)
 				{
 					positionScript.SetLocalPositionX(348f);
 				}
@@ -1257,50 +1195,43 @@ public class CogCombatGuiController : CogMonoBehaviour
 		{
 			CogAbility unitAbility = null;
 			CogAbilityData abilityData = null;
-			bool flag = this._selectedUnit != null;
-			if (flag)
+			if (this._selectedUnit != null)
 			{
 				unitAbility = this._selectedUnit.GetActivatedAbility();
 				abilityData = unitAbility.AbilityData;
 			}
 			else
 			{
-				bool flag2 = this._selectedCard != null;
-				if (flag2)
+				if (this._selectedCard != null)
 				{
 					CogUnitData unitData = this._selectedCard.CardData as CogUnitData;
 					foreach (string abilityCode in unitData.Abilities)
 					{
 						CogAbilityData availAbilityData = CogDataManager.GetAbilityData(abilityCode, null);
-						bool flag3 = availAbilityData != null && availAbilityData.IsActivated;
-						if (flag3)
+						if (availAbilityData != null && availAbilityData.IsActivated)
 						{
 							abilityData = availAbilityData;
 						}
 					}
 				}
 			}
-			bool flag4 = abilityData != null;
-			if (flag4)
+			if (abilityData != null)
 			{
 				this._abilityInfoTransform.gameObject.SetActive(true);
 				this._abilityInfoTransform.FindChild("AbilityDescription").GetComponent<CogTextMesh>().SetPreParsedText(abilityData.Description);
 				this._abilityInfoTransform.FindChild("AbilityName").GetComponent<CogTextMesh>().SetPreParsedText(abilityData.DisplayName);
 				this._abilitiyCastButtonTransform.gameObject.SetActive(true);
-				bool flag5 = this._selectedUnit != null && this._selectedUnit.ControllingPlayer == CogGamePhaseController.Instance.activePlayer;
-				if (flag5)
+				if (this._selectedUnit != null && this._selectedUnit.ControllingPlayer == CogGamePhaseController.Instance.activePlayer)
 				{
 					this._abilitiyCastButtonTransform.gameObject.SetActive(true);
-					bool flag6 = unitAbility != null && unitAbility.IsActive && CogGamePhaseController.Instance.IsLocalPlayersTurn();
-					if (flag6)
+					if (unitAbility != null && unitAbility.IsActive && CogGamePhaseController.Instance.IsLocalPlayersTurn())
 					{
 						this._castButton.SetEnabled(true, false);
 						tk2dSlicedSprite castSpriteRenderer = this._castButton.GetComponent<tk2dSlicedSprite>();
 						int spriteId = castSpriteRenderer.GetSpriteIdByName("action_button_green");
 						castSpriteRenderer.spriteId = spriteId;
 						CogTextMesh abilityCastLabel = this._abilitiyCastButtonTransform.transform.FindChild("CastLabel").GetComponent<CogTextMesh>();
-						bool flag7 = this._selectedUnit is CogHeroController;
-						if (flag7)
+						if (this._selectedUnit is CogHeroController)
 						{
 							this.SetHeroActivatedAbilityIconsOn(abilityCastLabel, unitAbility);
 						}
@@ -1313,8 +1244,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 					{
 						this._castButton.SetEnabled(false, false);
 						CogTextMesh abilityCastLabel2 = this._abilitiyCastButtonTransform.transform.FindChild("CastLabel").GetComponent<CogTextMesh>();
-						bool flag8 = this._selectedUnit is CogHeroController;
-						if (flag8)
+						if (this._selectedUnit is CogHeroController)
 						{
 							this.SetHeroActivatedAbilityIconsOn(abilityCastLabel2, unitAbility);
 							tk2dSlicedSprite castSpriteRenderer2 = this._castButton.GetComponent<tk2dSlicedSprite>();
@@ -1326,8 +1256,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 							tk2dSlicedSprite castSpriteRenderer3 = this._castButton.GetComponent<tk2dSlicedSprite>();
 							int spriteId3 = castSpriteRenderer3.GetSpriteIdByName("action_button_red");
 							castSpriteRenderer3.spriteId = spriteId3;
-							bool flag9 = unitAbility.CurrentCooldown > 0;
-							if (flag9)
+							if (unitAbility.CurrentCooldown > 0)
 							{
 								abilityCastLabel2.SetText(unitAbility.CurrentCooldown.ToString(), LocalizationSettings.LanguageFiles.Game, new object[0]);
 							}
@@ -1349,25 +1278,21 @@ public class CogCombatGuiController : CogMonoBehaviour
 		else
 		{
 			bool getFirstPassive = true;
-			bool flag10 = this.abilityPanelStatus == CogCombatGuiController.AbilityPanelStatus.PassiveAbility2Showing;
-			if (flag10)
+			if (this.abilityPanelStatus == CogCombatGuiController.AbilityPanelStatus.PassiveAbility2Showing)
 			{
 				getFirstPassive = false;
 			}
 			CogAbilityData passiveAbilityData = null;
 			foreach (CogAbilityData passiveAData in this.sortedAbilities)
 			{
-				bool flag11 = !passiveAData.IsActivated;
-				if (flag11)
+				if (!passiveAData.IsActivated)
 				{
-					bool flag12 = getFirstPassive;
-					if (flag12)
+					if (getFirstPassive)
 					{
 						passiveAbilityData = passiveAData;
 						break;
 					}
-					bool flag13 = this.sortedAbilities.IndexOf(passiveAData) == this.sortedAbilities.Count - 1;
-					if (flag13)
+					if (this.sortedAbilities.IndexOf(passiveAData) == this.sortedAbilities.Count - 1)
 					{
 						passiveAbilityData = passiveAData;
 					}
@@ -1382,13 +1307,11 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	private void OnCardButtonPressed(CogButton source)
 	{
-		bool flag = this._selectedCard != null;
-		if (flag)
+		if (this._selectedCard != null)
 		{
 			CogCardGUIController.BuildCard(this._selectedCard, null, true, false);
 		}
-		bool flag2 = this._selectedUnit != null;
-		if (flag2)
+		if (this._selectedUnit != null)
 		{
 			CogUnitCardGUIController.BuildCard(this._selectedUnit);
 		}
@@ -1396,8 +1319,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	private void OnAbilityButtonPressed(CogButton source)
 	{
-		bool flag = this.abilityPanelStatus == CogCombatGuiController.AbilityPanelStatus.ActiveAbilityShowing;
-		if (flag)
+		if (this.abilityPanelStatus == CogCombatGuiController.AbilityPanelStatus.ActiveAbilityShowing)
 		{
 			base.StartCoroutine(this.ToggleAbilityPanel(false));
 		}
@@ -1411,11 +1333,9 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	private void OnPassiveAbilityButtonPressed(CogButton source)
 	{
-		bool flag = source.name == "PassiveAbilityButton1";
-		if (flag)
+		if (source.name == "PassiveAbilityButton1")
 		{
-			bool flag2 = this.abilityPanelStatus == CogCombatGuiController.AbilityPanelStatus.PassiveAbility1Showing;
-			if (flag2)
+			if (this.abilityPanelStatus == CogCombatGuiController.AbilityPanelStatus.PassiveAbility1Showing)
 			{
 				base.StartCoroutine(this.ToggleAbilityPanel(false));
 				return;
@@ -1424,11 +1344,9 @@ public class CogCombatGuiController : CogMonoBehaviour
 		}
 		else
 		{
-			bool flag3 = source.name == "PassiveAbilityButton2";
-			if (flag3)
+			if (source.name == "PassiveAbilityButton2")
 			{
-				bool flag4 = this.abilityPanelStatus == CogCombatGuiController.AbilityPanelStatus.PassiveAbility2Showing;
-				if (flag4)
+				if (this.abilityPanelStatus == CogCombatGuiController.AbilityPanelStatus.PassiveAbility2Showing)
 				{
 					base.StartCoroutine(this.ToggleAbilityPanel(false));
 					return;
@@ -1442,11 +1360,9 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	private void OnCastPressed(CogButton source)
 	{
-		bool flag = this._selectedUnit != null;
-		if (flag)
+		if (this._selectedUnit != null)
 		{
-			bool flag2 = this._selectedUnit.IsMoving();
-			if (flag2)
+			if (this._selectedUnit.IsMoving())
 			{
 				Debug.LogWarning("[WARN] Unit is moving. Ignore Cast.");
 			}
@@ -1459,13 +1375,11 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	private IEnumerator ToggleAbilityPanel(bool closeAndOpen = true)
 	{
-		bool flag = this.abilityPanelStatus != CogCombatGuiController.AbilityPanelStatus.Closed;
-		if (flag)
+		if (this.abilityPanelStatus != CogCombatGuiController.AbilityPanelStatus.Closed)
 		{
 			this.SetAbilityPanelState(false);
 			yield return new WaitForSeconds(0.2f);
-			bool flag2 = closeAndOpen && this.sortedAbilities.Count > 0;
-			if (flag2)
+			if (closeAndOpen && this.sortedAbilities.Count > 0)
 			{
 				this.SetAbilityPanelState(true);
 			}
@@ -1476,8 +1390,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 		}
 		else
 		{
-			bool flag3 = this.sortedAbilities.Count > 0;
-			if (flag3)
+			if (this.sortedAbilities.Count > 0)
 			{
 				this.SetAbilityPanelState(true);
 				this.abilityPanelStatus = CogCombatGuiController.AbilityPanelStatus.ActiveAbilityShowing;
@@ -1493,8 +1406,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 	private void SetAbilityPanelState(bool open)
 	{
 		CogScaleTransformBehavior abilityInfoPanel = this._abilityInfoTransform.GetComponent<CogScaleTransformBehavior>();
-		bool flag = open;
-		if (flag)
+		if (open)
 		{
 			abilityInfoPanel.TweenGuiPosition(abilityInfoPanel.guiPosition, new Vector2(abilityInfoPanel.guiPosition.x, 0f), 0.2f, 0f);
 		}
@@ -1506,28 +1418,23 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	private IEnumerator ToggleInfoPanel(bool closeAndOpen = true, bool forceClose = false)
 	{
-		bool flag = this.infoPanelOpen;
-		if (flag)
+		if (this.infoPanelOpen)
 		{
-			bool flag2 = forceClose;
-			if (flag2)
+			if (forceClose)
 			{
 				this.SetInfoPanelState(false);
 			}
 			else
 			{
-				bool flag3 = this._selectedUnit != CogGamePhaseController.Instance.lastSelectedUnit;
-				if (flag3)
+				if (this._selectedUnit != CogGamePhaseController.Instance.lastSelectedUnit)
 				{
 					this.SetInfoPanelState(false);
-					bool flag4 = closeAndOpen;
-					if (flag4)
+					if (closeAndOpen)
 					{
 						this.infoPanelOpen = true;
 					}
 					yield return new WaitForSeconds(0.2f);
-					bool flag5 = closeAndOpen;
-					if (flag5)
+					if (closeAndOpen)
 					{
 						this.SetInfoPanelState(true);
 					}
@@ -1536,8 +1443,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 		}
 		else
 		{
-			bool flag6 = !forceClose;
-			if (flag6)
+			if (!forceClose)
 			{
 				this.SetInfoPanelState(true);
 			}
@@ -1548,8 +1454,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 	private void SetInfoPanelState(bool open)
 	{
 		CogScaleTransformBehavior unitInfoPanel = this.infoPanel.GetComponent<CogScaleTransformBehavior>();
-		bool flag = open && (CogGameManager.Instance.RealtimePlayback || !CogGamePhaseController.Instance.InPlayback);
-		if (flag)
+		if (open && (CogGameManager.Instance.RealtimePlayback || !CogGamePhaseController.Instance.InPlayback))
 		{
 			this.SetCastPanelState(false);
 			unitInfoPanel.TweenGuiPosition(unitInfoPanel.guiPosition, new Vector2(unitInfoPanel.guiPosition.x, 0f), 0.2f, 0f);
@@ -1563,25 +1468,21 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	private IEnumerator ToggleCastPanel(bool closeAndOpen = true, bool forceClose = false)
 	{
-		bool flag = this.castPanelOpen;
-		if (flag)
+		if (this.castPanelOpen)
 		{
-			bool flag2 = forceClose;
-			if (flag2)
+			if (forceClose)
 			{
 				this.SetCastPanelState(false);
 			}
 			else
 			{
 				this.SetCastPanelState(false);
-				bool flag3 = closeAndOpen;
-				if (flag3)
+				if (closeAndOpen)
 				{
 					this.castPanelOpen = true;
 				}
 				yield return new WaitForSeconds(0.2f);
-				bool flag4 = closeAndOpen;
-				if (flag4)
+				if (closeAndOpen)
 				{
 					this.SetCastPanelState(true);
 				}
@@ -1589,8 +1490,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 		}
 		else
 		{
-			bool flag5 = !forceClose;
-			if (flag5)
+			if (!forceClose)
 			{
 				this.SetCastPanelState(true);
 			}
@@ -1605,8 +1505,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 		{
 			this.castPanelOpen = open;
 			CogScaleTransformBehavior castPanel = this._castPanelTransform.GetComponent<CogScaleTransformBehavior>();
-			bool flag = open && (CogGameManager.Instance.RealtimePlayback || !CogGamePhaseController.Instance.InPlayback);
-			if (flag)
+			if (open && (CogGameManager.Instance.RealtimePlayback || !CogGamePhaseController.Instance.InPlayback))
 			{
 				this.SetInfoPanelState(false);
 				castPanel.TweenGuiPosition(castPanel.guiPosition, new Vector2(castPanel.guiPosition.x, 0f), 0.2f, 0f);
@@ -1632,8 +1531,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 		{
 			this._cancelButton.gameObject.SetActive(false);
 		}
-		bool flag = !(targeter is CogAbilityDeckTargeter);
-		if (flag)
+		if (!(targeter is CogAbilityDeckTargeter))
 		{
 			base.StartCoroutine(this.ToggleCastPanel(true, false));
 			this.SetActivationText(castingAbility.AbilityData.DisplayName, castingAbility.AbilityData.Description, string.Empty);
@@ -1647,8 +1545,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 	private void ActivatedAbilityUsed()
 	{
 		this._selectedAbility = null;
-		bool flag = this._selectedUnit != null;
-		if (flag)
+		if (this._selectedUnit != null)
 		{
 			base.StartCoroutine(this.UpdatePanelInfo(this._selectedUnit, 0f));
 			base.StartCoroutine(this.ToggleInfoPanel(true, false));
@@ -1661,8 +1558,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	private void ActivatedAbilityUsed(Dictionary<string, object> notificationData)
 	{
-		bool flag = CogGamePhaseController.Instance.InPlayback || !CogGamePhaseController.Instance.IsLocalPlayersTurn();
-		if (!flag)
+		if (!(CogGamePhaseController.Instance.InPlayback || !CogGamePhaseController.Instance.IsLocalPlayersTurn()))
 		{
 			base.Invoke("ActivatedAbilityUsed", 1.5f);
 		}
@@ -1676,8 +1572,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 	private void OnBackgroundTouched(Dictionary<string, object> notificationData)
 	{
 		this.CancelAll();
-		bool flag = this.battleLogActive;
-		if (flag)
+		if (this.battleLogActive)
 		{
 			this.OnHandTab(null);
 		}
@@ -1692,11 +1587,9 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	private void CancelAbility()
 	{
-		bool flag = this._selectedAbility != null;
-		if (flag)
+		if (this._selectedAbility != null)
 		{
-			bool flag2 = this._selectedUnit != null;
-			if (flag2)
+			if (this._selectedUnit != null)
 			{
 				base.StartCoroutine(this.ToggleInfoPanel(true, false));
 			}
@@ -1705,16 +1598,14 @@ public class CogCombatGuiController : CogMonoBehaviour
 				base.StartCoroutine(this.ToggleCastPanel(false, true));
 			}
 			this._selectedAbility.Cancel();
-			bool flag3 = this._selectedUnit != null;
-			if (flag3)
+			if (this._selectedUnit != null)
 			{
 				CogUnitController unitSelected = this._selectedUnit;
 				unitSelected.SelectedEnd(false, false);
 				unitSelected.Select(false);
 			}
 		}
-		bool flag4 = !this._quitting && this.abilityPanelStatus != CogCombatGuiController.AbilityPanelStatus.Closed;
-		if (flag4)
+		if (!this._quitting && this.abilityPanelStatus != CogCombatGuiController.AbilityPanelStatus.Closed)
 		{
 			base.StartCoroutine(this.ToggleAbilityPanel(false));
 		}
@@ -1722,8 +1613,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	public void CancelUnit()
 	{
-		bool flag = this._selectedUnit != null;
-		if (flag)
+		if (this._selectedUnit != null)
 		{
 			this._selectedUnit.SelectedEnd();
 		}
@@ -1758,8 +1648,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	private void OnAssaultPhaseStarted(Dictionary<string, object> notificationData)
 	{
-		bool flag = !CogGamePhaseController.Instance.InPlayback && CogGamePhaseController.Instance.IsLocalPlayersTurn() && !CogGameManager.Instance.TutorialGame;
-		if (flag)
+		if (!CogGamePhaseController.Instance.InPlayback && CogGamePhaseController.Instance.IsLocalPlayersTurn() && !CogGameManager.Instance.TutorialGame)
 		{
 			this.nextButton.SetEnabled(true, false);
 			this.replayButton.SetEnabled(true, false);
@@ -1778,8 +1667,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 				this.replayButton.SetEnabled(true, false);
 			}
 		}
-		bool flag2 = CogGamePhaseController.Instance.IsLocalPlayersTurn() || CogGameManager.Instance.TutorialGame;
-		if (flag2)
+		if (CogGamePhaseController.Instance.IsLocalPlayersTurn() || CogGameManager.Instance.TutorialGame)
 		{
 			this._hasUsedExtraApButton = false;
 			this._hasUsedExtraCardButton = false;
@@ -1789,38 +1677,31 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	private void OnCardDiscarded(Dictionary<string, object> notificationData)
 	{
-		bool flag = notificationData.ContainsKey("card");
-		if (flag)
+		if (notificationData.ContainsKey("card"))
 		{
 			CogCardInstance card = notificationData["card"] as CogCardInstance;
 			CogCombatPlayerController player = notificationData["owner"] as CogCombatPlayerController;
-			bool flag2 = card != null;
-			if (flag2)
+			if (card != null)
 			{
 				CogDiscardedCardPopupBehavior cardPopup = null;
-				bool flag3 = player.number == 1 && this._p1DiscardedCardPopup != null;
-				if (flag3)
+				if (player.number == 1 && this._p1DiscardedCardPopup != null)
 				{
 					cardPopup = this._p1DiscardedCardPopup;
 				}
-				bool flag4 = player.number == 2 && this._p2DiscardedCardPopup != null;
-				if (flag4)
+				if (player.number == 2 && this._p2DiscardedCardPopup != null)
 				{
 					cardPopup = this._p2DiscardedCardPopup;
 				}
-				bool flag5 = cardPopup == null;
-				if (flag5)
+				if (cardPopup == null)
 				{
 					GameObject popupObject = (GameObject)UnityEngine.Object.Instantiate(CogAssetController.LoadResource("Gui/DiscardedCardPopup", string.Empty, true));
 					cardPopup = popupObject.GetComponent<CogDiscardedCardPopupBehavior>();
 					cardPopup.SetPlayer(player);
-					bool flag6 = player.number == 1;
-					if (flag6)
+					if (player.number == 1)
 					{
 						this._p1DiscardedCardPopup = cardPopup;
 					}
-					bool flag7 = player.number == 2;
-					if (flag7)
+					if (player.number == 2)
 					{
 						this._p2DiscardedCardPopup = cardPopup;
 						popupObject.GetComponent<CogScaleTransformBehavior>().SetGuiPositionX(0.8f);
@@ -1833,14 +1714,12 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	public void RemoveDiscardedCardPopup(CogCombatPlayerController player)
 	{
-		bool flag = player.number == 1;
-		if (flag)
+		if (player.number == 1)
 		{
 			CogUtil.DestroyWithNotification(this._p1DiscardedCardPopup.gameObject, true);
 			this._p1DiscardedCardPopup = null;
 		}
-		bool flag2 = player.number == 2;
-		if (flag2)
+		if (player.number == 2)
 		{
 			CogUtil.DestroyWithNotification(this._p2DiscardedCardPopup.gameObject, true);
 			this._p2DiscardedCardPopup = null;
@@ -1881,8 +1760,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 		this.ShowBattleLog(true);
 		tk2dBaseSprite chatTab = CogTransform.FindChild("Deck/Chat/ChatButton").GetComponent<tk2dBaseSprite>();
 		chatTab.spriteId = chatTab.GetSpriteIdByName("ingame_tab_selected");
-		bool flag = !this._chat.gameObject.activeSelf;
-		if (flag)
+		if (!this._chat.gameObject.activeSelf)
 		{
 			this._chat.gameObject.SetActive(true);
 			this._battleLog.gameObject.SetActive(false);
@@ -1922,8 +1800,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 		this.ShowBattleLog(true);
 		tk2dBaseSprite battleTab = CogTransform.FindChild("Deck/BattleLogTab/BattleLogButton").GetComponent<tk2dBaseSprite>();
 		battleTab.spriteId = battleTab.GetSpriteIdByName("ingame_tab_selected");
-		bool flag = !this._battleLog.gameObject.activeSelf;
-		if (flag)
+		if (!this._battleLog.gameObject.activeSelf)
 		{
 			this._chat.gameObject.SetActive(false);
 			this._battleLog.gameObject.SetActive(true);
@@ -1937,8 +1814,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 	{
 		this.battleLogActive = state;
 		this._battleLog.transform.parent.gameObject.SetActive(this.battleLogActive);
-		bool flag = this.battleLogActive;
-		if (flag)
+		if (this.battleLogActive)
 		{
 			CogMapController.Instance.AddedMovementStopper();
 			this._battleLog.UpdateMasking();
@@ -1961,8 +1837,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 		string chatTabSprite = string.Empty;
 		tk2dSlicedSprite battlelogTabSpriteRenderer = this._battleLogTab.GetComponent<tk2dSlicedSprite>();
 		tk2dSlicedSprite chatTabSpriteRenderer = this._chatTab.GetComponent<tk2dSlicedSprite>();
-		bool flag = tabToSelect == this._battleLogTab;
-		if (flag)
+		if (tabToSelect == this._battleLogTab)
 		{
 			battlelogTabSprite = "filter_btn_left_selected";
 			chatTabSprite = "filter_btn_right";
@@ -1983,8 +1858,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	public void ShowLobbyChatActivity(bool show)
 	{
-		bool flag = show;
-		if (flag)
+		if (show)
 		{
 			this._lobbyChatSpriteIcon.color = Color.blue;
 			Holoville.HOTween.TweenParms tp = new Holoville.HOTween.TweenParms().Prop("color", this._lobbyChatSpriteDefaultColor);
@@ -2015,8 +1889,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	private void OnExtraAPConfirmed(Dictionary<string, object> notificationData)
 	{
-		bool flag = CogCombatUtil.SpendNeutralResources(2, CogUtil.GetMainResourceType(CogGamePhaseController.Instance.activePlayer.Faction), null, "Extra AP");
-		if (flag)
+		if (CogCombatUtil.SpendNeutralResources(2, CogUtil.GetMainResourceType(CogGamePhaseController.Instance.activePlayer.Faction), null, "Extra AP"))
 		{
 			this.OnExtraAPUsed();
 		}
@@ -2053,8 +1926,7 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	private void OnExtraCardConfirmed(Dictionary<string, object> notificationData)
 	{
-		bool flag = CogCombatUtil.SpendNeutralResources(1, CogUtil.GetMainResourceType(CogGamePhaseController.Instance.activePlayer.Faction), null, "Extra Card");
-		if (flag)
+		if (CogCombatUtil.SpendNeutralResources(1, CogUtil.GetMainResourceType(CogGamePhaseController.Instance.activePlayer.Faction), null, "Extra Card"))
 		{
 			this.OnExtraCardUsed();
 		}
@@ -2084,16 +1956,14 @@ public class CogCombatGuiController : CogMonoBehaviour
 
 	private void OnReplayButtonPressed(CogButton source)
 	{
-		bool flag = CogGamePhaseController.Instance.activePlayer.retryModeCount == 0;
-		if (flag)
+		if (CogGamePhaseController.Instance.activePlayer.retryModeCount == 0)
 		{
 			CogNotificationController.Instance.SendNotification("cogRetryModeStarted", null);
 			CogCombatController.Instance.StartRetryMode();
 		}
 		else
 		{
-			bool flag2 = CogGamePhaseController.Instance.activePlayer.retryModeCount == 1;
-			if (flag2)
+			if (CogGamePhaseController.Instance.activePlayer.retryModeCount == 1)
 			{
 				GameObject retryModal = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Menus/RetryModal"));
 				CogNotificationController.Instance.AddListenerForNotificationWithResponder(this, "cogConfirmReplay", new CogNotificationController.RespondingFunc(this.OnRetryConfirmed));
