@@ -165,19 +165,19 @@ namespace CogScenario
 			{
 				foreach (CogUnitController cogUnitController in CogCombatController.Instance.playerOne.FriendlyUnitList)
 				{
-					bool flag;
+					bool disableActions;
 					if (cogUnitController.UnitData.CardID == this.currentUnitCardId)
 					{
 						castingSource = cogUnitController;
-						flag = false;
+						disableActions = false;
 					}
 					else
 					{
-						flag = this.disableAllOtherUnits;
+						disableActions = this.disableAllOtherUnits;
 					}
-					cogUnitController.DisableMoveOverride(flag);
-					cogUnitController.DisableAttackOverride(flag);
-					cogUnitController.DisableAbilityOverride(flag);
+					cogUnitController.DisableMoveOverride(disableActions);
+					cogUnitController.DisableAttackOverride(disableActions);
+					cogUnitController.DisableAbilityOverride(disableActions);
 					cogUnitController.RefreshActionTiles();
 				}
 			}

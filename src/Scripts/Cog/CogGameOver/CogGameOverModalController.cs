@@ -269,8 +269,8 @@ public class CogGameOverModalController : CogMonoBehaviour
 	private void SetDiscountedProduct()
 	{
 		discountedProduct = CogStoreController.Instance.GetProductInGroup(61L, EProductGroup.PACKS_SPECIAL);
-		bool flag = discountedProduct != null;
-		if (flag)
+		bool hasDiscountedProduct = discountedProduct != null;
+		if (hasDiscountedProduct)
 		{
 			_rewardChoices.FindChild("DeluxeSet/CostLabel").GetComponent<CogTextMesh>().SetPreParsedText(discountedProduct.GetDisplayCost());
 			string text = (string)CogServerPropertiesController.Instance.GetValueForKey("game.discountedPackLabel");
@@ -287,8 +287,8 @@ public class CogGameOverModalController : CogMonoBehaviour
 		{
 			_rewardChoices.FindChild("GetCrystalsButton").gameObject.SetActive(false);
 		}
-		_rewardChoices.FindChild("DeluxeSet").gameObject.SetActive(flag);
-		_rewardChoices.FindChild("LoadingDiscountLabel").gameObject.SetActive(!flag);
+		_rewardChoices.FindChild("DeluxeSet").gameObject.SetActive(hasDiscountedProduct);
+		_rewardChoices.FindChild("LoadingDiscountLabel").gameObject.SetActive(!hasDiscountedProduct);
 	}
 
 	private void OnProductsRetrieved(Dictionary<string, object> notificationData)
@@ -635,7 +635,7 @@ public class CogGameOverModalController : CogMonoBehaviour
 
 	private void LoadCampaignDetails()
 	{
-		int num = -1;
+		int campaignNumber = -1;
 		if (CogGameManager.Instance.Goal != null && CogGameManager.Instance.Goal.contentId.HasValue)
 		{
 			CogLevelData level = CogDataManager.GetLevel(CogGameManager.Instance.Goal.contentId.Value);
@@ -644,11 +644,11 @@ public class CogGameOverModalController : CogMonoBehaviour
 				CogCampaignData campaign = CogDataManager.GetCampaign(level.CampaignId);
 				if (campaign != null)
 				{
-					num = campaign.Number;
+					campaignNumber = campaign.Number;
 				}
 			}
 		}
-		CogWindowController.GoToMenuPage(CogWindowController.Menus.CurrentGames, 4, num);
+		CogWindowController.GoToMenuPage(CogWindowController.Menus.CurrentGames, 4, campaignNumber);
 	}
 
 	protected override void OnDestroy()

@@ -119,10 +119,10 @@ public class CogMineEmerge : CogMonoBehaviour
 		{
 			return;
 		}
-		float num = Time.fixedTime - this.buildStart;
-		float num2 = num / this.buildDuration;
+		float elapsed = Time.fixedTime - this.buildStart;
+		float progress = elapsed / this.buildDuration;
 		UnityEngine.Vector3 localPosition = base.transform.localPosition;
-		if (num2 > 1f)
+		if (progress > 1f)
 		{
 			localPosition = new UnityEngine.Vector3();
 			this._prev = this._stage;
@@ -138,11 +138,11 @@ public class CogMineEmerge : CogMonoBehaviour
 			localPosition.x = UnityEngine.Random.Range(-this.rumble.x, this.rumble.x) * base.transform.localScale.x;
 			localPosition.y = UnityEngine.Random.Range(-this.rumble.y, this.rumble.y) * base.transform.localScale.y;
 			localPosition.z = UnityEngine.Random.Range(-this.rumble.z, this.rumble.z) * base.transform.localScale.z;
-			float targetHeight = this.GetTargetHeight(this._prev);
-			float targetHeight2 = this.GetTargetHeight(this._stage);
-			localPosition.y += targetHeight + (targetHeight2 - targetHeight) * num2;
+			float previousStageHeight = this.GetTargetHeight(this._prev);
+			float stageHeight = this.GetTargetHeight(this._stage);
+			localPosition.y += previousStageHeight + (stageHeight - previousStageHeight) * progress;
 			UnityEngine.Vector3 localEulerAngles = base.transform.localEulerAngles;
-			localEulerAngles.y += 3f * UnityEngine.Mathf.Sin(num2 * 3.14159274f * 4f);
+			localEulerAngles.y += 3f * UnityEngine.Mathf.Sin(progress * UnityEngine.Mathf.PI * 4f);
 			base.transform.localEulerAngles = localEulerAngles;
 		}
 		base.transform.localPosition = localPosition;
@@ -150,17 +150,17 @@ public class CogMineEmerge : CogMonoBehaviour
 
 	private float GetTargetHeight(CogMineEmerge.EMineStage cur)
 	{
-		float num = (!this._upgraded) ? (this.SMALL_HEIGHT * base.transform.localScale.y) : this.LARGE_HEIGHT;
-		float num2 = 0f;
+		float fullHeight = (!this._upgraded) ? (this.SMALL_HEIGHT * base.transform.localScale.y) : this.LARGE_HEIGHT;
+		float heightFraction = 0f;
 		if (cur == CogMineEmerge.EMineStage.Building1)
 		{
-			num2 = 0.6f;
+			heightFraction = 0.6f;
 		}
 		else if (cur == CogMineEmerge.EMineStage.Complete)
 		{
-			num2 = 1f;
+			heightFraction = 1f;
 		}
-		return num2 * num - num;
+		return heightFraction * fullHeight - fullHeight;
 	}
 
 	private void SetStage(CogMineEmerge.EMineStage next)
