@@ -981,11 +981,11 @@ public class CogGamePhaseController : CogMonoBehaviour
         bool isValidPhase = currentPhase == Phase.Assault;
         bool cardIsPlayersCard = card.deckController.myPlayer == activePlayer;
 
-        int goldResources = GetAmountOfAvailableResources(CogConstants.ResourceType.Amethyst);
-        int amethystResources = GetAmountOfAvailableResources(CogConstants.ResourceType.Gold);
+        int amethystResources = GetAmountOfAvailableResources(CogConstants.ResourceType.Amethyst);
+        int goldResources = GetAmountOfAvailableResources(CogConstants.ResourceType.Gold);
         int emeraldResources = GetAmountOfAvailableResources(CogConstants.ResourceType.Emerald);
         bool hasResources = true;
-        if (goldResources < card.GetAttribute(CogConstants.CardAttribute.AmethystCost))
+        if (amethystResources < card.GetAttribute(CogConstants.CardAttribute.AmethystCost))
         {
             hasResources = false;
         }
@@ -995,12 +995,12 @@ public class CogGamePhaseController : CogMonoBehaviour
             hasResources = false;
         }
 
-        if (amethystResources < card.GetAttribute(CogConstants.CardAttribute.GoldCost))
+        if (goldResources < card.GetAttribute(CogConstants.CardAttribute.GoldCost))
         {
             hasResources = false;
         }
 
-        if (goldResources + emeraldResources + amethystResources <
+        if (amethystResources + emeraldResources + goldResources <
             card.GetAttribute(CogConstants.CardAttribute.NeutralCost))
         {
             hasResources = false;
