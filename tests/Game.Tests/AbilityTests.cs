@@ -1,4 +1,4 @@
-// Tests of spells and abilities in combat (jobs 34, 35 and the ability-driven parts of 32, 33): the local test game on Briarwood,
+// Tests of spells and abilities in combat, and the parts of moves and attacks that abilities drive: the local test game on Briarwood,
 // played by clicking units, the ability panel and map tiles, and by dragging cards, as CombatTests does.
 using System;
 using System.Collections.Generic;

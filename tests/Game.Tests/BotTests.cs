@@ -1,4 +1,4 @@
-// Tests of the bot's turn (job 43): a campaign level played from the current games menu, the bot playing player two.
+// Tests of the bot's turn: a campaign level played from the current games menu, the bot playing player two.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,7 +6,7 @@ using static Game.Tests.MatchesTests;
 
 namespace Game.Tests
 {
-	/// <summary>Jobs 22 and 23: friend challenges, plain and timed; the friend plays through the server.</summary>
+	/// <summary>Friend challenges, plain and timed; the friend plays through the server.</summary>
 	public class ChallengeTests
 	{
 		const string Confirm = "DeckSelection(Clone)/SelectYourHero/HeroSelection/ConfirmButton";

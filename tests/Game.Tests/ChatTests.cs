@@ -87,7 +87,7 @@ namespace Game.Tests
 		}
 	}
 
-	/// <summary>Job 49 (lobby chat over TCP) and job 50 (in-game chat).</summary>
+	/// <summary>The lobby chat over TCP and the in-game chat.</summary>
 	public class ChatTests
 	{
 		const string Input = "LobbyChat/PositionNode/ChatWindowContent/CommentEntry/CommentEntryWindow";

@@ -1,4 +1,4 @@
-// Tests of the combat levels (jobs 29-42): a local hot-seat test game, played by clicking its GUI and map tiles.
+// Tests of the combat levels: a local hot-seat test game, played by clicking its GUI and map tiles.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -6,7 +6,7 @@ using static Game.Tests.MatchesTests;
 
 namespace Game.Tests
 {
-	/// <summary>Jobs 25 and 28: a game the opponent forfeited, the game-over modal, the crate or pack choice; the opponent plays through the server.</summary>
+	/// <summary>A game the opponent forfeited, the game-over modal, the crate or pack choice; the opponent plays through the server.</summary>
 	public class GameOverTests
 	{
 		const string Modal = "GameOverModal(Clone)/";

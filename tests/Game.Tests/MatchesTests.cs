@@ -54,7 +54,7 @@ namespace Game.Tests
 		}
 	}
 
-	/// <summary>Jobs 20, 24, 25, 26: the current games menu, bot games, opening a game, forfeit.</summary>
+	/// <summary>The current games menu, bot games, opening a game, forfeit.</summary>
 	public class MatchesTests
 	{
 		public const string Menu = "CurrentGamesMenu(Clone)/";

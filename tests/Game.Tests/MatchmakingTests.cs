@@ -6,7 +6,7 @@ using static Game.Tests.MatchesTests;
 
 namespace Game.Tests
 {
-	/// <summary>Jobs 21 and 22: hero selection, the ranked and the timed queue; the second player queues through the server.</summary>
+	/// <summary>Hero selection, the ranked and the timed queue; the second player queues through the server.</summary>
 	public class MatchmakingTests
 	{
 		const string Confirm = "DeckSelection(Clone)/SelectYourHero/HeroSelection/ConfirmButton";

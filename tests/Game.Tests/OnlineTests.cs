@@ -1,4 +1,4 @@
-// Tests of online combat (jobs 37-40): turns submitted and replayed between two accounts, a timed turn watched live,
+// Tests of online combat: turns submitted and replayed between two accounts, a timed turn watched live,
 // retry, the HUD, forfeit and the game-over modal. Both accounts are played by the game, one session after the other.
 using System;
 using System.Collections.Generic;

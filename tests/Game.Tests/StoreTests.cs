@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Jobs 10-14: the store menu opened from the main menu, purchases, gifts, unwrapping and avatars.
+	// The store menu opened from the main menu, purchases, gifts, unwrapping and avatars.
 	public class StoreTests
 	{
 		static Account Account(string name) { lock (Game.Server.State) return Game.Server.State.FindUser(name); }

@@ -1,4 +1,4 @@
-// Tests of the tutorials (job 44) and the text scenario loader (job 45).
+// Tests of the tutorials and the text scenario loader.
 using System;
 using System.Collections.Generic;
 using System.Linq;
