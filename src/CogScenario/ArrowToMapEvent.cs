@@ -42,17 +42,17 @@ namespace CogScenario
 			if (this.Target != null)
 			{
 				base.ShowArrow();
-				CogScaleTransformBehavior component = this.instance.GetComponent<CogScaleTransformBehavior>();
-				component.SetLocalPositionX(this.offset.x);
-				component.SetLocalPositionY(this.offset.y);
+				CogScaleTransformBehavior arrowScale = this.instance.GetComponent<CogScaleTransformBehavior>();
+				arrowScale.SetLocalPositionX(this.offset.x);
+				arrowScale.SetLocalPositionY(this.offset.y);
 			}
 			else
 			{
 				UnityEngine.GameObject arrow = this.GetArrow();
 				this.instance = (UnityEngine.Object.Instantiate(arrow) as UnityEngine.GameObject);
-				CogScaleTransformBehavior component2 = this.instance.GetComponent<CogScaleTransformBehavior>();
-				component2.SetPosition(CogMapController.Instance.GridspaceToMapspace(this.location) + new Vector3(this.offset.x, this.offset.y, 0f));
-				component2.Refresh();
+				CogScaleTransformBehavior arrowScale = this.instance.GetComponent<CogScaleTransformBehavior>();
+				arrowScale.SetPosition(CogMapController.Instance.GridspaceToMapspace(this.location) + new Vector3(this.offset.x, this.offset.y, 0f));
+				arrowScale.Refresh();
 			}
 			this.instance.layer = 0;
 		}

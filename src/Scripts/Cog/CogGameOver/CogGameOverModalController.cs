@@ -183,13 +183,13 @@ public class CogGameOverModalController : CogMonoBehaviour
 
 	private void SetupGameOverDisplay(long opponentId, string opponentName, float delay = 0f)
 	{
-		CogAvatarDisplay component = _gameOverContent.FindChild("Header").FindChild("AvatarContent").FindChild("DisplayAvatar")
+		CogAvatarDisplay avatarDisplay = _gameOverContent.FindChild("Header").FindChild("AvatarContent").FindChild("DisplayAvatar")
 			.GetComponent<CogAvatarDisplay>();
-		component.SetupWithPlayer(opponentId);
-		CogTextMesh component2 = _gameOverContent.FindChild("Header").FindChild("OpponentLabel2").GetComponent<CogTextMesh>();
+		avatarDisplay.SetupWithPlayer(opponentId);
+		CogTextMesh opponentLabel = _gameOverContent.FindChild("Header").FindChild("OpponentLabel2").GetComponent<CogTextMesh>();
 		string text = _gameOverContent.FindChild("Header").FindChild("OpponentLabel2").GetComponent<TextMesh>()
 			.text;
-		component2.SetPreParsedText(text.Replace("#Opponent#", opponentName));
+		opponentLabel.SetPreParsedText(text.Replace("#Opponent#", opponentName));
 		if (_localWon)
 		{
 			_gameOverContent.FindChild("OutcomeLabel").GetComponent<CogTextMesh>().SetText("endgame.Victorious");
