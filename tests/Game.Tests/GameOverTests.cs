@@ -115,20 +115,27 @@ namespace Game.Tests
 			Assert.True(Acknowledged(gameId, me.Id));
 		}
 
-		[Fact]
-		public void WaitingForTheOpponentOffersTheNextGameAndTheMenu()
+		const string Waiting = "CombatGui/WaitingModal/Background/WaitingContent/";
+
+		/// <summary>The player's game against that rival, opened from the current games (two listed), then its waiting modal.</summary>
+		static void WaitInTheGameAgainst(string name, Rival rival)
 		{
-			const string Waiting = "CombatGui/WaitingModal/Background/WaitingContent/";
-			Game.Start();
-			string name = Game.NewPlayer(1);
-			Rival me = Rival.Of(name), a = Rival.New(2), b = Rival.New(2);
-			long first = RankedGame(me, 1, a, 2), second = RankedGame(me, 1, b, 2);
 			OpenCurrentGames(name, 2);
-			Player.Click(Path(Listing(a.Name).transform) + "/CurrentContent/PlayButton");
+			Player.Click(Path(Listing(rival.Name).transform) + "/CurrentContent/PlayButton");
 			Game.Until(() => Application.loadedLevelName == "Briarwood" && CogCombatGuiController.Instance != null, "the first game's map", 20);
 			Game.Run(1);
 			CogCombatGuiController.Instance.ShowWaitingModal();
 			Game.Until(() => Active(Waiting + "NextGameButton/NextGameBtn"), "the waiting modal");
+		}
+
+		[Fact]
+		public void WaitingForTheOpponentOffersTheNextGameAndTheMenu()
+		{
+			Game.Start();
+			string name = Game.NewPlayer(1);
+			Rival me = Rival.Of(name), a = Rival.New(2), b = Rival.New(2);
+			long first = RankedGame(me, 1, a, 2), second = RankedGame(me, 1, b, 2);
+			WaitInTheGameAgainst(name, a);
 			Shows("Last turn 0 minutes ago");
 			Game.Run(1);
 			Player.Click(Waiting + "NextGameButton/NextGameBtn");
@@ -145,17 +152,12 @@ namespace Game.Tests
 		[Fact]
 		public void AGameTurningToThePlayerWhileTheyWaitIsOfferedAsTheNextGame()
 		{
-			const string Next = "CombatGui/WaitingModal/Background/WaitingContent/NextGameButton/NextGameBtn";
+			const string Next = Waiting + "NextGameButton/NextGameBtn";
 			Game.Start();
 			string name = Game.NewPlayer(1);
 			Rival me = Rival.Of(name), a = Rival.New(2), b = Rival.New(2);
 			long first = RankedGame(me, 1, a, 2), second = RankedGame(b, 2, me, 1);
-			OpenCurrentGames(name, 2);
-			Player.Click(Path(Listing(a.Name).transform) + "/CurrentContent/PlayButton");
-			Game.Until(() => Application.loadedLevelName == "Briarwood" && CogCombatGuiController.Instance != null, "the first game's map", 20);
-			Game.Run(1);
-			CogCombatGuiController.Instance.ShowWaitingModal();
-			Game.Until(() => Active(Next), "the waiting modal");
+			WaitInTheGameAgainst(name, a);
 			Game.Run(1);
 			Player.Click(Next);
 			Game.Run(1);
