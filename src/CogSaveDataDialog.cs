@@ -12,6 +12,7 @@ public class CogSaveDataDialog : CogDialog {
 	
 	private CogInputBox _emailInput;
 	private GameObject _waitingDialog;
+	private string _password = System.Guid.NewGuid().ToString("N");
 	
 	public CogSaveDataDialog()
 	{
@@ -48,7 +49,7 @@ public class CogSaveDataDialog : CogDialog {
 			_waitingDialog = CogWindowController.Instance.DisplayOKDialog("Creating Account", "Creating your new user account",null, true, true);
 			CreateUserRequest message = new CreateUserRequest();
 			message.name = CogSession.GetUsername();
-			message.password = "password";
+			message.password = _password;
 			message.email = _emailInput.text;
 			message.version = "1";
 			message.facebookId = null;
@@ -80,7 +81,7 @@ public class CogSaveDataDialog : CogDialog {
 		bool success = (bool)notificationData["success"];
 		if (success == true)
 		{
-			CogSession.Instance.RequestLogin(CogSession.GetUsername(), "password", false);
+			CogSession.Instance.RequestLogin(CogSession.GetUsername(), _password, false);
 		}
 		else
 		{

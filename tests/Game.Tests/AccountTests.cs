@@ -208,7 +208,9 @@ namespace Game.Tests
 			Player.Click("SaveDataDialog(Clone)/DialogBox/SaveButton");
 			Game.Until(CogSession.IsLoggedIn, "the login of the saved name");
 			Assert.Equal(name, CogSession.GetUsername());
-			Assert.Equal("password", Account(name).Password);
+			// a password of its own, kept for the auto-login, not one that every such account shares
+			Assert.NotEqual("password", Account(name).Password);
+			Assert.Equal(Account(name).Password, CogUtil.ReadSaveDataString("cogPassword"));
 		}
 
 		[Fact]
