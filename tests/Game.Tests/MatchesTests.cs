@@ -131,6 +131,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AListWhoseGamesAreNullEmptiesTheCurrentTab()
+		{
+			Game.Start();
+			string name = Game.NewPlayer(1);
+			Rival me = Rival.Of(name), a = Rival.New(2);
+			RankedGame(me, 1, a, 2);
+			OpenCurrentGames(name, 1);
+			Assert.NotNull(Listing(a.Name));
+			// the games list as its handler passes on a server answer that has no games in it
+			CogNotificationController.Instance.SendNotification("cogGamesListRetrieved", new Dictionary<string, object> { { "success", true }, { "open", true }, { "games", null }, { "challenges", null } });
+			Game.Until(() => Listing(a.Name) == null, "the game's listing to go");
+			Shows("You have no current games.");
+		}
+
+		[Fact]
 		public void CompletedTabShowsWinsAndLosses()
 		{
 			Game.Start();

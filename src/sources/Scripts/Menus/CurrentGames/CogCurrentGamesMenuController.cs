@@ -368,6 +368,10 @@ public class CogCurrentGamesMenuController : CogMonoBehaviour
 			return;
 		}
 		
+		if( notificationData[ "games" ] == null )
+		{
+			notificationData[ "games" ] = new List<CogNetwork.GameService.Game>();
+		}
 		bool games = false;
 		bool challenges = false;
 		if( notificationData[ "games" ] != null && ((List<CogNetwork.GameService.Game>)notificationData["games"]).Count > 0)
