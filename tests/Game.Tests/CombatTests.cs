@@ -1,6 +1,7 @@
 // Tests of the combat levels: a local hot-seat test game, played by clicking its GUI and map tiles.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -117,6 +118,18 @@ namespace Game.Tests
 			Assert.Equal("7", Text("CombatGui/UpperLeft/HandAmount/NumberLabel"));
 			Assert.Equal("1", Text("CombatGui/UpperLeft/DeckAmount/NumberLabel"));
 			Assert.Empty(Combat.playerTwo.deckController.GetHand());
+		}
+
+		[Fact]
+		public void TheDecksSeededShuffleCanMoveTheirLastCard()
+		{
+			// the shuffle that orders each deck by the game's id: for some id the list's last card must end elsewhere
+			Assert.Contains(Enumerable.Range(1, 10), seed =>
+			{
+				List<int> deck = Enumerable.Range(0, 30).ToList();
+				CogUtil.ShuffleListUsingRandomSeed(ref deck, seed);
+				return deck[29] != 29;
+			});
 		}
 
 		[Fact]

@@ -29,9 +29,20 @@ namespace Game.Tests
 			return Player.Find(path).GetComponent<CogTextMesh>().text;
 		}
 
+		// a card of the hand's shown page, paging right as the player does until one shows
 		static CogCombatCardBehavior Card(string cardId)
 		{
-			return Combat.playerOne.deckController.GetHand().Find(c => c.CardData.CardID == cardId);
+			for (int page = 0; page < 3; page++)
+			{
+				CogCombatCardBehavior card = Combat.playerOne.deckController.GetHand().Find(c => c.CardData.CardID == cardId && c.gameObject.activeInHierarchy);
+				if (card != null)
+				{
+					return card;
+				}
+				Player.Click("CombatGui/Deck/RightArrow");
+				Game.Run(0.5f);
+			}
+			return null;
 		}
 
 		static CogUnitController UnitAt(int x, int y)

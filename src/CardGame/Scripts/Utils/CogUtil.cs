@@ -1303,7 +1303,7 @@ public class CogUtil
         {
             int removeIndex = 0;
             if (useGameLogicRandom)
-                removeIndex = CogCombatController.Instance.RandomRange(0, list.Count-1);
+                removeIndex = CogCombatController.Instance.RandomRange(0, list.Count);
             else
                 removeIndex = UnityEngine.Random.Range(0, list.Count);
             
@@ -1319,7 +1319,7 @@ public class CogUtil
         List<T> newPattern = new List<T>();
         while (list.Count > 0)
         {
-            int removeIndex = numberGenerator.Next(0, list.Count-1);
+            int removeIndex = numberGenerator.Next(0, list.Count);
             
             newPattern.Add(list[removeIndex]);
             list.RemoveAt(removeIndex);
