@@ -59,12 +59,22 @@ namespace Game.Tests
 		public RegroupingChatLink()
 		{
 			_listener.Start();
+			int chatPort = Game.Server.ChatPort;
 			Task.Run(async () =>
 			{
 				_game = await _listener.AcceptTcpClientAsync();
-				await _server.ConnectAsync("127.0.0.1", Game.Server.ChatPort);
+				await _server.ConnectAsync("127.0.0.1", chatPort);
 				NetworkStream from = _server.GetStream(), to = _game.GetStream();
-				_ = to.CopyToAsync(from);
+				// what the game sends is polled for, so that no read waits on the game's socket when Reset drops it
+				_ = Task.Run(async () =>
+				{
+					byte[] sent = new byte[4096];
+					while (true)
+					{
+						if (_game.Available > 0) from.Write(sent, 0, to.Read(sent, 0, sent.Length));
+						else await Task.Delay(10);
+					}
+				});
 				byte[] buffer = new byte[65536];
 				for (int n; (n = await from.ReadAsync(buffer, 0, buffer.Length)) > 0;)
 				{
@@ -78,6 +88,13 @@ namespace Game.Tests
 		}
 
 		public int Port { get { return ((IPEndPoint)_listener.LocalEndpoint).Port; } }
+
+		/// <summary>Drops the link as a lost connection does: a reset to the game, the chat server's side closed.</summary>
+		public void Reset()
+		{
+			_game.Client.Close(0);
+			_server.Close();
+		}
 
 		public void Dispose()
 		{
@@ -194,6 +211,31 @@ namespace Game.Tests
 				Shown(b.Rival.Name + ": one");
 				Shown(b.Rival.Name + ": two");
 				Assert.Contains(b.Rival.Name, Users());
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("COG_CHAT_PORT", Game.Server.ChatPort.ToString());
+			}
+		}
+
+		[Fact]
+		public void AfterTheConnectionIsLostTheNextLoginJoinsTheChatAgain()
+		{
+			using RegroupingChatLink link = new RegroupingChatLink();
+			Environment.SetEnvironmentVariable("COG_CHAT_PORT", link.Port.ToString());
+			try
+			{
+				string me = Start();
+				link.Reset();
+				Environment.SetEnvironmentVariable("COG_CHAT_PORT", Game.Server.ChatPort.ToString());
+				using ChatPeer b = new ChatPeer();
+				b.Send(new { command = "JOIN", name = "Lobby" });
+				Game.Run(0.5f);
+				Game.LogIn(me);
+				Say("/j Lobby");
+				Game.Until(() => Users().Contains(b.Rival.Name), "the lobby's users after the new login");
+				b.Send(new { command = "CHAT", roomId = 1, chat = "welcome back", type = 1 });
+				Shown(b.Rival.Name + ": welcome back");
 			}
 			finally
 			{

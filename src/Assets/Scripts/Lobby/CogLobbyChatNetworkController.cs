@@ -370,7 +370,11 @@ public class CogLobbyChatNetworkController : CogMonoBehaviour
 		{
 			//Handle the read request and send another if necessary
 			int nBytesRead = _networkStream.EndRead(ar);
-			if (nBytesRead < 1) return;
+			if (nBytesRead < 1)
+			{
+				CloseConnection();
+				return;
+			}
 			for (int i = 0; i < nBytesRead; i++)
 			{
 				_receivedBytes.Add(_readBuffer[i]);
@@ -392,6 +396,7 @@ public class CogLobbyChatNetworkController : CogMonoBehaviour
 		catch(Exception ex)
 		{
 			Debug.LogError(ex.ToString());
+			CloseConnection();
 		}
 	}
 	
