@@ -35,7 +35,7 @@ namespace CogAI
 
         ~Field()
         {
-            Influcence = Vector2.zero;
+            _influcence = Vector2.zero;
             this.nodes.Clear();
         }
 
