@@ -601,8 +601,8 @@ public class CogGrantResourcesFunction : CogAbilityFunction
             return false;
         }
 
-        var mine = target as CogMineController;
-        CogGamePhaseController.Instance.AddResources(GetResourceType(mine), amountToAdd);
+        var unit = target as CogUnitController;
+        CogGamePhaseController.Instance.AddResources(GetResourceType(unit), amountToAdd);
         return true;
     }
 
@@ -611,7 +611,7 @@ public class CogGrantResourcesFunction : CogAbilityFunction
         return null;
     }
 
-    private CogConstants.ResourceType GetResourceType(CogMineController target)
+    private CogConstants.ResourceType GetResourceType(CogUnitController target)
     {
             CogConstants.Faction faction = target.ControllingPlayer.Faction;
             switch (faction)
