@@ -359,7 +359,7 @@ public class CogDestroyRandomUnitAbilityFunction : CogAbilityFunction
 		
 		if (enemies.Count > 0)
         {
-			int targetIndex = CogCombatController.Instance.RandomRange(0, enemies.Count - 1);
+			int targetIndex = CogCombatController.Instance.RandomRange(0, enemies.Count);
 			
 			if (!string.IsNullOrEmpty(deathEffectStringPath))
 			{	

@@ -45,7 +45,7 @@ public class CogChangeUnitLocationAbilityFunction : CogAbilityFunction {
 		return true;
 	}
 	private Vector2 GetRandomTile(List<Vector2> tileList){
-		int index = CogCombatController.Instance.RandomRange(0,tileList.Count-1);
+		int index = CogCombatController.Instance.RandomRange(0,tileList.Count);
 		return tileList[index];
 	}
 
