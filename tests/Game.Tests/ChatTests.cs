@@ -49,7 +49,8 @@ namespace Game.Tests
 		public void Dispose() { _tcp.Close(); }
 	}
 
-	// Between the game and the chat server: what the server sends in a short while is passed on at once, cut in two mid-message.
+	// Between the game and the chat server, which the game is pointed at while the link stands: what the server sends in a
+	// short while is passed on at once, cut in two mid-message.
 	public sealed class RegroupingChatLink : IDisposable
 	{
 		readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
@@ -60,6 +61,7 @@ namespace Game.Tests
 		{
 			_listener.Start();
 			int chatPort = Game.Server.ChatPort;
+			Environment.SetEnvironmentVariable("COG_CHAT_PORT", ((IPEndPoint)_listener.LocalEndpoint).Port.ToString());
 			Task.Run(async () =>
 			{
 				_game = await _listener.AcceptTcpClientAsync();
@@ -87,13 +89,13 @@ namespace Game.Tests
 			});
 		}
 
-		public int Port { get { return ((IPEndPoint)_listener.LocalEndpoint).Port; } }
-
-		/// <summary>Drops the link as a lost connection does: a reset to the game, the chat server's side closed.</summary>
+		/// <summary>Drops the link as a lost connection does: a reset to the game, the chat server's side closed; the game's
+		/// next connection goes straight to the chat server.</summary>
 		public void Reset()
 		{
 			_game.Client.Close(0);
 			_server.Close();
+			Environment.SetEnvironmentVariable("COG_CHAT_PORT", Game.Server.ChatPort.ToString());
 		}
 
 		public void Dispose()
@@ -101,6 +103,7 @@ namespace Game.Tests
 			_listener.Stop();
 			_game?.Close();
 			_server.Close();
+			Environment.SetEnvironmentVariable("COG_CHAT_PORT", Game.Server.ChatPort.ToString());
 		}
 	}
 
@@ -199,48 +202,31 @@ namespace Game.Tests
 		public void MessagesThatArriveTogetherOrInPiecesAreAllShown()
 		{
 			using RegroupingChatLink link = new RegroupingChatLink();
-			Environment.SetEnvironmentVariable("COG_CHAT_PORT", link.Port.ToString());
-			try
-			{
-				string me = Start();
-				Game.Until(() => Users().SequenceEqual(new[] { me }), "the player in the user list");
-				using ChatPeer b = new ChatPeer();
-				b.Send(new { command = "JOIN", name = "Lobby" });
-				b.Send(new { command = "CHAT", roomId = 1, chat = "one", type = 1 });
-				b.Send(new { command = "CHAT", roomId = 1, chat = "two", type = 1 });
-				Shown(b.Rival.Name + ": one");
-				Shown(b.Rival.Name + ": two");
-				Assert.Contains(b.Rival.Name, Users());
-			}
-			finally
-			{
-				Environment.SetEnvironmentVariable("COG_CHAT_PORT", Game.Server.ChatPort.ToString());
-			}
+			string me = Start();
+			Game.Until(() => Users().SequenceEqual(new[] { me }), "the player in the user list");
+			using ChatPeer b = new ChatPeer();
+			b.Send(new { command = "JOIN", name = "Lobby" });
+			b.Send(new { command = "CHAT", roomId = 1, chat = "one", type = 1 });
+			b.Send(new { command = "CHAT", roomId = 1, chat = "two", type = 1 });
+			Shown(b.Rival.Name + ": one");
+			Shown(b.Rival.Name + ": two");
+			Assert.Contains(b.Rival.Name, Users());
 		}
 
 		[Fact]
 		public void AfterTheConnectionIsLostTheNextLoginJoinsTheChatAgain()
 		{
 			using RegroupingChatLink link = new RegroupingChatLink();
-			Environment.SetEnvironmentVariable("COG_CHAT_PORT", link.Port.ToString());
-			try
-			{
-				string me = Start();
-				link.Reset();
-				Environment.SetEnvironmentVariable("COG_CHAT_PORT", Game.Server.ChatPort.ToString());
-				using ChatPeer b = new ChatPeer();
-				b.Send(new { command = "JOIN", name = "Lobby" });
-				Game.Run(0.5f);
-				Game.LogIn(me);
-				Say("/j Lobby");
-				Game.Until(() => Users().Contains(b.Rival.Name), "the lobby's users after the new login");
-				b.Send(new { command = "CHAT", roomId = 1, chat = "welcome back", type = 1 });
-				Shown(b.Rival.Name + ": welcome back");
-			}
-			finally
-			{
-				Environment.SetEnvironmentVariable("COG_CHAT_PORT", Game.Server.ChatPort.ToString());
-			}
+			string me = Start();
+			link.Reset();
+			using ChatPeer b = new ChatPeer();
+			b.Send(new { command = "JOIN", name = "Lobby" });
+			Game.Run(0.5f);
+			Game.LogIn(me);
+			Say("/j Lobby");
+			Game.Until(() => Users().Contains(b.Rival.Name), "the lobby's users after the new login");
+			b.Send(new { command = "CHAT", roomId = 1, chat = "welcome back", type = 1 });
+			Shown(b.Rival.Name + ": welcome back");
 		}
 
 		[Fact]
